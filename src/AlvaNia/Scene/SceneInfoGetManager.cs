@@ -1,0 +1,65 @@
+using UnityEngine;
+
+namespace AlvaNia.Scene
+{
+    public class SceneInfoGetManager
+    {
+        /// <summary>
+        /// Builds script source for a 1-based table with one single-quoted entry per character; a
+        /// quote or backslash in the input is not escaped.
+        /// </summary>
+        public string StringToArray(string in_str)
+        {
+            string retStr = " return {";
+            int tmpIndex = 1;
+            foreach (char go in in_str)
+            {
+                retStr += "[" + tmpIndex + "]='" + go + "',";
+                tmpIndex++;
+            }
+            retStr += "};";
+            return retStr;
+        }
+
+        /// <summary>
+        /// Each character is followed by a newline, so "ab" becomes "a\nb\n".
+        /// </summary>
+        public string StringTonString(string in_str)
+        {
+            string retStr = string.Empty;
+            foreach (char go in in_str)
+            {
+                retStr += go + "\n";
+            }
+            return retStr;
+        }
+
+
+        public string GetMountLangInfos()
+        {
+            // "return nil;" is returned when the "MounLans" object is missing.
+            string retstr = "return nil;";
+            GameObject parentObj = GameObject.Find("MounLans");
+            if (parentObj != null)
+            {
+                int tmpIndex = 1;
+                retstr = "return {";
+                //写出坐标
+                foreach (Transform go in parentObj.transform)
+                {
+                    Vector3 tmpPos = go.position;
+                    // Every direct child must carry MonutLangInfo, otherwise reading its fields
+                    // throws.
+                    MonutLangInfo tmpLnfos = go.GetComponent<MonutLangInfo>();
+                    // Floats are turned into text with the current culture, so a comma decimal
+                    // separator would produce invalid table source.
+                    retstr += ("[" + tmpIndex + "]={x=" + tmpPos.x + ",y=" + tmpPos.y + ",z=" + tmpPos.z + ",trigger_radius=" + tmpLnfos.trigger_radius + ",mount_id=" + tmpLnfos.mount_id + "},");
+                    tmpIndex++;
+                }
+                retstr += "};";
+            }
+            return retstr;
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to IOSSDKParent.
+/// </summary>
+public class IOSHelper : IOSSDKParent
+{
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to SDKParent.
+/// </summary>
+public class xSDKHelper : SDKParent
+{
+}
