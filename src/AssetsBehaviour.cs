@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Core;
 using Core.Utilities;
 using System.Collections;
-using DG.Tweening;
 
 public class AssetsBehaviour
 {

@@ -3,14 +3,6 @@ using UnityEngine;
 
 #region PlatformDataAll
 
-public enum PlatformDataEnum
-{
-    None = 0,
-    PC = 1,
-    AndroidKLJ = 16,
-    IosKLJ = 18,
-}
-
 public class PlatformDataAll
 {
     public static PlatformData[] all = new PlatformData[]

@@ -17,7 +17,12 @@ public enum PlatformDataEnum
 				/// 安卓KLJ --//android（网页版）
 				/// </summary>
 
-	IosTORBEVIK = 2  		/// <summary>
+	IosTORBEVIK = 2,  		/// <summary>
 				/// ios TORBEVIK----//IOS（网页版）
 				/// </summary>
+
+	None = 0,
+	PC = 1,
+	AndroidKLJ = 16,
+	IosKLJ = 18,
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Core.IO;
 
 /// <summary>
 /// 用于设置用户相关的客户端配置

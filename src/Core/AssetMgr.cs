@@ -114,7 +114,7 @@ namespace Core
 					{
 						bytes = UtResOB.Decrypt(ref bytes);
 					}
-					UnityEngine.AssetBundle ab = bytes != null ? UnityEngine.AssetBundle.CreateFromMemoryImmediate(bytes) : null;
+					ab = bytes != null ? UnityEngine.AssetBundle.CreateFromMemoryImmediate(bytes) : null;
 					if (ab != null)
 					{
 						res = ab.mainAsset as T;

@@ -917,7 +917,7 @@ namespace Core
             }
             OnProgress(_preloadInde, _comFiles.Count);
             string p = _comFiles[_preloadInde];
-            Object o = AssetMgr.instance.GetAsset<Object>(p);
+            Object o = AssetMgr.instance.GetAsset<Object>(p, (AssetType)AssetConst.GetAssetType(p));
             if (AssetConst.CanUnLoadAsset(p))
             {
                 AssetMgr.instance.UnLoadAsset(p, false, 1);
