@@ -4,7 +4,6 @@ using AlvaNia;
 using AlvaNia.Net;
 using AlvaNia.Utils;
 using MsgPack;
-using Tools;
 
 
 public class ASDKHelper : AndriodSDKParent

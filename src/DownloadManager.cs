@@ -123,6 +123,9 @@ public class DownloadManager
             _sw.Start();
             client.DownloadProgressChanged += _ProgressChanged;
             client.DownloadFileCompleted += _DownloadFileCompleted;
+            Uri uri = new Uri(url);
+            // The handlers above run before Wait returns; a failed download then throws to _OnUpdate.
+            client.DownloadFileTaskAsync(uri, AssetConst.localCacheURI + System.IO.Path.GetFileName(uri.LocalPath)).Wait();
         }
     }
 

@@ -7,7 +7,6 @@ using Core;
 using Core.Interface;
 using Core.Utilities;
 using LuaInterface;
-using AlvaNia.Asset;
 using AlvaNia.Net;
 using AlvaNia.Utils;
 
@@ -228,6 +227,7 @@ public class Engine : MonoBehaviour
         }
 
         TickManager.GetIns().Update(Time.deltaTime);
+        Array.ForEach(_tickObjects.ToArray(), t => t.Tick(Time.deltaTime));
     }
 
     /// <summary>

@@ -134,6 +134,7 @@ public class Logger : MonoBehaviour
     void Awake()
     {
         InitLog();
+        Application.RegisterLogCallbackThreaded(HandleLog);
     }
 
     void OnGUI()

@@ -7,7 +7,6 @@ using MsgPack;
 using AlvaNia;
 using AlvaNia.Net;
 using AlvaNia.Utils;
-using Tools;
 
 public class SDKHelper : MonoBehaviour
 {
@@ -195,15 +194,15 @@ public class SDKHelper : MonoBehaviour
 
     public void PayFaild(string data)
     {
-        _sdkParent.PaySuccess(data);
-        _PayFaild();
+        _sdkParent.PayFaild(data);
+        _PayFaild(data);
     }
 
-    public void _PayFaild()
+    public void _PayFaild(string data)
     {
-        if (_paySuccess != null)
+        if (_payFail != null)
         {
-            _paySuccess();
+            _payFail(data);
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using AlvaNia.Net;
 using AlvaNia.Events;
 using MsgPack;
-using AlvaNia.Manager;
 
 namespace AlvaNia.Scene
 {

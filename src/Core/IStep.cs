@@ -1,0 +1,10 @@
+namespace Core
+{
+    /// <summary>
+    /// Stepped once a frame.
+    /// </summary>
+    public interface IStep
+    {
+        void Step();
+    }
+}

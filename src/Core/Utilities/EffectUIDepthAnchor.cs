@@ -1,0 +1,43 @@
+using UnityEngine;
+
+namespace Core.Utilities
+{
+    /// <summary>
+    /// Keeps an effect's render queue offset above a UI widget, following the widget's draw call as it
+    /// changes. With no target the queue is offset alone.
+    /// </summary>
+    public class EffectUIDepthAnchor : MonoBehaviour
+    {
+        public UIWidget target;
+        public int offset;
+        private int _queue = -1;
+
+        public static void AddAnchor(GameObject go, UIWidget target, int offset)
+        {
+            EffectUIDepthAnchor anchor = go.GetComponent<EffectUIDepthAnchor>();
+            if (anchor == null)
+            {
+                anchor = go.AddComponent<EffectUIDepthAnchor>();
+            }
+            anchor.target = target;
+            anchor.offset = offset;
+            anchor._queue = -1;
+            anchor.Apply();
+        }
+
+        void LateUpdate()
+        {
+            Apply();
+        }
+
+        private void Apply()
+        {
+            int queue = target != null && target.drawCall != null ? target.drawCall.renderQueue : 0;
+            if (queue != _queue)
+            {
+                _queue = queue;
+                UIUtil.SetEffectOrder(gameObject, target, offset);
+            }
+        }
+    }
+}
