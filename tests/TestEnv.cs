@@ -13,12 +13,19 @@ public static class TestEnv
 	{
 		get
 		{
-			DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (d != null && !File.Exists(Path.Combine(d.FullName, "Game.csproj")))
+			foreach (string start in new string[] { AppDomain.CurrentDomain.BaseDirectory, Environment.CurrentDirectory, typeof(TestEnv).Assembly.Location })
 			{
-				d = d.Parent;
+				DirectoryInfo d = new DirectoryInfo(start);
+				while (d != null && !File.Exists(Path.Combine(d.FullName, "Game.csproj")))
+				{
+					d = d.Parent;
+				}
+				if (d != null)
+				{
+					return Path.Combine(d.FullName, "Assets");
+				}
 			}
-			return Path.Combine(d.FullName, "Assets");
+			return Path.GetFullPath("Assets");
 		}
 	}
 

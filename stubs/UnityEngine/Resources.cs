@@ -112,6 +112,7 @@ namespace UnityEngine
                 case ".png": case ".jpg": var tex = new Texture2D(2, 2); tex.LoadImage(read()); o = tex; break;
                 case ".mat": o = new Material(Text(read())); break;
                 case ".anim": o = (Object)Activator.CreateInstance(typeof(AnimationClip), true); break;
+                case ".wav": case ".ogg": o = (Object)Activator.CreateInstance(typeof(AudioClip), true); break;
                 case ".controller": o = (Object)Activator.CreateInstance(typeof(RuntimeAnimatorController), true); break;
                 default: return null;
             }
