@@ -92,12 +92,13 @@ public static class Player
 		GameObject mainCamera = Inactive("Main Camera");
 		mainCamera.tag = "MainCamera";
 		mainCamera.AddComponent<Camera>();
+		mainCamera.AddComponent<Skybox>();
 		GameObject uiRoot = Inactive("UIRoot");
 		uiRoot.AddComponent<UIRoot>();
 		GameObject uiCamera = new GameObject("Camera");
 		uiCamera.transform.parent = uiRoot.transform;
 		uiCamera.tag = SplashPanelHelper.UICamera2D;
-		uiCamera.AddComponent<Camera>();
+		uiCamera.AddComponent<Camera>().orthographic = true;
 		uiCamera.AddComponent<UICamera>();
 		GameObject scene = Inactive("Scene");
 		scene.AddComponent<Scene>();

@@ -41,7 +41,7 @@ return wrap, debug.traceback, setmetatable({}, { __mode = 'v' })";
 			lua = new Lua(true);
 			lua.Encoding = Encoding.UTF8;
 			_states[lua.Handle] = this;
-			lua.LoadString(Boot);
+			lua.LoadString(Boot, "=tolua");
 			lua.PushLightUserData(ErrorTag);
 			lua.GetGlobal("error");
 			lua.PushCFunction(Guard(Print));
@@ -98,9 +98,14 @@ return wrap, debug.traceback, setmetatable({}, { __mode = 'v' })";
 			throw new LuaException(message);
 		}
 
+		// A raw lookup: a strict-mode __index on _G must not raise an error outside a protected call.
 		public LuaFunction GetFunction(string name, bool beLogMiss = true)
 		{
-			if (lua.GetGlobal(name) != LuaType.Function)
+			lua.PushGlobalTable();
+			lua.PushString(name);
+			LuaType type = lua.RawGet(-2);
+			lua.Remove(-2);
+			if (type != LuaType.Function)
 			{
 				lua.Pop(1);
 				if (beLogMiss)

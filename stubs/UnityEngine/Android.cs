@@ -1,4 +1,4 @@
-// Stand-in for Unity's Java bridge (AndroidJavaObject, AndroidJavaClass): there is no JVM, each call is logged and returns the default value (a Java object field is a further logging proxy).
+// Stand-in for Unity's Java bridge (AndroidJavaObject, AndroidJavaClass): there is no JVM, each call is logged and returns the default value or the test's answer (a Java object field is a further logging proxy).
 using System;
 
 namespace UnityEngine
@@ -6,6 +6,8 @@ namespace UnityEngine
 	public class AndroidJavaObject : IDisposable
 	{
 		readonly string _className;
+		/// <summary>Stand-in setting: what Call&lt;T&gt; answers for a method name (else the default value).</summary>
+		public static readonly System.Collections.Generic.Dictionary<string, object> answers = new System.Collections.Generic.Dictionary<string, object>();
 
 		public AndroidJavaObject(string className) { _className = className; }
 
@@ -19,7 +21,8 @@ namespace UnityEngine
 		public ReturnType Call<ReturnType>(string methodName, params object[] args)
 		{
 			Log("Call", methodName, args);
-			return default(ReturnType);
+			object a;
+			return answers.TryGetValue(methodName, out a) ? (ReturnType)a : default(ReturnType);
 		}
 
 		public FieldType GetStatic<FieldType>(string fieldName)

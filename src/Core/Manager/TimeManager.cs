@@ -71,7 +71,7 @@ namespace Core.Manager
         {
             get
             {
-                return (int)(Time.realtimeSinceStartup - _startupRunTime + _startupTime / 1000L);
+                return (int)(Time.realtimeSinceStartup - _startupRunTime) + _startupTime / 1000L;
             }
         }
 

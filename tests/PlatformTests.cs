@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class PlatformTests
+{
+	/// <summary>The first scene's main object: GameConfig with the platform's data pointed at loopback, then the given components.</summary>
+	static GameObject Main(PlatformDataEnum tag, Action<GameConfig> set, params Type[] more)
+	{
+		GameObject go = new GameObject("Main");
+		go.SetActive(false);
+		GameConfig c = go.AddComponent<GameConfig>();
+		c.languageConfig = Resources.Load<LanguageConfigs>("LanguageConfigs");
+		c.platformTag = tag;
+		PlatformData tpl = Array.Find(PlatformDataAll.all, it => it.id == tag);
+		c.platformData = new PlatformData
+		{
+			id = tag, platformId = tpl.platformId, channelId = tpl.channelId, language = tpl.language, useSdk = tpl.useSdk,
+			host = "http://127.0.0.1:8080/", webUrl = "http://127.0.0.1:8080/web/", versionUrl = "http://127.0.0.1:8080/ver/",
+		};
+		if (set != null) set(c);
+		foreach (Type t in more) go.AddComponent(t);
+		go.SetActive(true);
+		return go;
+	}
+
+	[Fact]
+	public void GameConfig_TextsForPlatformLanguage_UrlsFromPlatformData_LogLevel()
+	{
+		string dir = TestEnv.Fresh();
+		Logger.LogLevel level = Logger.level;
+		List<string> logs = DataTests.Logs();
+		GameConfig c = Main(PlatformDataEnum.Test, null).GetComponent<GameConfig>();
+		Assert.Same(c, GameConfig.instance);
+		Assert.Equal("提示", c.GetLanguageById(LanguageId.Notice));
+		Assert.Equal("http://127.0.0.1:8080/user/login", c.loginUrl);
+		Assert.Equal("http://127.0.0.1:8080/server/server_list", c.serverlistUrl);
+		Assert.Equal("http://127.0.0.1:8080/web/", c.webUrl);
+		Assert.Equal(dir + "/", c.cachePath);
+		Assert.Equal("file:///" + Application.dataPath + "/StreamingAssets/", c.localAssetsPath);
+		Assert.Contains("versionUrl=http://127.0.0.1:8080/ver/,webUrl=http://127.0.0.1:8080/web/", logs);
+		c.SetLogLevel((int)Logger.LogLevel.ERROR);
+		Assert.Equal(Logger.LogLevel.ERROR, Logger.level);
+
+		GameObject second = Main(PlatformDataEnum.Test, x => x.logLevel = Logger.LogLevel.ERROR);
+		FrameLoop.Step();
+		Assert.Same(c, GameConfig.instance);
+		Assert.False(second.GetComponent<GameConfig>());
+		Assert.Equal(Logger.LogLevel.ERROR, Logger.level);
+		Logger.level = level;
+	}
+
+	[Fact]
+	public void GameConfig_PicksTheLanguageOfThePlatform_AndroidPaths()
+	{
+		TestEnv.Fresh();
+		Application.platform = RuntimePlatform.Android;
+		LanguageConfigs lang = new LanguageConfigs();
+		lang.tpls = new[]
+		{
+			new LanguageConfig { language = Language.ZH_CN, datas = new[] { new LanguageData { id = LanguageId.Notice, value = "提示" } } },
+			new LanguageConfig { language = Language.KR, datas = new[] { new LanguageData { id = LanguageId.Notice, value = "알림" }, new LanguageData { id = LanguageId.Error } } },
+		};
+		GameConfig c = Main(PlatformDataEnum.AndroidKLJ, x => { x.languageConfig = lang; x.platformData.language = Language.KR; }).GetComponent<GameConfig>();
+		Assert.Equal("알림", c.GetLanguageById(LanguageId.Notice));
+		Assert.Equal("", c.GetLanguageById(LanguageId.Error));
+		Assert.Throws<KeyNotFoundException>(() => c.GetLanguageById(LanguageId.ExitGame));
+		Assert.Equal("jar:file://" + Application.dataPath + "!/assets/", c.localAssetsPath);
+		Assert.True(c.useSdk);
+		Assert.Equal("SF", c.strPlatformId);
+	}
+
+	[Fact]
+	public void LogHelp_FillsFieldsFromDeviceInfo_SignsWithMd5()
+	{
+		TestEnv.Fresh();
+		LogHelp desk = Main(PlatformDataEnum.Test, null, typeof(LogHelp)).GetComponent<LogHelp>();
+		Assert.Equal("windows", desk.os_name);
+		Assert.Equal(803, desk.channel_id);
+		Assert.Equal("", desk.logSign);
+		Assert.Equal("wifi", desk.GetNetworkState());
+
+		TestEnv.Fresh();
+		Application.platform = RuntimePlatform.Android;
+		AndroidJavaObject.answers.Clear();
+		AndroidJavaObject.answers["GetDevicesInfo"] = "{\"udid\":\"u1\",\"device_model\":\"m9\",\"os_ver\":\"9\",\"group_id\":4,\"mac_addr\":\"aa:bb\",\"os_name\":\"android\"}";
+		AndroidJavaObject.answers["GetNetworkState"] = "4g";
+		AndroidJavaObject.answers["GetChannelId"] = 55;
+		LogHelp log = Main(PlatformDataEnum.AndroidKLJ, null, typeof(LogHelp)).GetComponent<LogHelp>();
+		Assert.Same(log, LogHelp.instance);
+		Assert.Equal(new object[] { "u1", "m9", "9", 4, "aa:bb", "android", 55 },
+			new object[] { log.udid, log.device_model, log.os_ver, log.group_id, log.mac_addr, log.os_name, log.channel_id });
+		Assert.Equal(Util.md5("u1" + GameConfig.clientSecret), log.logSign);
+		Assert.Equal("4g", log.GetNetworkState());
+		AndroidJavaObject.answers.Clear();
+	}
+
+	[Fact]
+	public void SdkBridge_DesktopPlayer_xSDKHelper_DefaultsOfSDKParent()
+	{
+		TestEnv.Fresh();
+		Main(PlatformDataEnum.Test, null, typeof(Engine));
+		FrameLoop.Step();
+		SDKHelper sdk = SDKHelper.instance;
+		Assert.IsType<xSDKHelper>(sdk.sdkParent);
+		string got = "";
+		sdk.SetLoginHandler(() => got += "ok ", () => got += "fail ");
+		sdk.AutoLogin();
+		sdk.Pay("{}", () => got += "paid ", e => got += "payfail ");
+		sdk.SwitchLogin(() => got += "switched ");
+		sdk.OnMessage("loginSuccess::token");
+		Assert.Equal("fail paid switched ok ", got);
+		Assert.Equal(-1, sdk.GetBatteryLevel());
+		Assert.Equal(-1, sdk.GetSignalStrength());
+		Assert.Equal(1, sdk.IsSupportSwitchLogin());
+	}
+
+	[Fact]
+	public void SdkBridge_Android_CallsDevice_SignalFromOnSignalStrengthsChanged()
+	{
+		TestEnv.Fresh();
+		Application.platform = RuntimePlatform.Android;
+		List<string> logs = DataTests.Logs();
+		SDKHelper sdk = Main(PlatformDataEnum.Test, null, typeof(SDKHelper)).GetComponent<SDKHelper>();
+		FrameLoop.Step();
+		Assert.IsType<AndriodSDKParent>(sdk.sdkParent);
+		Assert.Contains(logs, l => l.EndsWith("currentActivity.initCallBackGameObject(Main, OnMessage)"));
+		Assert.Equal(-1, sdk.GetSignalStrength());
+		sdk.OnSignalStrengthsChanged("3.8");
+		sdk.OnSignalStrengthsChanged("weak");
+		Assert.Equal(3, sdk.GetSignalStrength());
+		Application.internetReachability = NetworkReachability.NotReachable;
+		Assert.Equal(0, sdk.GetSignalStrength());
+		Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+		AndroidJavaObject.answers["GetSignalStrength"] = 2f;
+		Assert.Equal(2, sdk.GetSignalStrength());
+		AndroidJavaObject.answers.Clear();
+		Assert.Null(sdk.GetCpuInfo());
+
+		TestEnv.Fresh();
+		Application.platform = RuntimePlatform.Android;
+		logs = DataTests.Logs();
+		sdk = Main(PlatformDataEnum.AndroidKLJ, null, typeof(SDKHelper)).GetComponent<SDKHelper>();
+		FrameLoop.Step();
+		Assert.IsType<ASDKHelper>(sdk.sdkParent);
+		bool switched = false;
+		sdk.AutoLogin();
+		sdk.Pay("order1", null, null);
+		sdk.SwitchLogin(() => switched = true);
+		sdk.GetExitPanel();
+		Assert.False(switched);
+		sdk.OnMessage("onSwitchAccount");
+		Assert.True(switched);
+		foreach (string call in new[] { "login()", "Pay(order1)", "switchLogin()", "exit()" })
+		{
+			Assert.Contains(logs, l => l.EndsWith("currentActivity." + call));
+		}
+	}
+
+	[Fact]
+	public void SdkBridge_IosClassesForIosKLJ_AndIPhonePlayer()
+	{
+		TestEnv.Fresh();
+		SDKHelper sdk = Main(PlatformDataEnum.IosKLJ, null, typeof(SDKHelper)).GetComponent<SDKHelper>();
+		Assert.IsType<IOSHelper>(sdk.sdkParent);
+		Application.internetReachability = NetworkReachability.NotReachable;
+		Assert.Equal(0, sdk.GetSignalStrength());
+
+		TestEnv.Fresh();
+		Application.platform = RuntimePlatform.IPhonePlayer;
+		sdk = Main(PlatformDataEnum.Test, null, typeof(SDKHelper)).GetComponent<SDKHelper>();
+		Assert.IsType<IOSSDKParent>(sdk.sdkParent);
+	}
+}

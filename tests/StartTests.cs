@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Core;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The runs of the start: Player.Boot against an in-process HttpServer, frames stepped until the run shows its end.</summary>
+public class StartTests
+{
+	sealed class Run : IDisposable
+	{
+		public readonly string data = TestEnv.Fresh(), files;
+		public readonly int port = TestEnv.FreePort();
+		readonly StringWriter _out = new StringWriter();
+		readonly TextWriter _oldOut = Console.Out;
+		readonly int _flag;
+		readonly string _updateUrl;
+		HttpServer _server;
+
+		public Run(int flag = 0, string updateUrl = null)
+		{
+			files = Path.Combine(data, "server");
+			Directory.CreateDirectory(files);
+			_flag = flag;
+			_updateUrl = updateUrl;
+			AssetMgr.instance.Clear();
+			VersionMgr.instance.Clear();
+			// A process runs one boot; the singleton's last download plan would leak into the next test's.
+			foreach (string name in new[] { "_updateSize", "patchLoader", "dataLoader" })
+			{
+				FieldInfo f = typeof(VersionMgr).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+				f.SetValue(VersionMgr.instance, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+			}
+			Console.SetOut(TextWriter.Synchronized(_out));
+		}
+
+		public string output { get { return _out.ToString(); } }
+
+		public void StartServer()
+		{
+			_server = new HttpServer(port, files, _flag, _updateUrl);
+			_server.Start();
+		}
+
+		public void Boot(bool local = false, bool carrier = false)
+		{
+			string url = "http://127.0.0.1:" + port + "/";
+			Player.Boot(new PlayerSettings { localAssets = local, carrier = carrier, api = url, update = url });
+		}
+
+		public bool Until(Func<bool> done)
+		{
+			return FrameLoop.RunUntil(() => { Thread.Sleep(1); return done(); }, 5000);
+		}
+
+		public bool UntilMain() { return Until(() => output.Contains("[Log] Main(false)")); }
+
+		public void Dispose()
+		{
+			if (_server != null) _server.Stop();
+			Console.SetOut(_oldOut);
+		}
+	}
+
+	static readonly string Msg = "網絡連接失敗，請點擊確定重新連接";
+
+	static Dictionary<string, byte[]> Scripts()
+	{
+		string res = Path.Combine(TestEnv.assets, "Resources");
+		return new Dictionary<string, byte[]>
+		{
+			{ "Main.unity3d", UpdateData.Lua("Main", File.ReadAllText(Path.Combine(res, "Main.lua"))) },
+			{ "Common/Global.unity3d", UpdateData.Lua("Global", File.ReadAllText(Path.Combine(res, "Common/Global.lua"))) },
+		};
+	}
+
+	/// <summary>The first active object named as path's first part, then the rest of path under it.</summary>
+	static GameObject Find(string path)
+	{
+		string[] parts = path.Split(new[] { '/' }, 2);
+		GameObject go = GameObject.Find(parts[0]);
+		return parts.Length == 1 ? go : go.transform.Find(parts[1]).gameObject;
+	}
+
+	static string Text(string path) { return Find(path).GetComponent<UILabel>().text; }
+
+	static void Click(string path) { UICamera.Notify(Find(path), "OnClick", null); }
+
+	static string Cache(Run r, string file) { return File.ReadAllText(Path.Combine(r.data, "And", file)); }
+
+	[Fact]
+	public void LocalAssets_BootReachesLuaMain()
+	{
+		using (Run r = new Run())
+		{
+			r.Boot(local: true);
+			Assert.True(r.UntilMain(), r.output);
+		}
+	}
+
+	[Fact]
+	public void Update_SameVersion_ChecksPreloadsFromCacheAndPostsActivation()
+	{
+		using (Run r = new Run())
+		{
+			UpdateData.Server(r.files, "1.0.1", Scripts());
+			UpdateData.Cache(r.data, "1.0.1", "Main\nCommon/Global\n", Scripts());
+			r.StartServer();
+			r.Boot();
+			Assert.True(r.UntilMain(), r.output);
+			Assert.Contains("GET /server/checkUpdate?channel_id=803&ver=1.0.1", r.output);
+			Assert.Contains("POST log/activation", r.output);
+			Assert.Contains("[UILabel lbl_state] 加載資源中 1/2", r.output);
+			Assert.DoesNotContain("[Error]", r.output);
+		}
+	}
+
+	[Fact]
+	public void Update_NewerVersion_AsksOnCarrier_DownloadsOnlyChangedPacks_UpdatesListsAndLogs()
+	{
+		using (Run r = new Run())
+		{
+			Dictionary<string, byte[]> v2 = Scripts();
+			v2["Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
+			v2["Sound/bgm.unity3d"] = UpdateData.Bundle("bgm.ogg", new byte[600 * 1024]);
+			UpdateData.Server(r.files, "1.0.2", v2);
+			UpdateData.Cache(r.data, "1.0.1", "Main\nCommon/Global\n", Scripts());
+			r.StartServer();
+			r.Boot(carrier: true);
+			Assert.True(r.Until(() => GameObject.Find("btn_cancel") != null), r.output);
+			Assert.Equal("發現新資源，需下載 0.59MB", Text("txt_label"));
+			Assert.DoesNotContain("GET And/Sound", r.output);
+			Click("btn_ok");
+			Assert.True(r.UntilMain(), r.output);
+			Assert.Contains("GET And/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Common/Global.unity3d"])) + ".unity3d 200", r.output);
+			Assert.Contains("GET And/Sound/", r.output);
+			Assert.DoesNotContain("GET And/" + UpdateData.Md5(UpdateData.Pack(v2["Main.unity3d"])), r.output);
+			Assert.Equal(v2["Sound/bgm.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Sound/bgm.unity3d")));
+			Assert.Equal("1.0.2", Cache(r, "version.txt"));
+			Assert.Equal(UpdateData.Md5List(v2), Cache(r, "md5.txt"));
+			Assert.False(File.Exists(Path.Combine(r.data, "And/Sound/bgm.unity3d.pack")));
+			Assert.True(r.output.IndexOf("update_status=0") < r.output.IndexOf("update_status=1"), r.output);
+		}
+	}
+
+	[Fact]
+	public void FirstInstall_ResumesZip_Unzips_ThenChecksUpdate()
+	{
+		using (Run r = new Run())
+		{
+			UpdateData.FirstInstall(r.files, "1.0.1", "Main\nCommon/Global\n", Scripts());
+			UpdateData.Server(r.files, "1.0.1", Scripts());
+			byte[] zip = File.ReadAllBytes(Path.Combine(r.files, UpdateData.FirstInstallZip));
+			UpdateData.Write(r.data, "And/And.zip", zip.Take(100).ToArray());
+			r.StartServer();
+			r.Boot();
+			Assert.True(r.UntilMain(), r.output);
+			Assert.Contains(string.Format("206 ({0} bytes from 100)", zip.Length - 100), r.output);
+			Assert.Contains("[UILabel lbl_state] 解壓資源中", r.output);
+			Assert.Contains("GET And/version.txt", r.output);
+			Assert.Equal("1.0.1", Cache(r, "version.txt"));
+			Assert.Equal(Scripts()["Common/Global.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Common/Global.unity3d")));
+			Assert.False(File.Exists(Path.Combine(r.data, "And/And.zip")));
+		}
+	}
+
+	[Fact]
+	public void Flag1_ConfirmOk_OpensUpdateUrlAndQuits()
+	{
+		using (Run r = new Run(1, "http://127.0.0.1/app"))
+		{
+			UpdateData.Cache(r.data, "1.0.1", "", Scripts());
+			r.StartServer();
+			r.Boot();
+			Assert.True(r.Until(() => GameObject.Find("btn_ok") != null), r.output);
+			Assert.Equal("發現新版本，請更新後再進入遊戲", Text("txt_label"));
+			Click("btn_ok");
+			Assert.Equal("http://127.0.0.1/app", Application.lastOpenedURL);
+			Assert.True(Application.isQuitting);
+		}
+	}
+
+	[Fact]
+	public void ServerDown_ErrorDialog_OkRetriesOnceServerIsBack()
+	{
+		using (Run r = new Run())
+		{
+			UpdateData.Server(r.files, "1.0.1", Scripts());
+			UpdateData.Cache(r.data, "1.0.1", "", Scripts());
+			r.Boot();
+			Assert.True(r.Until(() => GameObject.Find("btn_ok") != null), r.output);
+			Assert.Equal(Msg, Text("txt_label"));
+			Assert.Equal("退出遊戲", Text("btn_cancel/Label"));
+			r.StartServer();
+			Click("btn_ok");
+			Assert.True(r.UntilMain(), r.output);
+		}
+	}
+
+	[Fact]
+	public void MissingFile_ErrorDialog_CancelQuits()
+	{
+		using (Run r = new Run())
+		{
+			Dictionary<string, byte[]> v2 = Scripts();
+			v2["Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
+			UpdateData.Server(r.files, "1.0.2", v2);
+			File.Delete(Path.Combine(r.files, "And/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Common/Global.unity3d"])) + ".unity3d"));
+			UpdateData.Cache(r.data, "1.0.1", "", Scripts());
+			r.StartServer();
+			r.Boot();
+			Assert.True(r.Until(() => GameObject.Find("btn_cancel") != null), r.output);
+			Assert.Equal(Msg, Text("txt_label"));
+			Click("btn_cancel");
+			Assert.True(Application.isQuitting);
+			Assert.Equal("1.0.1", Cache(r, "version.txt"));
+		}
+	}
+
+	[Fact]
+	public void Alert_FiveTitleTaps_OpenLogPanel_ListsAndClearsErrors_OkRunsCallback()
+	{
+		using (Run r = new Run())
+		{
+			r.Boot(local: true);
+			Assert.True(r.UntilMain(), r.output);
+			Debug.LogError("first error");
+			bool ok = false;
+			AssetsBehaviour.Alert("title", "message", () => ok = true, true);
+			for (int i = 0; i < 4; i++) Click("txt_title");
+			Assert.Null(GameObject.Find("UI_LogPanel(Clone)"));
+			Click("txt_title");
+			UITextList list = GameObject.Find("txt_log").GetComponent<UITextList>();
+			Assert.Contains("first error", string.Concat(list.paragraphs));
+			Debug.LogError("second error");
+			Assert.Contains("second error", list.paragraphs.Last());
+			Click("btn_clear");
+			Assert.Empty(list.paragraphs);
+			Click("btn_ok");
+			Assert.True(ok);
+		}
+	}
+}
