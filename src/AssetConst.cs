@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// Where assets live and how a path is classified. The first folder of a path gives its AssetType
-/// ("MAIN/UI_LoadPanel" is main, "Terrains/1001" terrain); Lua scripts sit at the root ("Main",
-/// "Common/Global"). MAIN and Font ship inside the app (Resources); in update mode the rest are bundles
+/// ("MAIN/UI_LoadPanel" is main, "Terrains/1001" terrain); Lua scripts sit under "Lua" ("Lua/Main",
+/// "Lua/Common/Global"). MAIN and Font ship inside the app (Resources); in update mode the rest are bundles
 /// at "{localCacheURI}{path}.unity3d", the cache that VersionMgr fills.
 /// </summary>
 public static class AssetConst
@@ -29,6 +29,7 @@ public static class AssetConst
         { "Texture", AssetType.texture },
         { "Sound", AssetType.sound },
         { "Animations", AssetType.anim },
+        { "Lua", AssetType.lua },
     };
 
     /// <summary>
@@ -65,7 +66,7 @@ public static class AssetConst
     }
 
     /// <summary>
-    /// "Scenes/" for scene; "" for lua and the types without a folder.
+    /// "Scenes/" for scene, "Lua/" for lua; "" for the types without a folder.
     /// </summary>
     public static string GetAssetDir(AssetType type)
     {

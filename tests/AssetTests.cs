@@ -96,7 +96,7 @@ public class AssetTests : IDisposable
 		Res("Test/Box.prefab", Utf8(BOX));
 		Res("Test/Note.txt", Utf8("hello"));
 		Res("Terrains/Test_map.bytes", Terrain());
-		Res("Common/Test.lua", Utf8("x = 1"));
+		Res("Lua/Common/Test.lua", Utf8("x = 1"));
 		Assert.NotNull(AssetMgr.instance.GetAsset<GameObject>("Test/Box", AssetType.def).transform.Find("Lid"));
 		Assert.Equal("hello", AssetMgr.instance.GetAsset<TextAsset>("Test/Note", AssetType.def).text);
 		Assert.Equal(Terrain(), Resourcer.GetBytes("Terrains", "Test_map"));
@@ -326,7 +326,7 @@ public class AssetTests : IDisposable
 		Assert.False(AssetConst.CanUnLoadAsset("Scenes/city_01"));
 		Assert.True(AssetConst.CanUnLoadAsset("Texture/hero"));
 		Assert.Equal("Scenes/city_com", AssetConst.GetAssetDir(AssetType.scene) + AssetConst.GetSceneCom(AssetConst.GetSceneGroup("city_01")));
-		Assert.Equal(string.Empty, AssetConst.GetAssetDir(AssetType.lua));
+		Assert.Equal("Lua/", AssetConst.GetAssetDir((AssetType)AssetConst.GetAssetType("Lua/Common/Global")));
 		Assert.Throws<NotSupportedException>(() => UtResOB.Instance.Decrypt("x"));
 	}
 }

@@ -75,6 +75,9 @@ public class NetTests
 		SceneManager.GetIns().InitGameScene();
 		SceneManager.GetIns().GotoScene("1001", 2, "Test_net", () => order += "before,", () => order += "after", p => progress = p, 0);
 
+		FrameLoop.realTime = true;
+		Assert.True(FrameLoop.RunUntil(() => order != "", 150));
+		FrameLoop.realTime = false;
 		Assert.True(FrameLoop.RunUntil(() => order.EndsWith("after"), 600));
 		Assert.Equal("before,after", order);
 		Assert.Equal("1001", tsi);
@@ -118,6 +121,24 @@ public class NetTests
 		FrameLoop.Step();
 		Assert.True(LuaClient.Instance);
 		Assert.NotSame(lua, LuaClient.Instance);
+	}
+
+	[Fact]
+	public void TcpGameClient_ServerCloses_NoLongerConnected()
+	{
+		TestEnv.Fresh();
+		TcpListener server = Listen();
+		TcpGameClient.GetIns().Connect("127.0.0.1", Port(server));
+		Assert.True(TcpGameClient.GetIns().isConnected);
+
+		server.AcceptTcpClient().Close();
+
+		for (int i = 0; i < 100 && TcpGameClient.GetIns().isConnected; i++)
+		{
+			System.Threading.Thread.Sleep(10);
+		}
+		Assert.False(TcpGameClient.GetIns().isConnected);
+		server.Stop();
 	}
 
 	[Fact]

@@ -74,8 +74,8 @@ public class StartTests
 		string res = Path.Combine(TestEnv.assets, "Resources");
 		return new Dictionary<string, byte[]>
 		{
-			{ "Main.unity3d", UpdateData.Lua("Main", File.ReadAllText(Path.Combine(res, "Main.lua"))) },
-			{ "Common/Global.unity3d", UpdateData.Lua("Global", File.ReadAllText(Path.Combine(res, "Common/Global.lua"))) },
+			{ "Lua/Main.unity3d", UpdateData.Lua("Main", File.ReadAllText(Path.Combine(res, "Lua/Main.lua"))) },
+			{ "Lua/Common/Global.unity3d", UpdateData.Lua("Global", File.ReadAllText(Path.Combine(res, "Lua/Common/Global.lua"))) },
 		};
 	}
 
@@ -109,7 +109,7 @@ public class StartTests
 		using (Run r = new Run())
 		{
 			UpdateData.Server(r.files, "1.0.1", Scripts());
-			UpdateData.Cache(r.data, "1.0.1", "Main\nCommon/Global\n", Scripts());
+			UpdateData.Cache(r.data, "1.0.1", "Lua/Main\nLua/Common/Global\n", Scripts());
 			r.StartServer();
 			r.Boot();
 			Assert.True(r.UntilMain(), r.output);
@@ -126,10 +126,10 @@ public class StartTests
 		using (Run r = new Run())
 		{
 			Dictionary<string, byte[]> v2 = Scripts();
-			v2["Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
+			v2["Lua/Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
 			v2["Sound/bgm.unity3d"] = UpdateData.Bundle("bgm.ogg", new byte[600 * 1024]);
 			UpdateData.Server(r.files, "1.0.2", v2);
-			UpdateData.Cache(r.data, "1.0.1", "Main\nCommon/Global\n", Scripts());
+			UpdateData.Cache(r.data, "1.0.1", "Lua/Main\nLua/Common/Global\n", Scripts());
 			r.StartServer();
 			r.Boot(carrier: true);
 			Assert.True(r.Until(() => GameObject.Find("btn_cancel") != null), r.output);
@@ -137,9 +137,9 @@ public class StartTests
 			Assert.DoesNotContain("GET And/Sound", r.output);
 			Click("btn_ok");
 			Assert.True(r.UntilMain(), r.output);
-			Assert.Contains("GET And/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Common/Global.unity3d"])) + ".unity3d 200", r.output);
+			Assert.Contains("GET And/Lua/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Lua/Common/Global.unity3d"])) + ".unity3d 200", r.output);
 			Assert.Contains("GET And/Sound/", r.output);
-			Assert.DoesNotContain("GET And/" + UpdateData.Md5(UpdateData.Pack(v2["Main.unity3d"])), r.output);
+			Assert.DoesNotContain("GET And/Lua/" + UpdateData.Md5(UpdateData.Pack(v2["Lua/Main.unity3d"])), r.output);
 			Assert.Equal(v2["Sound/bgm.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Sound/bgm.unity3d")));
 			Assert.Equal("1.0.2", Cache(r, "version.txt"));
 			Assert.Equal(UpdateData.Md5List(v2), Cache(r, "md5.txt"));
@@ -153,7 +153,7 @@ public class StartTests
 	{
 		using (Run r = new Run())
 		{
-			UpdateData.FirstInstall(r.files, "1.0.1", "Main\nCommon/Global\n", Scripts());
+			UpdateData.FirstInstall(r.files, "1.0.1", "Lua/Main\nLua/Common/Global\n", Scripts());
 			UpdateData.Server(r.files, "1.0.1", Scripts());
 			byte[] zip = File.ReadAllBytes(Path.Combine(r.files, UpdateData.FirstInstallZip));
 			UpdateData.Write(r.data, "And/And.zip", zip.Take(100).ToArray());
@@ -164,7 +164,7 @@ public class StartTests
 			Assert.Contains("[UILabel lbl_state] 解壓資源中", r.output);
 			Assert.Contains("GET And/version.txt", r.output);
 			Assert.Equal("1.0.1", Cache(r, "version.txt"));
-			Assert.Equal(Scripts()["Common/Global.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Common/Global.unity3d")));
+			Assert.Equal(Scripts()["Lua/Common/Global.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Lua/Common/Global.unity3d")));
 			Assert.False(File.Exists(Path.Combine(r.data, "And/And.zip")));
 		}
 	}
@@ -208,9 +208,9 @@ public class StartTests
 		using (Run r = new Run())
 		{
 			Dictionary<string, byte[]> v2 = Scripts();
-			v2["Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
+			v2["Lua/Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
 			UpdateData.Server(r.files, "1.0.2", v2);
-			File.Delete(Path.Combine(r.files, "And/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Common/Global.unity3d"])) + ".unity3d"));
+			File.Delete(Path.Combine(r.files, "And/Lua/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Lua/Common/Global.unity3d"])) + ".unity3d"));
 			UpdateData.Cache(r.data, "1.0.1", "", Scripts());
 			r.StartServer();
 			r.Boot();

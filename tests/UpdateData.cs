@@ -23,7 +23,7 @@ public static class UpdateData
 		MemoryStream m = new MemoryStream();
 		using (ZipWriter zip = new ZipWriter(m, new ZipWriterOptions(CompressionType.None)))
 		{
-			zip.Write(entry, new MemoryStream(content));
+			zip.Write(entry, new MemoryStream(content), new System.DateTime(2020, 1, 1));
 		}
 		return m.ToArray();
 	}

@@ -934,6 +934,10 @@ namespace Core
         private void Done()
         {
             state = UpdateState.done;
+            if (onState != null)
+            {
+                onState(state);
+            }
             Action cb = onComplete;
             onComplete = null;
             onProcess = null;
