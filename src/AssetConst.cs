@@ -118,7 +118,7 @@ public static class AssetConst
     }
 
     /// <summary>
-    /// The bundle shared by a group's levels, "Scenes/city_com/city_com".
+    /// Name of the bundle shared by a group's levels: "city" gives "city_com" ("Scenes/city_com/city_com").
     /// </summary>
     public static string GetSceneCom(string sceneGroup)
     {

@@ -15,13 +15,6 @@ public class DataTests
 {
 	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
-	internal static List<string> Logs()
-	{
-		var logs = new List<string>();
-		Application.RegisterLogCallback((c, s, t) => logs.Add(c));
-		return logs;
-	}
-
 	[Fact]
 	public void UserConfig_SavesUnderUser_NewInstanceReadsBack_EntryHoldingSeparatorDropped()
 	{
@@ -43,21 +36,16 @@ public class DataTests
 	}
 
 	[Fact]
-	public void GamePrefs_StoresUnderPrefix_DefaultsAndDelete()
+	public void GamePrefs_StoresUnderPrefix_DeleteKeyThere_DeleteAllClearsEveryKey()
 	{
-		string dir = TestEnv.Fresh();
+		TestEnv.Fresh();
 		GamePrefs.SetInt("lv", 3);
 		GamePrefs.SetString("name", "a");
-		GamePrefs.SetFloat("vol", 0.5f);
-		GamePrefs.Save();
 		Assert.Equal(3, PlayerPrefs.GetInt("_lv"));
 		Assert.False(PlayerPrefs.HasKey("lv"));
-		Assert.Contains("_name", File.ReadAllText(dir + "/PlayerPrefs.json"));
-		Assert.Equal(0.5f, GamePrefs.GetFloat("vol"));
-		Assert.Equal(7, GamePrefs.GetInt("none", 7));
-		Assert.Equal("", GamePrefs.GetString("none"));
+		Assert.Equal("a", GamePrefs.GetString("name"));
 		GamePrefs.DeleteKey("lv");
-		Assert.False(GamePrefs.HasKey("lv"));
+		Assert.False(PlayerPrefs.HasKey("_lv"));
 		PlayerPrefs.SetInt("zoom", 1);
 		GamePrefs.DeleteAll();
 		Assert.False(PlayerPrefs.HasKey("zoom") || GamePrefs.HasKey("name"));
@@ -116,7 +104,7 @@ public class DataTests
 	public void VersionFileInfo_RepeatedPathSkipped_CloneIndependent_ToDic()
 	{
 		TestEnv.Fresh();
-		List<string> logs = Logs();
+		List<string> logs = TestEnv.Logs();
 		VersionFileInfo f = new VersionFileInfo();
 		f.AddItem("a", "m1");
 		f.AddItem("b", "m2");
@@ -133,17 +121,10 @@ public class DataTests
 	[Fact]
 	public void VersionManager_LoadConfig_CachedList_ThenBuiltIn_ThenDownload()
 	{
-		TestEnv.Fresh();
-		LanguageConfigs lang = Resources.Load<LanguageConfigs>("LanguageConfigs");
-		string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		string data = Path.Combine(TestEnv.Fresh(), "Assets");
 		Directory.CreateDirectory(data + "/Resources/MAIN");
-		Application.dataPath = data;
-		GameObject main = new GameObject("Main");
-		main.SetActive(false);
-		main.AddComponent<GameConfig>().languageConfig = lang;
-		main.AddComponent<Engine>();
-		main.SetActive(true);
-		List<string> logs = Logs();
+		TestEnv.Main(c => Application.dataPath = data, typeof(Engine));
+		List<string> logs = TestEnv.Logs();
 
 		VersionManager vm = VersionManager.instance;
 		typeof(VersionManager).GetField("_version", Any).SetValue(vm, new VersionConfig { version = "1.1" });

@@ -15,25 +15,6 @@ using Xunit;
 
 public class NetTests
 {
-	/// <summary>The first scene's main object (GameConfig with local assets, Logger, SceneLoader, Engine), started.</summary>
-	static Engine StartUp()
-	{
-		TestEnv.Fresh();
-		GameObject go = new GameObject("Main");
-		go.SetActive(false);
-		GameConfig c = go.AddComponent<GameConfig>();
-		c.languageConfig = Resources.Load<LanguageConfigs>("LanguageConfigs");
-		c.platformData = new PlatformData { language = Array.Find(PlatformDataAll.all, it => it.id == PlatformDataEnum.Test).language };
-		c.useLocalAssets = true;
-		go.AddComponent<Logger>();
-		go.AddComponent<SceneLoader>();
-		Engine engine = go.AddComponent<Engine>();
-		go.SetActive(true);
-		FrameLoop.Step();
-		engine.StartUp();
-		return engine;
-	}
-
 	static TcpListener Listen()
 	{
 		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
@@ -56,18 +37,13 @@ public class NetTests
 	[Fact]
 	public void SceneManager_GotoScene_ReplyRunsBefore_LoadsTerrain_GoesToSceneThenCallback()
 	{
-		StartUp();
+		TestEnv.Fresh();
+		TestEnv.StartUp();
 		int port = TestEnv.FreePort();
 		TcpGameServer.Start(port);
 		TcpGameClient.GetIns().Connect("127.0.0.1", port);
-		string res = Path.Combine(Application.persistentDataPath, "Assets", "Resources", "Terrains");
-		Directory.CreateDirectory(res);
-		byte[] terrain = new byte[17];
-		BitConverter.GetBytes(3).CopyTo(terrain, 0);
-		BitConverter.GetBytes(2).CopyTo(terrain, 4);
-		terrain[16] = 0x3F;
-		File.WriteAllBytes(Path.Combine(res, "Test_net.bytes"), terrain);
 		Application.dataPath = Path.Combine(Application.persistentDataPath, "Assets");
+		TestEnv.Write(Application.dataPath, "Resources/Terrains/Test_net.bytes", AssetTests.Terrain());
 		string tsi = null, order = "";
 		float progress = 0;
 		TcpGameClient.GetIns().AddDataPacketListener(770, e => tsi = (string)((NetDataEvent)e).body["tsi"]);
@@ -82,20 +58,33 @@ public class NetTests
 		Assert.Equal("before,after", order);
 		Assert.Equal("1001", tsi);
 		Assert.Equal(1f, progress);
-		Assert.Equal(3, MapTerrain.GetInstance().grid.gridWidth);
+		Assert.Equal(8, MapTerrain.GetInstance().grid.gridWidth);
 		Assert.Equal("Test_net", SceneManager.GetIns().curMapSceneId);
 	}
 
 	[Fact]
-	public void SDKHelper_SwitchAccount_Connected_SendsCmd263WithT0()
+	public void SDKHelper_SwitchAccount_NotConnectedRestartsGame_ConnectedSendsCmd263WithT0()
 	{
-		Engine engine = StartUp();
+		TestEnv.Fresh();
+		Engine engine = TestEnv.StartUp();
+		SDKHelper sdk = engine.GetComponent<SDKHelper>();
+		LuaClient lua = LuaClient.Instance;
+
+		sdk._SwitchAccount();
+
+		Assert.False(TcpGameClient.GetIns().isConnected);
+		FrameLoop.Step();
+		Assert.Null(LuaClient.Instance);
+		FrameLoop.Step();
+		Assert.True(LuaClient.Instance);
+		Assert.NotSame(lua, LuaClient.Instance);
+
 		TcpListener server = Listen();
 		TcpGameClient.GetIns().Connect("127.0.0.1", Port(server));
 		BinaryReader reader = new BinaryReader(server.AcceptTcpClient().GetStream());
-		LuaClient lua = LuaClient.Instance;
+		lua = LuaClient.Instance;
 
-		engine.GetComponent<SDKHelper>()._SwitchAccount();
+		sdk._SwitchAccount();
 
 		int len = reader.ReadInt32();
 		Assert.Equal(263, reader.ReadUInt16());
@@ -105,22 +94,6 @@ public class NetTests
 		FrameLoop.Step();
 		Assert.Same(lua, LuaClient.Instance);
 		server.Stop();
-	}
-
-	[Fact]
-	public void SDKHelper_SwitchAccount_NotConnected_ClosesAndRestartsGame()
-	{
-		Engine engine = StartUp();
-		LuaClient lua = LuaClient.Instance;
-
-		engine.GetComponent<SDKHelper>()._SwitchAccount();
-
-		Assert.False(TcpGameClient.GetIns().isConnected);
-		FrameLoop.Step();
-		Assert.Null(LuaClient.Instance);
-		FrameLoop.Step();
-		Assert.True(LuaClient.Instance);
-		Assert.NotSame(lua, LuaClient.Instance);
 	}
 
 	[Fact]
@@ -142,12 +115,15 @@ public class NetTests
 	}
 
 	[Fact]
-	public void NetDataEvent_MsgPackBody_GivesJsonTextAndBody_ErrMsgMakesError()
+	public void NetDataEvent_MsgPackBodyGivesJsonTextAndBody_OnlyErrMsgMakesError()
 	{
 		MessagePackObjectDictionary d = new MessagePackObjectDictionary { { "errMsg", "no map" }, { "n", 3 } };
 		d.Add("l", new MessagePackObject(new MessagePackObjectDictionary { { "k", "v" } }));
 
 		NetDataEvent evt = new NetDataEvent().Init(770, 9, MsgPackSerializeHelp.Serialize(d));
+		NetDataEvent ok = new NetDataEvent().Init(770, 1, MsgPackSerializeHelp.Serialize(new MessagePackObjectDictionary { { "tsi", "1" } }));
+		NetDataEvent empty = new NetDataEvent().Init(770, 1, null);
+		NetDataEvent scalar = new NetDataEvent().Init(770, 1, MsgPackSerializeHelp.Serialize((MessagePackObject)5));
 
 		Assert.Equal("0302", evt.type);
 		Assert.Equal("{\"errMsg\":\"no map\",\"n\":3,\"l\":{\"k\":\"v\"}}", evt.body_str);
@@ -156,15 +132,6 @@ public class NetTests
 		Assert.Null(evt.body["missing"]);
 		Assert.True(evt.isError);
 		Assert.Equal("no map", evt.errMsg);
-	}
-
-	[Fact]
-	public void NetDataEvent_NoErrMsg_NoBody_OrNonMapBody_IsNotError()
-	{
-		NetDataEvent ok = new NetDataEvent().Init(770, 1, MsgPackSerializeHelp.Serialize(new MessagePackObjectDictionary { { "tsi", "1" } }));
-		NetDataEvent empty = new NetDataEvent().Init(770, 1, null);
-		NetDataEvent scalar = new NetDataEvent().Init(770, 1, MsgPackSerializeHelp.Serialize((MessagePackObject)5));
-
 		Assert.False(ok.isError);
 		Assert.Null(ok.errMsg);
 		Assert.Equal("{}", empty.body_str);
@@ -177,7 +144,8 @@ public class NetTests
 	[Fact]
 	public void SocketManager_SplitFrameArrivesWholeAsSocketData_ToLuaListener_CloseDispatchesSocketClose()
 	{
-		StartUp();
+		TestEnv.Fresh();
+		TestEnv.StartUp();
 		TcpListener server = Listen();
 		LuaFunction onData = Lua("onData", "got = select(1, ...)");
 		LuaFunction onClose = Lua("onClose", "closed = (closed or 0) + 1");
@@ -199,6 +167,7 @@ public class NetTests
 		FrameLoop.Step();
 		Assert.Null(got.Call()[0]);
 		peer.GetStream().Write(frame, 6, 3);
+		FrameLoop.realTime = true;
 
 		Assert.True(FrameLoop.RunUntil(() => got.Call()[0] != null, 300));
 		Assert.Equal("hello", Encoding.ASCII.GetString(((Core.Net.ByteBuffer)got.Call()[0]).ToBytes()));

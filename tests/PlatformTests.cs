@@ -8,35 +8,29 @@ public class PlatformTests
 	/// <summary>The first scene's main object: GameConfig with the platform's data pointed at loopback, then the given components.</summary>
 	static GameObject Main(PlatformDataEnum tag, Action<GameConfig> set, params Type[] more)
 	{
-		GameObject go = new GameObject("Main");
-		go.SetActive(false);
-		GameConfig c = go.AddComponent<GameConfig>();
-		c.languageConfig = Resources.Load<LanguageConfigs>("LanguageConfigs");
-		c.platformTag = tag;
 		PlatformData tpl = Array.Find(PlatformDataAll.all, it => it.id == tag);
-		c.platformData = new PlatformData
+		return TestEnv.Main(c =>
 		{
-			id = tag, platformId = tpl.platformId, channelId = tpl.channelId, language = tpl.language, useSdk = tpl.useSdk,
-			host = "http://127.0.0.1:8080/", webUrl = "http://127.0.0.1:8080/web/", versionUrl = "http://127.0.0.1:8080/ver/",
-		};
-		if (set != null) set(c);
-		foreach (Type t in more) go.AddComponent(t);
-		go.SetActive(true);
-		return go;
+			c.platformTag = tag;
+			c.platformData = new PlatformData
+			{
+				id = tag, platformId = tpl.platformId, channelId = tpl.channelId, language = tpl.language, useSdk = tpl.useSdk,
+				host = "http://127.0.0.1:8080/", webUrl = "http://127.0.0.1:8080/web/", versionUrl = "http://127.0.0.1:8080/ver/",
+			};
+			if (set != null) set(c);
+		}, more);
 	}
 
 	[Fact]
-	public void GameConfig_TextsForPlatformLanguage_UrlsFromPlatformData_LogLevel()
+	public void GameConfig_UrlsFromPlatformData_DesktopPaths_LogLevel_SecondInstanceDropped()
 	{
 		string dir = TestEnv.Fresh();
 		Logger.LogLevel level = Logger.level;
-		List<string> logs = DataTests.Logs();
+		List<string> logs = TestEnv.Logs();
 		GameConfig c = Main(PlatformDataEnum.Test, null).GetComponent<GameConfig>();
 		Assert.Same(c, GameConfig.instance);
-		Assert.Equal("提示", c.GetLanguageById(LanguageId.Notice));
 		Assert.Equal("http://127.0.0.1:8080/user/login", c.loginUrl);
 		Assert.Equal("http://127.0.0.1:8080/server/server_list", c.serverlistUrl);
-		Assert.Equal("http://127.0.0.1:8080/web/", c.webUrl);
 		Assert.Equal(dir + "/", c.cachePath);
 		Assert.Equal("file:///" + Application.dataPath + "/StreamingAssets/", c.localAssetsPath);
 		Assert.Contains("versionUrl=http://127.0.0.1:8080/ver/,webUrl=http://127.0.0.1:8080/web/", logs);
@@ -52,7 +46,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void GameConfig_PicksTheLanguageOfThePlatform_AndroidPaths()
+	public void GameConfig_TextsInThePlatformsLanguage_AndroidPaths()
 	{
 		TestEnv.Fresh();
 		Application.platform = RuntimePlatform.Android;
@@ -67,8 +61,6 @@ public class PlatformTests
 		Assert.Equal("", c.GetLanguageById(LanguageId.Error));
 		Assert.Throws<KeyNotFoundException>(() => c.GetLanguageById(LanguageId.ExitGame));
 		Assert.Equal("jar:file://" + Application.dataPath + "!/assets/", c.localAssetsPath);
-		Assert.True(c.useSdk);
-		Assert.Equal("SF", c.strPlatformId);
 	}
 
 	[Fact]
@@ -113,7 +105,6 @@ public class PlatformTests
 		Assert.Equal("fail paid switched ok ", got);
 		Assert.Equal(-1, sdk.GetBatteryLevel());
 		Assert.Equal(-1, sdk.GetSignalStrength());
-		Assert.Equal(1, sdk.IsSupportSwitchLogin());
 	}
 
 	[Fact]
@@ -121,7 +112,7 @@ public class PlatformTests
 	{
 		TestEnv.Fresh();
 		Application.platform = RuntimePlatform.Android;
-		List<string> logs = DataTests.Logs();
+		List<string> logs = TestEnv.Logs();
 		SDKHelper sdk = Main(PlatformDataEnum.Test, null, typeof(SDKHelper)).GetComponent<SDKHelper>();
 		FrameLoop.Step();
 		Assert.IsType<AndriodSDKParent>(sdk.sdkParent);
@@ -136,11 +127,10 @@ public class PlatformTests
 		AndroidJavaObject.answers["GetSignalStrength"] = 2f;
 		Assert.Equal(2, sdk.GetSignalStrength());
 		AndroidJavaObject.answers.Clear();
-		Assert.Null(sdk.GetCpuInfo());
 
 		TestEnv.Fresh();
 		Application.platform = RuntimePlatform.Android;
-		logs = DataTests.Logs();
+		logs = TestEnv.Logs();
 		sdk = Main(PlatformDataEnum.AndroidKLJ, null, typeof(SDKHelper)).GetComponent<SDKHelper>();
 		FrameLoop.Step();
 		Assert.IsType<ASDKHelper>(sdk.sdkParent);

@@ -28,26 +28,6 @@ public class SceneTests
 		FrameLoop.Step();
 	}
 
-	/// <summary>What the first scene holds: a main camera with a skybox, a UIRoot whose camera carries UICamera, the Scene.</summary>
-	internal static Scene BuildScene()
-	{
-		GameObject main = new GameObject("Main Camera");
-		main.tag = "MainCamera";
-		main.AddComponent<Camera>();
-		main.AddComponent<Skybox>();
-		GameObject root = new GameObject("UIRoot");
-		root.AddComponent<UIRoot>();
-		GameObject ui = new GameObject("Camera");
-		ui.transform.parent = root.transform;
-		ui.tag = Scene.Tags.UICamera2D;
-		ui.AddComponent<Camera>().orthographic = true;
-		ui.AddComponent<UICamera>();
-		Scene scene = new GameObject("Scene").AddComponent<Scene>();
-		FrameLoop.Step();
-		FrameLoop.Step();
-		return scene;
-	}
-
 	[Fact]
 	public void CameraZoom_PinchZoomsWithinLimits_DragTurns_UiTouchesIgnored_ResetRestores()
 	{
@@ -168,7 +148,7 @@ public class SceneTests
 		TestEnv.Fresh();
 		AssetMgr.instance.Clear();
 		Scene.ResetDisableTouch();
-		Scene scene = BuildScene();
+		Scene scene = TestEnv.BuildScene();
 		UICamera events = scene.uiCamera2D.GetComponent<UICamera>();
 		Scene.disableTouch = true;
 		Scene.disableTouch = true;

@@ -1,10 +1,8 @@
-using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using UnityEngine;
 using Xunit;
 
 public class SlipTests
@@ -13,13 +11,7 @@ public class SlipTests
 	public void PayFaild_ReachesOnlyTheFailureCallbacks_SuccessPathUnchanged()
 	{
 		TestEnv.Fresh();
-		GameObject go = new GameObject("Main");
-		go.SetActive(false);
-		GameConfig c = go.AddComponent<GameConfig>();
-		c.languageConfig = Resources.Load<LanguageConfigs>("LanguageConfigs");
-		c.platformData = new PlatformData { language = Array.Find(PlatformDataAll.all, it => it.id == PlatformDataEnum.Test).language };
-		SDKHelper sdk = go.AddComponent<SDKHelper>();
-		go.SetActive(true);
+		SDKHelper sdk = TestEnv.Main(null, typeof(SDKHelper)).GetComponent<SDKHelper>();
 		List<string> seen = new List<string>();
 		sdk.SetCallBackP(d => seen.Add("platform ok " + d), d => seen.Add("platform fail " + d));
 		sdk.Pay("order", () => seen.Add("ok"), d => seen.Add("fail " + d));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using Core;
 using UnityEngine;
@@ -156,7 +155,7 @@ public class StartTests
 			UpdateData.FirstInstall(r.files, "1.0.1", "Lua/Main\nLua/Common/Global\n", Scripts());
 			UpdateData.Server(r.files, "1.0.1", Scripts());
 			byte[] zip = File.ReadAllBytes(Path.Combine(r.files, UpdateData.FirstInstallZip));
-			UpdateData.Write(r.data, "And/And.zip", zip.Take(100).ToArray());
+			TestEnv.Write(r.data, "And/And.zip", zip.Take(100).ToArray());
 			r.StartServer();
 			r.Boot();
 			Assert.True(r.UntilMain(), r.output);
@@ -164,7 +163,9 @@ public class StartTests
 			Assert.Contains("[UILabel lbl_state] 解壓資源中", r.output);
 			Assert.Contains("GET And/version.txt", r.output);
 			Assert.Equal("1.0.1", Cache(r, "version.txt"));
+			Assert.Equal(UpdateData.Md5List(Scripts()), Cache(r, "md5.txt"));
 			Assert.Equal(Scripts()["Lua/Common/Global.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Lua/Common/Global.unity3d")));
+			Assert.False(File.Exists(Path.Combine(r.data, "And/Lua/Common/Global.unity3d.pack")));
 			Assert.False(File.Exists(Path.Combine(r.data, "And/And.zip")));
 		}
 	}

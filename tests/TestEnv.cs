@@ -1,11 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Gives each test a fresh engine: no objects, its own persistentDataPath, the repository's Assets folder.
+/// Gives each test a fresh engine: no objects, its own persistentDataPath, the repository's Assets folder;
+/// and builds what the first scene holds.
 /// </summary>
 public static class TestEnv
 {
@@ -40,6 +42,65 @@ public static class TestEnv
 		Application.platform = RuntimePlatform.WindowsPlayer;
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		return dir;
+	}
+
+	/// <summary>The first scene's main object: GameConfig (the LanguageConfigs asset, the Test platform's language), set by
+	/// configure while inactive, then the given components; active on return.</summary>
+	public static GameObject Main(Action<GameConfig> configure, params Type[] components)
+	{
+		GameObject go = new GameObject("Main");
+		go.SetActive(false);
+		GameConfig c = go.AddComponent<GameConfig>();
+		c.languageConfig = Resources.Load<LanguageConfigs>("LanguageConfigs");
+		c.platformData = new PlatformData { language = Array.Find(PlatformDataAll.all, it => it.id == PlatformDataEnum.Test).language };
+		if (configure != null) configure(c);
+		foreach (Type t in components) go.AddComponent(t);
+		go.SetActive(true);
+		return go;
+	}
+
+	/// <summary>Main with local assets, Logger, SceneLoader and Engine; one frame, then Engine.StartUp as the update flow's end calls it.</summary>
+	public static Engine StartUp(bool debugFlg = false)
+	{
+		Engine engine = Main(c => { c.useLocalAssets = true; c.debugFlg = debugFlg; }, typeof(Logger), typeof(SceneLoader), typeof(Engine)).GetComponent<Engine>();
+		FrameLoop.Step();
+		engine.StartUp();
+		return engine;
+	}
+
+	/// <summary>What the first scene holds: a main camera with a skybox, a UIRoot whose camera carries UICamera, the Scene.</summary>
+	public static Scene BuildScene()
+	{
+		GameObject main = new GameObject("Main Camera");
+		main.tag = "MainCamera";
+		main.AddComponent<Camera>();
+		main.AddComponent<Skybox>();
+		GameObject root = new GameObject("UIRoot");
+		root.AddComponent<UIRoot>();
+		GameObject ui = new GameObject("Camera");
+		ui.transform.parent = root.transform;
+		ui.tag = Scene.Tags.UICamera2D;
+		ui.AddComponent<Camera>().orthographic = true;
+		ui.AddComponent<UICamera>();
+		Scene scene = new GameObject("Scene").AddComponent<Scene>();
+		FrameLoop.Step();
+		FrameLoop.Step();
+		return scene;
+	}
+
+	/// <summary>The texts of the messages logged from now on.</summary>
+	public static List<string> Logs()
+	{
+		List<string> logs = new List<string>();
+		Application.RegisterLogCallback((c, s, t) => logs.Add(c));
+		return logs;
+	}
+
+	public static void Write(string root, string path, byte[] data)
+	{
+		string file = Path.Combine(root, path);
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllBytes(file, data);
 	}
 
 	public static int FreePort()

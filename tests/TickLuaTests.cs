@@ -16,23 +16,6 @@ public class TickLuaTests
 		public void Tick(float deltaTime) { ticks.Add(deltaTime); }
 	}
 
-	/// <summary>The first scene's main object (GameConfig, Logger, Engine), started as the update flow's end starts it.</summary>
-	static Engine StartUp(bool debug)
-	{
-		GameObject go = new GameObject("Main");
-		go.SetActive(false);
-		GameConfig c = go.AddComponent<GameConfig>();
-		c.languageConfig = Resources.Load<LanguageConfigs>("LanguageConfigs");
-		c.platformData = new PlatformData { language = Array.Find(PlatformDataAll.all, it => it.id == PlatformDataEnum.Test).language };
-		c.debugFlg = debug;
-		go.AddComponent<Logger>();
-		Engine engine = go.AddComponent<Engine>();
-		go.SetActive(true);
-		FrameLoop.Step();
-		engine.StartUp();
-		return engine;
-	}
-
 	static object[] Lua(string chunk, params object[] args)
 	{
 		LuaClient.GetMainState().DoString("function probe(...) " + chunk + " end");
@@ -43,7 +26,7 @@ public class TickLuaTests
 	public void StartUp_RunsGlobalThenMainWithDebugFlg_ReStartGameClearsThenRunsMainAgain()
 	{
 		TestEnv.Fresh();
-		Engine engine = StartUp(true);
+		Engine engine = TestEnv.StartUp(true);
 		LuaClient first = LuaClient.Instance;
 		Assert.IsType<LuaClientMTJ>(first);
 		Assert.Equal(new object[] { true, true }, Lua("return globalLoaded, mainDebugFlg"));
@@ -62,7 +45,7 @@ public class TickLuaTests
 	public void CallLuaFunction_PassesArgumentsReturnsResults_UndefinedGivesNull()
 	{
 		TestEnv.Fresh();
-		StartUp(false);
+		TestEnv.StartUp();
 		object[] r = Lua("local a, b = ... return a + b, mainDebugFlg", 2, 3);
 		Assert.Equal(5.0, Convert.ToDouble(r[0]));
 		Assert.Equal(false, r[1]);
@@ -73,7 +56,7 @@ public class TickLuaTests
 	public void VideoPlayer_FromLua_CallsBackWhenTheMovieEnds()
 	{
 		TestEnv.Fresh();
-		StartUp(false);
+		TestEnv.StartUp();
 		LuaClient.GetMainState().DoString("VideoPlayer.PlayVideo('intro.mp4', {r=0,g=0,b=0,a=1}, 2, function() videoDone = true end)");
 		Assert.Equal(new object[] { null }, Lua("return videoDone"));
 		FrameLoop.Step();
@@ -84,7 +67,7 @@ public class TickLuaTests
 	public void Engine_TicksTimersAndItsTickObjectsEachFrame_NotOnRestartFrames()
 	{
 		TestEnv.Fresh();
-		Engine engine = StartUp(false);
+		Engine engine = TestEnv.StartUp();
 		Counter counter = new Counter();
 		Engine.AddTickObject(counter);
 		Engine.AddTickObject(counter);
@@ -112,8 +95,8 @@ public class TickLuaTests
 	{
 		TestEnv.Fresh();
 		Application.platform = RuntimePlatform.Android;
-		SceneTests.BuildScene();
-		StartUp(false);
+		TestEnv.BuildScene();
+		TestEnv.StartUp();
 		ExitPanel panel = Escape();
 		Assert.Same(panel, Escape());
 		UICamera.Notify(panel.btnCancle.gameObject, "OnClick", null);
@@ -140,7 +123,7 @@ public class TickLuaTests
 	public void Logger_WritesWarningsAndErrorsToPerTypeFiles_EngineStillKeepsErrors()
 	{
 		TestEnv.Fresh();
-		Engine engine = StartUp(false);
+		Engine engine = TestEnv.StartUp();
 		string dir = (string)typeof(Logger).GetField("_logPath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 		string tag = Guid.NewGuid().ToString("N");
 		Debug.Log("log " + tag);

@@ -64,7 +64,7 @@ public class UITests
 		Assert.Equal(Vector3.zero, icon.transform.localPosition);
 		Assert.Same(uiPanel, icon.panel);
 
-		Scene scene = SceneTests.BuildScene();
+		Scene scene = TestEnv.BuildScene();
 		LuaPanel panel = UIUtil.GetUI("TestPanel");
 		Assert.Same(scene.uiLayer2D, panel.transform.parent);
 		Assert.Equal(new Vector3(1, 2, 0), panel.transform.localPosition);
@@ -245,7 +245,7 @@ public class UITests
 	public void SplashPanelHelper_LoadsUiAudioAndTextFromItsBundle_FallsBackToResources()
 	{
 		Fresh();
-		Scene scene = SceneTests.BuildScene();
+		Scene scene = TestEnv.BuildScene();
 		GameObject load = SplashPanelHelper.GetUI("MAIN/UI_LoadPanel");
 		Assert.Same(scene.uiCamera2D.transform, load.transform.parent);
 		Assert.Equal(Vector3.one, load.transform.localScale);

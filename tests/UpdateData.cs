@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using K4os.Compression.LZ4;
 using SharpCompress.Common;
-using SharpCompress.Writers;
 using SharpCompress.Writers.Zip;
 
 /// <summary>
@@ -48,14 +47,14 @@ public static class UpdateData
 	{
 		string list = Md5List(bundles);
 		string listMd5 = Util.md5(list);
-		Write(root, "And/state.txt", new byte[0]);
-		Write(root, "And/version.txt", Encoding.UTF8.GetBytes(version));
-		Write(root, "And/md5md5.txt", Encoding.UTF8.GetBytes(listMd5));
-		Write(root, "And/" + listMd5 + ".txt", Encoding.UTF8.GetBytes(list));
+		TestEnv.Write(root, "And/state.txt", new byte[0]);
+		TestEnv.Write(root, "And/version.txt", Encoding.UTF8.GetBytes(version));
+		TestEnv.Write(root, "And/md5md5.txt", Encoding.UTF8.GetBytes(listMd5));
+		TestEnv.Write(root, "And/" + listMd5 + ".txt", Encoding.UTF8.GetBytes(list));
 		foreach (KeyValuePair<string, byte[]> kv in bundles)
 		{
 			byte[] pack = Pack(kv.Value);
-			Write(root, "And/" + kv.Key.Substring(0, kv.Key.LastIndexOf('/') + 1) + Md5(pack) + ".unity3d", pack);
+			TestEnv.Write(root, "And/" + kv.Key.Substring(0, kv.Key.LastIndexOf('/') + 1) + Md5(pack) + ".unity3d", pack);
 		}
 	}
 
@@ -80,12 +79,12 @@ public static class UpdateData
 	/// <summary>A player's cache (persistentDataPath/And/) after an install of version: bundles, md5.txt, version.txt, preload.txt.</summary>
 	public static void Cache(string persistent, string version, string preload, IDictionary<string, byte[]> bundles)
 	{
-		Write(persistent, "And/version.txt", Encoding.UTF8.GetBytes(version));
-		Write(persistent, "And/md5.txt", Encoding.UTF8.GetBytes(Md5List(bundles)));
-		Write(persistent, "And/preload.txt", Encoding.UTF8.GetBytes(preload));
+		TestEnv.Write(persistent, "And/version.txt", Encoding.UTF8.GetBytes(version));
+		TestEnv.Write(persistent, "And/md5.txt", Encoding.UTF8.GetBytes(Md5List(bundles)));
+		TestEnv.Write(persistent, "And/preload.txt", Encoding.UTF8.GetBytes(preload));
 		foreach (KeyValuePair<string, byte[]> kv in bundles)
 		{
-			Write(persistent, "And/" + kv.Key, kv.Value);
+			TestEnv.Write(persistent, "And/" + kv.Key, kv.Value);
 		}
 	}
 
@@ -96,13 +95,6 @@ public static class UpdateData
 		string md5 = Util.md5file(file);
 		File.Delete(file);
 		return md5;
-	}
-
-	public static void Write(string root, string path, byte[] data)
-	{
-		string file = Path.Combine(root, path);
-		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllBytes(file, data);
 	}
 
 	private static void Entry(ZipArchive zip, string name, byte[] data)

@@ -9,9 +9,16 @@ namespace Core
     public class UtResOB
     {
         private const string NOT_REPRODUCED = "resource obfuscation is not reproduced";
-        private static readonly UtResOB _instance = new UtResOB();
 
-        public static UtResOB Instance { get { return _instance; } }
+        private UtResOB()
+        {
+            throw new NotSupportedException(NOT_REPRODUCED);
+        }
+
+        public static UtResOB Instance
+        {
+            get { throw new NotSupportedException(NOT_REPRODUCED); }
+        }
 
         public static byte[] Decrypt(ref byte[] data)
         {

@@ -1,7 +1,6 @@
 // Stand-in for JsonFx's JsonReader/JsonWriter over Newtonsoft.Json. Like JsonFx, the writer leaves out read-only properties.
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 

@@ -1,8 +1,5 @@
 // Stand-in for NGUI's BetterList, EventDelegate, NGUIText and NGUITools (only what the game calls).
-using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -15,38 +12,21 @@ public class BetterList<T>
 	public bool Contains(T item) { return mList.Contains(item); }
 }
 
-/// <summary>
-/// A callback, or a method named on a target behaviour (as a prefab binds it); buttons run their lists on a click.
-/// </summary>
+/// <summary>A callback; buttons run their lists on a click.</summary>
 public class EventDelegate
 {
 	public delegate void Callback();
 
-	public MonoBehaviour target;
-	public string methodName;
 	readonly Callback mCallback;
-
-	public EventDelegate() { }
 
 	public EventDelegate(Callback call) { mCallback = call; }
 
-	public bool Execute()
-	{
-		if (mCallback != null)
-		{
-			mCallback();
-			return true;
-		}
-		return target && !string.IsNullOrEmpty(methodName) && NGUITools.Call(target, methodName, null);
-	}
-
 	public static void Execute(List<EventDelegate> list)
 	{
-		if (list == null) return;
 		// A delegate may change the list (e.g. by destroying its panel), so a copy is walked.
 		foreach (EventDelegate del in list.ToArray())
 		{
-			if (del != null) del.Execute();
+			del.mCallback();
 		}
 	}
 }
@@ -119,34 +99,11 @@ public static class NGUITools
 
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
-		for (Transform t = go ? go.transform : null; t != null; t = t.parent)
+		for (Transform t = go.transform; t != null; t = t.parent)
 		{
 			T comp = t.GetComponent<T>();
 			if (comp) return comp;
 		}
 		return null;
-	}
-
-	/// <summary>
-	/// Calls the named method (any access, no parameter or one that gets arg) on target, as SendMessage does;
-	/// false when target has none.
-	/// </summary>
-	internal static bool Call(Component target, string name, object arg)
-	{
-		for (Type type = target.GetType(); type != null; type = type.BaseType)
-		{
-			MethodInfo m = type.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (m == null) continue;
-			try
-			{
-				m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
-			}
-			catch (TargetInvocationException e)
-			{
-				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-			}
-			return true;
-		}
-		return false;
 	}
 }

@@ -2,11 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UIWidgetContainer : MonoBehaviour { }
-
-public class UIButtonColor : UIWidgetContainer { }
-
-public class UIButton : UIButtonColor
+public class UIButton : MonoBehaviour
 {
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
@@ -34,33 +30,24 @@ public class UIEventListener : MonoBehaviour
 	}
 }
 
-public class UIProgressBar : UIWidgetContainer
+public class UISlider : MonoBehaviour
 {
 	float mValue = 1f;
 
 	public float value { get { return mValue; } set { mValue = Mathf.Clamp01(value); } }
 }
 
-public class UISlider : UIProgressBar { }
-
 public class UIScrollBar : UISlider { }
 
-public class UIToggle : UIWidgetContainer { }
+public class UIToggle : MonoBehaviour { }
 
-public class UITable : UIWidgetContainer { }
+public class UITable : MonoBehaviour { }
 
-/// <summary>Lays its active children out left to right in cells, wrapping after maxPerLine (0: one row).</summary>
-public class UIGrid : UIWidgetContainer
+/// <summary>Lays its active children out left to right in one row of cells.</summary>
+public class UIGrid : MonoBehaviour
 {
 	public float cellWidth = 200f;
-	public float cellHeight = 200f;
-	public int maxPerLine;
 	public bool repositionNow;
-
-	void Update()
-	{
-		if (repositionNow) Reposition();
-	}
 
 	public void Reposition()
 	{
@@ -70,9 +57,7 @@ public class UIGrid : UIWidgetContainer
 		{
 			Transform t = transform.GetChild(i);
 			if (!t.gameObject.activeSelf) continue;
-			int col = maxPerLine > 0 ? n % maxPerLine : n;
-			int row = maxPerLine > 0 ? n / maxPerLine : 0;
-			t.localPosition = new Vector3(col * cellWidth, -row * cellHeight, t.localPosition.z);
+			t.localPosition = new Vector3(n * cellWidth, 0f, t.localPosition.z);
 			n++;
 		}
 	}

@@ -5,7 +5,9 @@ using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
-	public abstract float alpha { get; set; }
+	float mAlpha = 1f;
+
+	public float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 
 	/// <summary>The nearest widget or panel above this one.</summary>
 	public UIRect parent
@@ -21,9 +23,6 @@ public class UIPanel : UIRect
 {
 	public int depth;
 	public int startingRenderQueue = 3000;
-	float mAlpha = 1f;
-
-	public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 }
 
 public class UIDrawCall : MonoBehaviour
@@ -39,9 +38,6 @@ public class UIWidget : UIRect
 	public int depth;
 	public int width = 100;
 	public int height = 100;
-	float mAlpha = 1f;
-
-	public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 
 	public virtual Texture mainTexture
 	{
@@ -91,9 +87,7 @@ public class UILabel : UIWidget
 	}
 }
 
-public abstract class UIBasicSprite : UIWidget { }
-
-public class UISprite : UIBasicSprite
+public class UISprite : UIWidget
 {
 	public UIAtlas atlas;
 	public string spriteName;
@@ -106,7 +100,7 @@ public class UISprite : UIBasicSprite
 	}
 }
 
-public class UITexture : UIBasicSprite
+public class UITexture : UIWidget
 {
 	public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
 	public Texture texture;

@@ -20,17 +20,16 @@ public static class DelegateFactory
 
 	public static void Init()
 	{
-		_creators.Clear();
 		_creators[typeof(Action)] = func => (Action)(() => func.Call());
 	}
 
-	public static Delegate CreateDelegate(Type t, LuaFunction func = null)
+	public static Delegate CreateDelegate(Type t, LuaFunction func)
 	{
 		Func<LuaFunction, Delegate> create;
 		if (!_creators.TryGetValue(t, out create))
 		{
 			throw new LuaException(string.Format("Delegate {0} not register", t.FullName));
 		}
-		return func == null ? null : create(func);
+		return create(func);
 	}
 }

@@ -21,7 +21,6 @@ public class LuaClient : MonoBehaviour
 		Init();
 	}
 
-	// Steps in order: loader, state, libraries, bindings, looper, then Main.lua and Main().
 	protected virtual void Init()
 	{
 		InitLoader();

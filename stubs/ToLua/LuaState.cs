@@ -75,9 +75,9 @@ return wrap, debug.traceback, setmetatable({}, { __mode = 'v' })";
 			DoBuffer(buffer, "@" + fileName);
 		}
 
-		public void DoString(string chunk, string chunkName = "LuaState.cs")
+		public void DoString(string chunk)
 		{
-			DoBuffer(Encoding.UTF8.GetBytes(chunk), chunkName);
+			DoBuffer(Encoding.UTF8.GetBytes(chunk), "LuaState.cs");
 		}
 
 		void DoBuffer(byte[] buffer, string chunkName)
@@ -122,16 +122,10 @@ return wrap, debug.traceback, setmetatable({}, { __mode = 'v' })";
 			lua.RawGetInteger(LuaRegistry.Index, _trace);
 		}
 
+		/// <summary>Only the global module: the generated binder passes null.</summary>
 		public void BeginModule(string name)
 		{
-			if (name == null)
-			{
-				lua.PushGlobalTable();
-			}
-			else
-			{
-				lua.GetSubTable(-1, name);
-			}
+			lua.PushGlobalTable();
 		}
 
 		public void EndModule()
@@ -139,13 +133,11 @@ return wrap, debug.traceback, setmetatable({}, { __mode = 'v' })";
 			lua.Pop(1);
 		}
 
-		public int BeginClass(Type t, Type baseType, string name = null)
+		public void BeginClass(Type t, Type baseType)
 		{
-			lua.GetSubTable(-1, name ?? t.Name);
+			lua.GetSubTable(-1, t.Name);
 			lua.PushCopy(-1);
-			int reference = lua.Ref(LuaRegistry.Index);
-			_classes[t] = reference;
-			return reference;
+			_classes[t] = lua.Ref(LuaRegistry.Index);
 		}
 
 		public void RegFunction(string name, LuaCSFunction func)

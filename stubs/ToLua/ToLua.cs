@@ -11,7 +11,7 @@ namespace LuaInterface
 
 	public enum LuaTypes
 	{
-		LUA_TNONE = -1, LUA_TNIL, LUA_TBOOLEAN, LUA_TLIGHTUSERDATA, LUA_TNUMBER, LUA_TSTRING, LUA_TTABLE, LUA_TFUNCTION, LUA_TUSERDATA, LUA_TTHREAD
+		LUA_TFUNCTION = 6
 	}
 
 	public sealed class MonoPInvokeCallbackAttribute : Attribute
@@ -85,9 +85,9 @@ namespace LuaInterface
 			return 2;
 		}
 
-		public static int toluaL_exception(IntPtr L, Exception e, string msg = null)
+		public static int toluaL_exception(IntPtr L, Exception e)
 		{
-			return luaL_throw(L, msg ?? e.Message);
+			return luaL_throw(L, e.Message);
 		}
 	}
 

@@ -6,7 +6,6 @@ namespace UnityEngine
 	public sealed class Camera : Behaviour
 	{
 		public int cullingMask = -1;
-		public float depth;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
 		public float fieldOfView = 60;
@@ -38,10 +37,10 @@ namespace UnityEngine
 			get { return allCameras.FirstOrDefault(c => c.gameObject.CompareTag("MainCamera")); }
 		}
 
-		/// <summary>Enabled cameras on active objects, by depth.</summary>
+		/// <summary>Enabled cameras on active objects.</summary>
 		public static Camera[] allCameras
 		{
-			get { return FindObjectsOfType<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToArray(); }
+			get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
 		}
 
 		public void Render() { }
@@ -65,7 +64,7 @@ namespace UnityEngine
 			return new Vector3(l.x / (s * h.x) * 0.5f + 0.5f, l.y / (s * h.y) * 0.5f + 0.5f, l.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
+		Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			Vector2 h = HalfView;
 			float s = orthographic ? 1 : position.z;

@@ -1,122 +1,110 @@
-// Stand-in for UnityEngine.GameObject (Unity 4): components, activation (Awake/OnEnable/OnDisable), tag, layer, Find.
+// Stand-in for UnityEngine.GameObject (Unity 4): components, activation (Awake/OnEnable/OnDisable), tag, Find.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public sealed class GameObject : Object
-    {
-        internal readonly List<Component> _comps = new List<Component>();
-        internal bool _active = true, _asset, _keep;
+	public sealed class GameObject : Object
+	{
+		internal readonly List<Component> _comps = new List<Component>();
+		internal bool _active = true, _asset, _keep;
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, false) { }
+		public GameObject() : this("New Game Object") { }
+		public GameObject(string name) : this(name, false) { }
 
-        internal GameObject(string name, bool asset)
-        {
-            this.name = name;
-            _asset = asset;
-            _comps.Add(new Transform { _go = this });
-            if (!asset) FrameLoop.objects.Add(this);
-        }
+		internal GameObject(string name, bool asset)
+		{
+			this.name = name;
+			_asset = asset;
+			_comps.Add(new Transform { _go = this });
+			if (!asset) FrameLoop.objects.Add(this);
+		}
 
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
-        public Transform transform { get { return (Transform)_comps[0]; } }
-        public bool activeSelf { get { return _active; } }
-        public bool activeInHierarchy
-        {
-            get { var p = transform._parent; return _active && !_asset && !_destroyed && (p == null || p._go.activeInHierarchy); }
-        }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
+		public string tag { get; set; } = "Untagged";
+		public Transform transform { get { return (Transform)_comps[0]; } }
+		public bool activeSelf { get { return _active; } }
+		public bool activeInHierarchy
+		{
+			get { var p = transform._parent; return _active && !_asset && !_destroyed && (p == null || p._go.activeInHierarchy); }
+		}
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
+		public Collider collider { get { return GetComponent<Collider>(); } }
 
-        public bool CompareTag(string tag) { return this.tag == tag; }
+		public bool CompareTag(string tag) { return this.tag == tag; }
 
-        public void SetActive(bool value)
-        {
-            if (_active == value) return;
-            bool was = activeInHierarchy;
-            _active = value;
-            if (was != activeInHierarchy) Activate(this, !was);
-        }
+		public void SetActive(bool value)
+		{
+			if (_active == value) return;
+			bool was = activeInHierarchy;
+			_active = value;
+			if (was != activeInHierarchy) Activate(this, !was);
+		}
 
-        internal static void Activate(GameObject g, bool on)
-        {
-            foreach (var mb in g._comps.OfType<MonoBehaviour>().ToArray())
-            {
-                if (!on) mb.StopAllCoroutines();
-                if (on != g.activeInHierarchy) return;
-                mb.SetOn(on);
-            }
-            foreach (var t in g.transform._children.ToArray()) if (t._go._active && on == g.activeInHierarchy) Activate(t._go, on);
-        }
+		internal static void Activate(GameObject g, bool on)
+		{
+			foreach (var mb in g._comps.OfType<MonoBehaviour>().ToArray())
+			{
+				if (!on) mb.StopAllCoroutines();
+				if (on != g.activeInHierarchy) return;
+				mb.SetOn(on);
+			}
+			foreach (var t in g.transform._children.ToArray()) if (t._go._active && on == g.activeInHierarchy) Activate(t._go, on);
+		}
 
-        internal void GoLive()
-        {
-            foreach (var t in transform.Tree())
-            {
-                t._go._asset = false;
-                FrameLoop.objects.Add(t._go);
-                foreach (var mb in t._go._comps.OfType<MonoBehaviour>()) FrameLoop.behaviours.Add(mb);
-            }
-            if (activeInHierarchy) Activate(this, true);
-        }
+		internal void GoLive()
+		{
+			foreach (var t in transform.Tree())
+			{
+				t._go._asset = false;
+				FrameLoop.objects.Add(t._go);
+				foreach (var mb in t._go._comps.OfType<MonoBehaviour>()) FrameLoop.behaviours.Add(mb);
+			}
+			if (activeInHierarchy) Activate(this, true);
+		}
 
-        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        public Component AddComponent(Type componentType)
-        {
-            if (!typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract || componentType == typeof(Transform))
-            {
-                Debug.LogError("AddComponent: " + componentType + " is not a component that can be added");
-                return null;
-            }
-            var c = (Component)Activator.CreateInstance(componentType, true);
-            c._go = this;
-            _comps.Add(c);
-            var mb = c as MonoBehaviour;
-            if (mb != null && !_asset)
-            {
-                FrameLoop.behaviours.Add(mb);
-                if (activeInHierarchy) mb.SetOn(true);
-            }
-            return c;
-        }
+		public Component AddComponent(Type componentType)
+		{
+			if (!typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract || componentType == typeof(Transform))
+			{
+				Debug.LogError("AddComponent: " + componentType + " is not a component that can be added");
+				return null;
+			}
+			var c = (Component)Activator.CreateInstance(componentType, true);
+			c._go = this;
+			_comps.Add(c);
+			var mb = c as MonoBehaviour;
+			if (mb != null && !_asset)
+			{
+				FrameLoop.behaviours.Add(mb);
+				if (activeInHierarchy) mb.SetOn(true);
+			}
+			return c;
+		}
 
-        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type) { return _comps.FirstOrDefault(type.IsInstanceOfType); }
-        public Component GetComponent(string type) { return _comps.FirstOrDefault(c => c.GetType().Name == type || c.GetType().FullName == type); }
-        public T[] GetComponents<T>() { return _comps.OfType<T>().ToArray(); }
-        public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+		public Component GetComponent(Type type) { return _comps.FirstOrDefault(type.IsInstanceOfType); }
+		public Component GetComponent(string type) { return _comps.FirstOrDefault(c => c.GetType().Name == type); }
+		public T[] GetComponents<T>() { return _comps.OfType<T>().ToArray(); }
+		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
+		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
-            var r = new List<T>();
-            Collect(this, includeInactive, r);
-            return r.ToArray();
-        }
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			var r = new List<T>();
+			Collect(this, includeInactive, r);
+			return r.ToArray();
+		}
 
-        static void Collect<T>(GameObject g, bool all, List<T> r)
-        {
-            if (!all && !g.activeInHierarchy) return;
-            r.AddRange(g._comps.OfType<T>());
-            foreach (var t in g.transform._children) Collect(t._go, all, r);
-        }
+		static void Collect<T>(GameObject g, bool all, List<T> r)
+		{
+			if (!all && !g.activeInHierarchy) return;
+			r.AddRange(g._comps.OfType<T>());
+			foreach (var t in g.transform._children) Collect(t._go, all, r);
+		}
 
-        public static GameObject Find(string name)
-        {
-            var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-            foreach (var g in FrameLoop.objects)
-            {
-                if (!g.activeInHierarchy || g.name != parts[0] || (name.StartsWith("/") || parts.Length > 1) && g.transform._parent != null) continue;
-                if (parts.Length == 1) return g;
-                var t = g.transform.Find(parts[1]);
-                if (t != null && t._go.activeInHierarchy) return t._go;
-            }
-            return null;
-        }
-    }
+		public static GameObject Find(string name) { return FrameLoop.objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name); }
+	}
 }

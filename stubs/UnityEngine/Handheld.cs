@@ -1,13 +1,7 @@
 // Stand-in for Unity's Handheld (the device's full-screen movie player): no device plays here, the call logs the movie and returns at once, as if it had ended.
 namespace UnityEngine
 {
-	public enum FullScreenMovieControlMode
-	{
-		Full = 0,
-		Minimal = 1,
-		CancelOnInput = 2,
-		Hidden = 3,
-	}
+	public enum FullScreenMovieControlMode { }
 
 	public static class Handheld
 	{

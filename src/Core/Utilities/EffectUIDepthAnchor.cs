@@ -8,8 +8,8 @@ namespace Core.Utilities
     /// </summary>
     public class EffectUIDepthAnchor : MonoBehaviour
     {
-        public UIWidget target;
-        public int offset;
+        private UIWidget _target;
+        private int _offset;
         private int _queue = -1;
 
         public static void AddAnchor(GameObject go, UIWidget target, int offset)
@@ -19,8 +19,8 @@ namespace Core.Utilities
             {
                 anchor = go.AddComponent<EffectUIDepthAnchor>();
             }
-            anchor.target = target;
-            anchor.offset = offset;
+            anchor._target = target;
+            anchor._offset = offset;
             anchor._queue = -1;
             anchor.Apply();
         }
@@ -32,11 +32,11 @@ namespace Core.Utilities
 
         private void Apply()
         {
-            int queue = target != null && target.drawCall != null ? target.drawCall.renderQueue : 0;
+            int queue = _target != null && _target.drawCall != null ? _target.drawCall.renderQueue : 0;
             if (queue != _queue)
             {
                 _queue = queue;
-                UIUtil.SetEffectOrder(gameObject, target, offset);
+                UIUtil.SetEffectOrder(gameObject, _target, _offset);
             }
         }
     }

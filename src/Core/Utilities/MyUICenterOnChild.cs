@@ -3,12 +3,10 @@ using UnityEngine;
 namespace Core.Utilities
 {
     /// <summary>
-    /// Moves its object so that the child nearest to its origin sits on it; centeredObject is that child.
+    /// Moves its object so that the child nearest to its origin sits on it.
     /// </summary>
     public class MyUICenterOnChild : MonoBehaviour
     {
-        public GameObject centeredObject;
-
         void LateUpdate()
         {
             Transform t = transform;
@@ -25,8 +23,7 @@ namespace Core.Utilities
             }
             if (nearest != null && best > 0f)
             {
-                centeredObject = nearest.gameObject;
-                t.localPosition = Vector3.zero - nearest.localPosition;
+                t.localPosition = -nearest.localPosition;
             }
         }
     }
