@@ -113,7 +113,7 @@ public class StartTests
 			r.Boot();
 			Assert.True(r.UntilMain(), r.output);
 			Assert.Contains("GET /server/checkUpdate?channel_id=803&ver=1.0.1", r.output);
-			Assert.Contains("POST log/activation", r.output);
+			Assert.True(r.Until(() => r.output.Contains("POST log/activation")), r.output);
 			Assert.Contains("[UILabel lbl_state] 加載資源中 1/2", r.output);
 			Assert.DoesNotContain("[Error]", r.output);
 		}
@@ -143,6 +143,7 @@ public class StartTests
 			Assert.Equal("1.0.2", Cache(r, "version.txt"));
 			Assert.Equal(UpdateData.Md5List(v2), Cache(r, "md5.txt"));
 			Assert.False(File.Exists(Path.Combine(r.data, "And/Sound/bgm.unity3d.pack")));
+			Assert.True(r.Until(() => r.output.Contains("update_status=1")), r.output);
 			Assert.True(r.output.IndexOf("update_status=0") < r.output.IndexOf("update_status=1"), r.output);
 		}
 	}
