@@ -124,6 +124,7 @@ public class Logger : MonoBehaviour
         if (!_enableLogs.Contains(type)) return;
         var data = ObjectPool.GetInstance<LogData>();
         data.type = type;
+        data.time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         // Concatenation turns a null message into an empty string.
         data.msg = logString+ string.Empty;
         data.stackTrace = stackTrace;

@@ -126,6 +126,8 @@ public class AssetTests : IDisposable
 		Vector3 from = new Vector3(0.5f, 0, 0.5f);
 		Vector3 to = new Vector3(0.5f, 0, 3.5f);
 
+		Assert.False(terrain.IsWalkPath(from, to));
+		Assert.True(terrain.IsWalkPath(from, new Vector3(3f, 0, 0.5f)));
 		string path = terrain.FindPath(from, to);
 		Assert.EndsWith("50,0,350", path);
 		Assert.Contains("350,0,200", path);

@@ -131,7 +131,7 @@ public class TickLuaTests
 		Debug.LogError("error " + tag);
 		FrameLoop.Step();
 		string warnings = File.ReadAllText(Path.Combine(dir, "Warning"));
-		Assert.Contains("warning " + tag, warnings);
+		Assert.Matches(@"\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\nwarning " + tag, warnings);
 		Assert.DoesNotContain("error " + tag, warnings);
 		Assert.Contains("error " + tag, File.ReadAllText(Path.Combine(dir, "Error")));
 		Assert.False(File.Exists(Path.Combine(dir, "Log")));

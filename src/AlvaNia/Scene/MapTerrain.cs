@@ -140,9 +140,8 @@ namespace AlvaNia.Scene
         {
             if (_grid != null)
             {
-                // The method name and the result need to be checked against Grid.isBalkPath before
-                // relying on its meaning. False is returned when no terrain is loaded.
-                return _grid.isBalkPath(spt.z, spt.x, tpt.z, tpt.x);
+                // True when the straight line is clear. False is returned when no terrain is loaded.
+                return !_grid.isBalkPath(spt.z, spt.x, tpt.z, tpt.x);
             }
             return false;
         }
