@@ -141,6 +141,8 @@ internal class DataDownLoader
         {
             error = e.Message;
             Debug.LogError(error);
+            if (fs != null)
+                fs.Close();
         }
 
         return false;

@@ -30,7 +30,7 @@ public class StartTests
 			AssetMgr.instance.Clear();
 			VersionMgr.instance.Clear();
 			// A process runs one boot; the singleton's last download plan would leak into the next test's.
-			foreach (string name in new[] { "_updateSize", "patchLoader", "dataLoader" })
+			foreach (string name in new[] { "_updateSize", "patchLoader" })
 			{
 				FieldInfo f = typeof(VersionMgr).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 				f.SetValue(VersionMgr.instance, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
@@ -201,6 +201,23 @@ public class StartTests
 			r.StartServer();
 			Click("btn_ok");
 			Assert.True(r.UntilMain(), r.output);
+		}
+	}
+
+	[Fact]
+	public void FirstInstall_ServerDown_ErrorDialog_OkDownloadsOnceServerIsBack()
+	{
+		using (Run r = new Run())
+		{
+			UpdateData.FirstInstall(r.files, "1.0.1", "Lua/Main\nLua/Common/Global\n", Scripts());
+			UpdateData.Server(r.files, "1.0.1", Scripts());
+			r.Boot();
+			Assert.True(r.Until(() => GameObject.Find("btn_ok") != null), r.output);
+			Assert.Equal(Msg, Text("txt_label"));
+			r.StartServer();
+			Click("btn_ok");
+			Assert.True(r.UntilMain(), r.output);
+			Assert.Single(r.output.Split('\n'), l => l.StartsWith("[Server] GET " + UpdateData.FirstInstallZip));
 		}
 	}
 

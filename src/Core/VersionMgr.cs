@@ -1024,6 +1024,7 @@ namespace Core
             onError = null;
             onCheckedUpdate = null;
             _www = null;
+            dataLoader = null;
             state = UpdateState.none;
         }
 
