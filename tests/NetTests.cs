@@ -97,21 +97,34 @@ public class NetTests
 	}
 
 	[Fact]
-	public void TcpGameClient_ServerCloses_NoLongerConnected()
+	public void TcpGameClient_ServerCloses_NoLongerConnected_SendsStatus()
 	{
 		TestEnv.Fresh();
+		TcpGameClient client = TcpGameClient.GetIns();
+		StringBuilder status = new StringBuilder();
+		foreach (string type in new[] { NetStatusEvent.EVENT_CONNECTION_SUCCEED, NetStatusEvent.EVENT_CONNECTION_FAIL, NetStatusEvent.EVENT_DISCONNECT })
+		{
+			client.AddEventListener(type, e => status.Append(e.type + ":" + ((NetStatusEvent)e).message + ";"));
+		}
 		TcpListener server = Listen();
-		TcpGameClient.GetIns().Connect("127.0.0.1", Port(server));
-		Assert.True(TcpGameClient.GetIns().isConnected);
+		client.Connect("127.0.0.1", Port(server));
+		Assert.True(client.isConnected);
 
 		server.AcceptTcpClient().Close();
 
-		for (int i = 0; i < 100 && TcpGameClient.GetIns().isConnected; i++)
+		for (int i = 0; i < 100 && !status.ToString().Contains(NetStatusEvent.EVENT_DISCONNECT); i++)
 		{
 			System.Threading.Thread.Sleep(10);
+			client.Tick(0);
 		}
-		Assert.False(TcpGameClient.GetIns().isConnected);
+		Assert.False(client.isConnected);
+		Assert.Equal("event_connection_succeed:;event_disconnect:;", status.ToString());
 		server.Stop();
+		status.Length = 0;
+		client.Connect("127.0.0.1", Port(server));
+		client.Tick(0);
+		Assert.Matches("^event_connection_fail:[^;]+;$", status.ToString());
+		client.Clear();
 	}
 
 	[Fact]

@@ -14,14 +14,15 @@ namespace AlvaNia.Net
     /// The game connection. Frame, both ways, little-endian: int32 length of the rest (written as
     /// SocketManager writes it), uint16 cmd, int32 stamp, msgpack body. A reader thread queues the
     /// received packets; Tick (TickManager, so once a frame in Engine.Update) hands them to the
-    /// listeners of their cmd on the main thread.
+    /// listeners of their cmd on the main thread. NetStatusEvent tells of the connection: succeed or
+    /// fail from Connect, disconnect through Tick when the connection ends other than by Close.
     /// </summary>
     public class TcpGameClient : EventDispatcher, ITickObject
     {
         private static TcpGameClient _ins = new TcpGameClient();
         private TcpClient _client;
         private int _stamp;
-        private Queue<NetDataEvent> _received = new Queue<NetDataEvent>();
+        private Queue<Event> _received = new Queue<Event>();
 
         private TcpGameClient()
         {
@@ -48,11 +49,13 @@ namespace AlvaNia.Net
                 _client.Connect(host, port);
                 TcpClient client = _client;
                 new Thread(() => _Read(client)) { IsBackground = true }.Start();
+                DispatchEvent(new NetStatusEvent().Init(NetStatusEvent.EVENT_CONNECTION_SUCCEED));
             }
             catch (Exception e)
             {
                 Close();
                 Debug.LogError(e.Message);
+                DispatchEvent(new NetStatusEvent().Init(NetStatusEvent.EVENT_CONNECTION_FAIL, e.Message));
             }
         }
 
@@ -76,8 +79,15 @@ namespace AlvaNia.Net
             }
             catch (Exception)
             {
-                // The server closed the connection, or Close did.
+                // The server closed the connection, or Close did (it lets go of the client first).
                 client.Close();
+                if (client == _client)
+                {
+                    lock (_received)
+                    {
+                        _received.Enqueue(new NetStatusEvent().Init(NetStatusEvent.EVENT_DISCONNECT));
+                    }
+                }
             }
         }
 
@@ -102,7 +112,7 @@ namespace AlvaNia.Net
         {
             while (true)
             {
-                NetDataEvent evt;
+                Event evt;
                 lock (_received)
                 {
                     if (_received.Count == 0)
@@ -129,8 +139,9 @@ namespace AlvaNia.Net
         {
             if (_client != null)
             {
-                _client.Close();
+                TcpClient client = _client;
                 _client = null;
+                client.Close();
             }
         }
 
