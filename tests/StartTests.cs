@@ -16,6 +16,7 @@ public class StartTests
 		public readonly string data = TestEnv.Fresh(), files;
 		public readonly int port = TestEnv.FreePort();
 		readonly StringWriter _out = new StringWriter();
+		readonly TextWriter _syncOut;
 		readonly TextWriter _oldOut = Console.Out;
 		readonly int _flag;
 		readonly string _updateUrl;
@@ -35,10 +36,12 @@ public class StartTests
 				FieldInfo f = typeof(VersionMgr).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 				f.SetValue(VersionMgr.instance, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 			}
-			Console.SetOut(TextWriter.Synchronized(_out));
+			_syncOut = TextWriter.Synchronized(_out);
+			Console.SetOut(_syncOut);
 		}
 
-		public string output { get { return _out.ToString(); } }
+		// The synchronized writer locks itself while it writes.
+		public string output { get { lock (_syncOut) return _out.ToString(); } }
 
 		public void StartServer()
 		{
@@ -99,6 +102,10 @@ public class StartTests
 		{
 			r.Boot(local: true);
 			Assert.True(r.UntilMain(), r.output);
+			Assert.Same(Find("UIRootPrefab/Camera").GetComponent<UICamera>(), Core.Utilities.UIUtil.GetMainUICamera());
+			GameConfig.instance.cameraDistance = 14;
+			Scene.instance.CameraResetDefault();
+			Assert.Equal(11f, GameConfig.instance.cameraDistance);
 		}
 	}
 
@@ -145,6 +152,25 @@ public class StartTests
 			Assert.False(File.Exists(Path.Combine(r.data, "And/Sound/bgm.unity3d.pack")));
 			Assert.True(r.Until(() => r.output.Contains("update_status=1")), r.output);
 			Assert.True(r.output.IndexOf("update_status=0") < r.output.IndexOf("update_status=1"), r.output);
+		}
+	}
+
+	[Fact]
+	public void Recheck_NewerVersion_TearsDownDownloadsAndRestartsToLuaMain()
+	{
+		using (Run r = new Run())
+		{
+			UpdateData.Server(r.files, "1.0.2", Scripts());
+			UpdateData.Cache(r.data, "1.0.2", "Lua/Main\nLua/Common/Global\n", Scripts());
+			r.StartServer();
+			r.Boot();
+			Assert.True(r.UntilMain(), r.output);
+			Dictionary<string, byte[]> v3 = Scripts();
+			v3["Lua/Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 3");
+			UpdateData.Server(r.files, "1.0.3", v3);
+			AssetsBehaviour.instance.RecheckUpdate(null);
+			Assert.True(r.Until(() => r.output.Split('\n').Count(l => l == "[Log] Main(false)") == 2), r.output);
+			Assert.Equal("1.0.3", Cache(r, "version.txt"));
 		}
 	}
 

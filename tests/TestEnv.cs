@@ -68,14 +68,14 @@ public static class TestEnv
 		return engine;
 	}
 
-	/// <summary>What the first scene holds: a main camera with a skybox, a UIRoot whose camera carries UICamera, the Scene.</summary>
+	/// <summary>What the first scene holds (but CameraZoom, which needs GameConfig): a main camera with a skybox, a UIRootPrefab whose camera carries UICamera, the Scene.</summary>
 	public static Scene BuildScene()
 	{
 		GameObject main = new GameObject("Main Camera");
 		main.tag = "MainCamera";
 		main.AddComponent<Camera>();
 		main.AddComponent<Skybox>();
-		GameObject root = new GameObject("UIRoot");
+		GameObject root = new GameObject("UIRootPrefab");
 		root.AddComponent<UIRoot>();
 		GameObject ui = new GameObject("Camera");
 		ui.transform.parent = root.transform;

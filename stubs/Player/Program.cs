@@ -57,8 +57,9 @@ public static class Player
 	}
 
 	/// <summary>
-	/// Builds the first scene: GameConfig, LogHelp, Logger, SceneLoader and Engine on one object, the cameras with the
-	/// UIRoot, Scene and SplashPanel. Each object stays inactive until its fields are set.
+	/// Builds the first scene: GameConfig, LogHelp, Logger, SceneLoader and Engine on one object, the main camera with
+	/// CameraZoom, the UIRootPrefab with its camera and the SplashPanel (kept across scene loads with the UI root), and
+	/// Scene. Each object stays inactive until its fields are set.
 	/// </summary>
 	public static void Boot(PlayerSettings s)
 	{
@@ -93,7 +94,8 @@ public static class Player
 		mainCamera.tag = "MainCamera";
 		mainCamera.AddComponent<Camera>();
 		mainCamera.AddComponent<Skybox>();
-		GameObject uiRoot = Inactive("UIRoot");
+		mainCamera.AddComponent<CameraZoom>();
+		GameObject uiRoot = Inactive("UIRootPrefab");
 		uiRoot.AddComponent<UIRoot>();
 		GameObject uiCamera = new GameObject("Camera");
 		uiCamera.transform.parent = uiRoot.transform;
@@ -104,6 +106,7 @@ public static class Player
 		scene.AddComponent<Scene>();
 		GameObject splash = Inactive("SplashPanel");
 		splash.AddComponent<SplashPanel>();
+		splash.transform.parent = uiRoot.transform;
 
 		foreach (GameObject go in new[] { main, mainCamera, uiRoot, scene, splash })
 		{

@@ -105,6 +105,13 @@ namespace UnityEngine
 			foreach (var t in g.transform._children) Collect(t._go, all, r);
 		}
 
-		public static GameObject Find(string name) { return FrameLoop.objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name); }
+		/// <summary>A name with '/' is a path from a root object down its children.</summary>
+		public static GameObject Find(string name)
+		{
+			string[] path = name.Split(new[] { '/' }, 2);
+			if (path.Length == 1) return FrameLoop.objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+			return FrameLoop.objects.Where(g => g.transform.parent == null && g.name == path[0]).Select(g => g.transform.Find(path[1]))
+				.Where(t => t != null && t._go.activeInHierarchy).Select(t => t._go).FirstOrDefault();
+		}
 	}
 }
