@@ -124,6 +124,12 @@ public class NetTests
 		client.Connect("127.0.0.1", Port(server));
 		client.Tick(0);
 		Assert.Matches("^event_connection_fail:[^;]+;$", status.ToString());
+		EventDispatcher.OnEventHandler a = e => status.Append("a"), b = null;
+		b = e => { status.Append("b"); client.RemoveEventListener("t", b); client.RemoveEventListener("t", a); };
+		client.AddEventListener("t", a);
+		client.AddEventListener("t", b);
+		client.DispatchEvent(new AlvaNia.Events.Event("t"));
+		Assert.EndsWith(";b", status.ToString());
 		client.Clear();
 	}
 

@@ -79,11 +79,16 @@ namespace AlvaNia.Events
             if (evt != null && _listeners.ContainsKey(evt.type))
             {
                 List<OnEventHandler> handlers = _listeners[evt.type];
-                // Runs the newest handler first. A handler can remove itself without skipping the
-                // rest. Handlers added during dispatch are not called this round.
-                for (int i = handlers.Count - 1; i >= 0; i--)
+                // Runs the newest handler first, over the handlers listed when the round began. A
+                // handler can remove itself or others without skipping the rest; one removed before
+                // its turn is not called. Handlers added during dispatch are not called this round.
+                OnEventHandler[] round = handlers.ToArray();
+                for (int i = round.Length - 1; i >= 0; i--)
                 {
-                    handlers[i](evt);
+                    if (handlers.Contains(round[i]))
+                    {
+                        round[i](evt);
+                    }
                 }
             }
         }
