@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -237,8 +238,14 @@ public class UITests
 		ia.mount_id = 7;
 		ib.trigger_radius = 1;
 		ib.mount_id = 8;
-		Assert.Equal("return {[1]={x=11,y=0,z=2,trigger_radius=2.5,mount_id=7},[2]={x=9,y=0.5,z=3,trigger_radius=1,mount_id=8},};",
-			mgr.GetMountLangInfos());
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.Equal("return {[1]={x=11,y=0,z=2,trigger_radius=2.5,mount_id=7},[2]={x=9,y=0.5,z=3,trigger_radius=1,mount_id=8},};",
+				mgr.GetMountLangInfos());
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace AlvaNia.Scene
@@ -51,9 +52,9 @@ namespace AlvaNia.Scene
                     // Every direct child must carry MonutLangInfo, otherwise reading its fields
                     // throws.
                     MonutLangInfo tmpLnfos = go.GetComponent<MonutLangInfo>();
-                    // Floats are turned into text with the current culture, so a comma decimal
-                    // separator would produce invalid table source.
-                    retstr += ("[" + tmpIndex + "]={x=" + tmpPos.x + ",y=" + tmpPos.y + ",z=" + tmpPos.z + ",trigger_radius=" + tmpLnfos.trigger_radius + ",mount_id=" + tmpLnfos.mount_id + "},");
+                    // Floats are turned into text with the invariant culture, so the decimal
+                    // separator is a point whatever the device's locale.
+                    retstr += ("[" + tmpIndex + "]={x=" + tmpPos.x.ToString(CultureInfo.InvariantCulture) + ",y=" + tmpPos.y.ToString(CultureInfo.InvariantCulture) + ",z=" + tmpPos.z.ToString(CultureInfo.InvariantCulture) + ",trigger_radius=" + tmpLnfos.trigger_radius.ToString(CultureInfo.InvariantCulture) + ",mount_id=" + tmpLnfos.mount_id + "},");
                     tmpIndex++;
                 }
                 retstr += "};";
