@@ -277,7 +277,7 @@ namespace AlvaNia.Scene
 			// If start equals end, d and loop are zero, the loop never runs, and the result is
 			// false.
 			float d = Mathf.Sqrt((sx-tx)*(sx-tx) + (sy-ty)*(sy-ty));
-			float loop = d/SEARCH_UNIT;
+			float loop = (float)Math.Ceiling(d/SEARCH_UNIT);
 			float addX = ((tx-sx)/loop);
 			float addY = ((ty-sy)/loop);
 			float newX = sx;
