@@ -81,7 +81,8 @@ namespace AlvaNia.Scene
 		/// <summary>
 		/// The input runs from the end back to the start. Walking backwards from the start, each
 		/// time a clear straight line breaks, a waypoint is placed at the last node that could
-		/// still be reached.
+		/// still be reached (or at the next node when even that step is not clear), and the next
+		/// line starts from that waypoint.
 		/// </summary>
 		private List<Vector2> _OptimizationPath(List<GridNode> path)
 		{
@@ -93,8 +94,8 @@ namespace AlvaNia.Scene
 			while(i > 0){
 				GridNode n = path[i];
 				if(_grid.isBalkPath(startNode,n)){
-					startNode = n;
-					newPath.Add(path[i==lastIdx ? i : i+1].point);
+					startNode = path[i==lastIdx || startNode==path[i+1] ? i : i+1];
+					newPath.Add(startNode.point);
 				}else{
 					i--;
 				}
