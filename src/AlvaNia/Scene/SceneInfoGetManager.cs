@@ -7,7 +7,7 @@ namespace AlvaNia.Scene
     {
         /// <summary>
         /// Builds script source for a 1-based table with one single-quoted entry per character; a
-        /// quote or backslash in the input is not escaped.
+        /// quote or backslash in the input is escaped with a backslash.
         /// </summary>
         public string StringToArray(string in_str)
         {
@@ -15,7 +15,7 @@ namespace AlvaNia.Scene
             int tmpIndex = 1;
             foreach (char go in in_str)
             {
-                retStr += "[" + tmpIndex + "]='" + go + "',";
+                retStr += "[" + tmpIndex + "]='" + (go == '\'' || go == '\\' ? "\\" + go : go.ToString()) + "',";
                 tmpIndex++;
             }
             retStr += "};";
