@@ -117,9 +117,7 @@ public class MapDebug : MonoBehaviour
             {
                 foreach (var info in obstacle.infos.Values)
                 {
-                    // Random.Range(0, 1) is the integer overload and always returns 0, so the red
-                    // channel is 0.
-                    Gizmos.color = new Color(Random.Range(0, 1), Random.Range(0f, 0.5f), Random.Range(0f, 0.5f), 0.6f);
+                    Gizmos.color = new Color(Random.Range(0f, 1f), Random.Range(0f, 0.5f), Random.Range(0f, 0.5f), 0.6f);
                     foreach (var node in info.obstacles)
                     {
                         Vector2 pt = node.point;
@@ -177,8 +175,8 @@ public class MapDebug : MonoBehaviour
         if (obstacle != null)
         {
             GUI.Label(new Rect(x, y += lHth, lWth, lHth), "id=");
-            // int.Parse throws when the field is empty or not a number.
-            id = int.Parse(GUI.TextField(new Rect(x + 20, y, lWth, lHth), id + string.Empty));
+            // An empty field or one that is not a number gives id 0.
+            int.TryParse(GUI.TextField(new Rect(x + 20, y, lWth, lHth), id + string.Empty), out id);
 
             if (GUI.Button(new Rect(x + lWth + 25, y, lWth, lHth), open ? "关障碍" : "开障碍"))
             {
