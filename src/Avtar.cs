@@ -230,7 +230,9 @@ public class Avtar : MonoBehaviour
             }
             controller = new AnimatorOverrideController();
             _controllers.Add(name, controller);
-            controller.runtimeAnimatorController = _animator.runtimeAnimatorController;
+            // While one of these controllers plays, the new one overrides its base, not the playing one.
+            AnimatorOverrideController playing = _animator.runtimeAnimatorController as AnimatorOverrideController;
+            controller.runtimeAnimatorController = playing != null && _controllers.ContainsValue(playing) ? playing.runtimeAnimatorController : _animator.runtimeAnimatorController;
             controller[name] = clip;
         }
         return controller;
@@ -250,6 +252,7 @@ public class Avtar : MonoBehaviour
     static string _AfterTex;
 
     List<Transform> bones = new List<Transform>();
+    Mesh _combinedMesh;
     private void _InitSkinMeshInfo(SkinnedMeshRenderer sk, string name)
     {
         Transform[] sharedBones = sk.bones;
@@ -311,13 +314,22 @@ public class Avtar : MonoBehaviour
         skinnedMeshRenderer.materials = mat;
         skinnedMeshRenderer.bones = bon;
         skinnedMeshRenderer.sharedMesh = mesh;
+        if (_combinedMesh)
+        {
+            Destroy(_combinedMesh);
+        }
+        _combinedMesh = count > 1 ? mesh : null;
     }
 
     private void AddMeshTo(SkinMeshInfo sm, List<CombineInstance> combineInstances)      //添加顶点
     {
-        CombineInstance combineInstance = new CombineInstance();
-        combineInstance.mesh = sm.mesh;
-        combineInstances.Add(combineInstance);
+        for (int i = 0; i < sm.mesh.subMeshCount; i++)
+        {
+            CombineInstance combineInstance = new CombineInstance();
+            combineInstance.mesh = sm.mesh;
+            combineInstance.subMeshIndex = i;
+            combineInstances.Add(combineInstance);
+        }
     }
 
     private void AddBoneTo(SkinMeshInfo sm, List<Transform> bones)                      //添加骨骼

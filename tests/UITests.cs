@@ -125,7 +125,7 @@ public class UITests
 	[Fact]
 	public void Avtar_BindsBonesByNameOnTheSkeleton_SharesControllersPerTypeUntilTheLastUserGoes()
 	{
-		Fresh("Animations/hero/Animation/idle.anim", "");
+		Fresh("Animations/hero/Animation/idle.anim", "", "Animations/hero/Animation/hit.anim", "");
 		GameObject skel = new GameObject("Skeleton");
 		Transform spine = Child(Child(skel, "root"), "spine").transform, hand = Child(spine.gameObject, "hand").transform;
 		Avtar avtar = new GameObject("Hero").AddComponent<Avtar>();
@@ -139,6 +139,10 @@ public class UITests
 		Assert.Equal(new[] { spine, hand, skel.transform.Find("root") }, smr.bones);
 		Assert.NotSame(body, smr.sharedMesh);
 		Assert.Equal(2, smr.materials.Length);
+		Mesh combined = smr.sharedMesh;
+		avtar.Generate();
+		FrameLoop.Step();
+		Assert.False(combined);
 		avtar.RemoveSkinMeshInfo("weapon", true);
 		Assert.Same(body, smr.sharedMesh);
 
@@ -150,6 +154,8 @@ public class UITests
 		var controller = (AnimatorOverrideController)animator.runtimeAnimatorController;
 		Assert.Same(baseController, controller.runtimeAnimatorController);
 		Assert.Equal("idle", controller["idle"].name);
+		Assert.True(avtar.PlayAnimation("hit"));
+		Assert.Same(baseController, ((AnimatorOverrideController)animator.runtimeAnimatorController).runtimeAnimatorController);
 		Assert.False(avtar.PlayAnimation("run"));
 
 		Avtar other = new GameObject("Other").AddComponent<Avtar>();

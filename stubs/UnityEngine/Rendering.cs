@@ -64,12 +64,14 @@ namespace UnityEngine
 
 	public sealed class Mesh : Object
 	{
+		public int subMeshCount = 1;
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) { }
 	}
 
 	public struct CombineInstance
 	{
 		public Mesh mesh;
+		public int subMeshIndex;
 	}
 
 	public sealed class RenderTexture : Texture
