@@ -83,8 +83,17 @@ public class SymbolLabel : MonoBehaviour
     [ContextMenu("Execute")]
     public bool UpdateLabel()
     {
-		ClearSymbols();
+		if (label == null)
+		{
+			label = GetComponent<UILabel>();
+		}
         string text = label.text;
+		// Placeholders left by the last update take back their codes, so they pair with symbols again.
+		for (int i = 0, at; i < symbols.Count && (at = text.IndexOf(symbolPlace2)) >= 0; i++)
+		{
+			text = text.Remove(at, symbolPlace2.Length).Insert(at, patternFlg + symbols[i].spriteName + patternFlg);
+		}
+		ClearSymbols();
 	    MatchCollection ms = Regex.Matches(text, pattern);
 		int count = ms.Count;
 		// With no code the label is left unchanged; earlier symbols have already been released.
@@ -206,6 +215,7 @@ public class SymbolLabel : MonoBehaviour
 		private UISprite sprite;
 		private Transform trf;
 		public int index;
+		public string spriteName;
 
 		public SymbolInfo Init(string spriteName, Transform parent,int symbolSize,int depth,int index,UIAtlas atlas)
 		{
@@ -229,6 +239,7 @@ public class SymbolLabel : MonoBehaviour
 			sprite.depth = depth;
 			trf.localScale = Vector3.one;
 			this.index = index;
+			this.spriteName = spriteName;
 			return this;
 		}
 

@@ -107,9 +107,17 @@ public class UITests
 		Assert.All(sprites, s => Assert.Equal(new object[] { "01", 32, 4 }, new object[] { s.spriteName, s.width, s.depth }));
 		Assert.Equal(new Vector3(1 * 8 - 100, -8 + 20, 0), sprites[0].transform.localPosition);
 		Assert.Equal(new Vector3(11 * 8 - 100, -8 + 20, 0), sprites[1].transform.localPosition);
+		label.text += "d#01#";
+		Assert.True(symbols.UpdateLabel());
+		Assert.Equal("a[00000000]#00#[-]b#99#c[00000000]#00#[-]d[00000000]#00#[-]", label.text);
+		Assert.Contains(new Vector3(16 * 8 - 100, -8 + 20, 0), go.GetComponentsInChildren<UISprite>().Select(s => s.transform.localPosition));
 		label.text = "plain";
 		Assert.False(symbols.UpdateLabel());
 		Assert.Empty(go.GetComponentsInChildren<UISprite>());
+		symbols.Clear();
+		symbols.atlas = atlas;
+		label.text = "#01#";
+		Assert.True(symbols.UpdateLabel());
 	}
 
 	static GameObject Part(Mesh mesh, params string[] bones)
