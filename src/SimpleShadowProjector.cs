@@ -6,8 +6,8 @@ public class SimpleShadowProjector : MonoBehaviour
 {
 	//需要跟随角色移动的目标
 	public Transform trfTarget;
-	public int projectorWidth = Screen.width;
-	public int projectorHeight = Screen.height;
+	public int projectorWidth;		// 0: the screen's width, read in Awake
+	public int projectorHeight;		// 0: the screen's height, read in Awake
 	public Vector3 projectorAngle = new Vector3(145, 45, 0);
 	public Vector3 offsetPos = Vector3.back * 10.0f;
 
@@ -23,9 +23,19 @@ public class SimpleShadowProjector : MonoBehaviour
 	private void Awake()
 	{
 		_trf = transform;
+		if (projectorWidth == 0)
+		{
+			projectorWidth = Screen.width;
+		}
+		if (projectorHeight == 0)
+		{
+			projectorHeight = Screen.height;
+		}
 		//阴影投射器
 		_projector = gameObject.GetComponent<Projector>();
-		_pjMaterial = _projector.material;
+		// A copy of its own, so projectors that share a material each keep their own shadow texture.
+		_pjMaterial = new Material(_projector.material);
+		_projector.material = _pjMaterial;
 
 		_pjCamera = gameObject.AddComponent<Camera>();
 		// Kept disabled so that it renders only when Update calls Render.
@@ -71,6 +81,7 @@ public class SimpleShadowProjector : MonoBehaviour
 			RenderTexture.ReleaseTemporary(_shadowRT);
 			_shadowRT = null;
 		}
+		Destroy(_pjMaterial);
 	}
 
 	/// <summary>

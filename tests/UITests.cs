@@ -191,6 +191,7 @@ public class UITests
 		projector.material = new Material("");
 		go.AddComponent<SimpleShadowProjector>().trfTarget = target;
 		go.SetActive(true);
+		Assert.Equal(Screen.width, go.GetComponent<SimpleShadowProjector>().projectorWidth);
 		FrameLoop.Step();
 		target.position = new Vector3(-3, 0, 2);
 		FrameLoop.Step();

@@ -96,8 +96,14 @@ namespace UnityEngine
 
 	public sealed class Screen
 	{
-		public static int width { get { return 1280; } }
-		public static int height { get { return 720; } }
+		/// <summary>Set while a component is constructed: Unity forbids Screen's size in constructors and field initializers.</summary>
+		[System.ThreadStatic] internal static bool inConstructor;
+		public static int width { get { Forbidden("get_width"); return 1280; } }
+		public static int height { get { Forbidden("get_height"); return 720; } }
+		static void Forbidden(string name)
+		{
+			if (inConstructor) throw new UnityException(name + " is not allowed to be called from a MonoBehaviour constructor (or instance field initializer), call it in Awake or Start instead.");
+		}
 		public static int sleepTimeout { get; set; } = -2;
 	}
 

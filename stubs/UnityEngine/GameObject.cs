@@ -72,7 +72,7 @@ namespace UnityEngine
 				Debug.LogError("AddComponent: " + componentType + " is not a component that can be added");
 				return null;
 			}
-			var c = (Component)Activator.CreateInstance(componentType, true);
+			var c = Construct(componentType);
 			c._go = this;
 			_comps.Add(c);
 			var mb = c as MonoBehaviour;
@@ -82,6 +82,13 @@ namespace UnityEngine
 				if (activeInHierarchy) mb.SetOn(true);
 			}
 			return c;
+		}
+
+		internal static Component Construct(Type type)
+		{
+			Screen.inConstructor = true;
+			try { return (Component)Activator.CreateInstance(type, true); }
+			finally { Screen.inConstructor = false; }
 		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

@@ -100,7 +100,7 @@ namespace UnityEngine
 			if (parent != null) { t._parent = parent; parent._children.Add(t); }
 			foreach (var c in s._comps.Skip(1))
 			{
-				var n = (Component)Activator.CreateInstance(c.GetType(), true);
+				var n = GameObject.Construct(c.GetType());
 				n._go = g;
 				var b = c as Behaviour;
 				if (b != null) ((Behaviour)n)._enabled = b._enabled;

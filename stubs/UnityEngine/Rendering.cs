@@ -45,6 +45,13 @@ namespace UnityEngine
 			shader = new Shader { name = m.Success ? m.Groups[1].Value : "" };
 		}
 
+		public Material(Material source)
+		{
+			_props = new Dictionary<string, object>(source._props);
+			shader = source.shader;
+			renderQueue = source.renderQueue;
+		}
+
 		public bool HasProperty(string propertyName) { return _props.ContainsKey(propertyName); }
 		public void SetColor(string propertyName, Color color) { _props[propertyName] = color; }
 		public Color GetColor(string propertyName)
