@@ -190,6 +190,7 @@ public class AssetsBehaviour
             if(www.texture == null)
             {
                 Debug.LogError(" loadNewBGTexture bgTexture = null");
+                www.Dispose();
                 yield break;
             }
 
@@ -207,6 +208,7 @@ public class AssetsBehaviour
         {
 
             Debug.LogError("loadNewBGTexture ERROR" + www.error);
+            www.Dispose();
             yield break;
         }
     }
@@ -586,7 +588,7 @@ public class AssetsBehaviour
         initFont = false;
     }
 
-    void OnApplicationQuit()
+    public void OnApplicationQuit()
     {
         Clear();
     }

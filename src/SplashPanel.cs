@@ -35,6 +35,9 @@ public class SplashPanel : MonoBehaviour
     void Awake()
     {
         _material = new Material("Shader \"Plane/No zTest\" { SubShader { Pass { Blend SrcAlpha OneMinusSrcAlpha ZWrite Off Cull Off Fog { Mode Off } BindChannels { Bind \"Color\",color } } } }");
+        _localize = new SplashLocalize();
+        _localize.loadingConfigError = loadingConfigError_cn;
+        _localize.loadingBundleError = loadingBundleError_cn;
     }
 
     void Start()
@@ -128,6 +131,11 @@ public class SplashPanel : MonoBehaviour
         AssetsBehaviour.instance.Step();
     }
 
+    void OnApplicationQuit()
+    {
+        AssetsBehaviour.instance.OnApplicationQuit();
+    }
+
     private bool _IsAllLoaded()
     {
         System.Collections.Generic.IDictionary<string, IBundleLoader> loaders = BundleManager.instance.GetAllBundleLoader();
@@ -156,7 +164,7 @@ public class SplashPanel : MonoBehaviour
 
     private IEnumerator _FadeIn()
     {
-        float t = fadeInOutTime;
+        float t = 1.0f;
         while ( t > 0.0f )
         {
             yield return new WaitForEndOfFrame();
@@ -168,7 +176,7 @@ public class SplashPanel : MonoBehaviour
     private IEnumerator _FadeOut()
     {
         float t = 0.0f;
-        while ( t < fadeInOutTime )
+        while ( t < 1.0f )
         {
             yield return new WaitForEndOfFrame();
             t = Mathf.Clamp01( t + Time.deltaTime / fadeInOutTime );

@@ -290,4 +290,17 @@ public class UITests
 		}
 		Assert.False(notice);
 	}
+
+	[Fact]
+	public void SplashPanel_ConfigAndBundleErrors_ShowTheirRetryAlerts()
+	{
+		Fresh("GUI_ALERT_OK.prefab", "{\"name\":\"Alert\",\"components\":[{\"type\":\"UIPanel\",\"fields\":{}}],\"children\":[" +
+			"{\"name\":\"txtContent\",\"components\":[{\"type\":\"UILabel\",\"fields\":{}}]},{\"name\":\"btnOK\",\"components\":[{\"type\":\"UIButton\",\"fields\":{}}]}]}");
+		SplashPanel splash = new GameObject("Splash").AddComponent<SplashPanel>();
+		foreach (string error in new[] { "_OnConfigError", "_OnBundleError" })
+		{
+			typeof(SplashPanel).GetMethod(error, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(splash, null);
+		}
+		Assert.Equal(new[] { splash.loadingConfigError_cn, splash.loadingBundleError_cn }, Object.FindObjectsOfType<UILabel>().Select(l => l.text));
+	}
 }
