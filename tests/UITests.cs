@@ -108,9 +108,17 @@ public class UITests
 		Assert.All(sprites, s => Assert.Equal(new object[] { "01", 32, 4 }, new object[] { s.spriteName, s.width, s.depth }));
 		Assert.Equal(new Vector3(1 * 8 - 100, -8 + 20, 0), sprites[0].transform.localPosition);
 		Assert.Equal(new Vector3(11 * 8 - 100, -8 + 20, 0), sprites[1].transform.localPosition);
+		label.text += "d#01#";
+		Assert.True(symbols.UpdateLabel());
+		Assert.Equal("a[00000000]#00#[-]b#99#c[00000000]#00#[-]d[00000000]#00#[-]", label.text);
+		Assert.Contains(new Vector3(16 * 8 - 100, -8 + 20, 0), go.GetComponentsInChildren<UISprite>().Select(s => s.transform.localPosition));
 		label.text = "plain";
 		Assert.False(symbols.UpdateLabel());
 		Assert.Empty(go.GetComponentsInChildren<UISprite>());
+		symbols.Clear();
+		symbols.atlas = atlas;
+		label.text = "#01#";
+		Assert.True(symbols.UpdateLabel());
 	}
 
 	static GameObject Part(Mesh mesh, params string[] bones)
@@ -126,7 +134,7 @@ public class UITests
 	[Fact]
 	public void Avtar_BindsBonesByNameOnTheSkeleton_SharesControllersPerTypeUntilTheLastUserGoes()
 	{
-		Fresh("Animations/hero/Animation/idle.anim", "");
+		Fresh("Animations/hero/Animation/idle.anim", "", "Animations/hero/Animation/hit.anim", "");
 		GameObject skel = new GameObject("Skeleton");
 		Transform spine = Child(Child(skel, "root"), "spine").transform, hand = Child(spine.gameObject, "hand").transform;
 		Avtar avtar = new GameObject("Hero").AddComponent<Avtar>();
@@ -140,6 +148,10 @@ public class UITests
 		Assert.Equal(new[] { spine, hand, skel.transform.Find("root") }, smr.bones);
 		Assert.NotSame(body, smr.sharedMesh);
 		Assert.Equal(2, smr.materials.Length);
+		Mesh combined = smr.sharedMesh;
+		avtar.Generate();
+		FrameLoop.Step();
+		Assert.False(combined);
 		avtar.RemoveSkinMeshInfo("weapon", true);
 		Assert.Same(body, smr.sharedMesh);
 
@@ -151,6 +163,8 @@ public class UITests
 		var controller = (AnimatorOverrideController)animator.runtimeAnimatorController;
 		Assert.Same(baseController, controller.runtimeAnimatorController);
 		Assert.Equal("idle", controller["idle"].name);
+		Assert.True(avtar.PlayAnimation("hit"));
+		Assert.Same(baseController, ((AnimatorOverrideController)animator.runtimeAnimatorController).runtimeAnimatorController);
 		Assert.False(avtar.PlayAnimation("run"));
 
 		Avtar other = new GameObject("Other").AddComponent<Avtar>();
@@ -178,6 +192,7 @@ public class UITests
 		projector.material = new Material("");
 		go.AddComponent<SimpleShadowProjector>().trfTarget = target;
 		go.SetActive(true);
+		Assert.Equal(Screen.width, go.GetComponent<SimpleShadowProjector>().projectorWidth);
 		FrameLoop.Step();
 		target.position = new Vector3(-3, 0, 2);
 		FrameLoop.Step();
@@ -281,5 +296,18 @@ public class UITests
 			SplashPanelHelper.Dispose();
 		}
 		Assert.False(notice);
+	}
+
+	[Fact]
+	public void SplashPanel_ConfigAndBundleErrors_ShowTheirRetryAlerts()
+	{
+		Fresh("GUI_ALERT_OK.prefab", "{\"name\":\"Alert\",\"components\":[{\"type\":\"UIPanel\",\"fields\":{}}],\"children\":[" +
+			"{\"name\":\"txtContent\",\"components\":[{\"type\":\"UILabel\",\"fields\":{}}]},{\"name\":\"btnOK\",\"components\":[{\"type\":\"UIButton\",\"fields\":{}}]}]}");
+		SplashPanel splash = new GameObject("Splash").AddComponent<SplashPanel>();
+		foreach (string error in new[] { "_OnConfigError", "_OnBundleError" })
+		{
+			typeof(SplashPanel).GetMethod(error, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(splash, null);
+		}
+		Assert.Equal(new[] { splash.loadingConfigError_cn, splash.loadingBundleError_cn }, Object.FindObjectsOfType<UILabel>().Select(l => l.text));
 	}
 }

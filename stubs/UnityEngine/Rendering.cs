@@ -45,6 +45,13 @@ namespace UnityEngine
 			shader = new Shader { name = m.Success ? m.Groups[1].Value : "" };
 		}
 
+		public Material(Material source)
+		{
+			_props = new Dictionary<string, object>(source._props);
+			shader = source.shader;
+			renderQueue = source.renderQueue;
+		}
+
 		public bool HasProperty(string propertyName) { return _props.ContainsKey(propertyName); }
 		public void SetColor(string propertyName, Color color) { _props[propertyName] = color; }
 		public Color GetColor(string propertyName)
@@ -64,12 +71,14 @@ namespace UnityEngine
 
 	public sealed class Mesh : Object
 	{
+		public int subMeshCount = 1;
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) { }
 	}
 
 	public struct CombineInstance
 	{
 		public Mesh mesh;
+		public int subMeshIndex;
 	}
 
 	public sealed class RenderTexture : Texture
