@@ -164,6 +164,8 @@ public class GameConfig : MonoBehaviour {
         if (_curConfig == null)
         {
             Debug.Log("找不到配置文件" + platformData.language);
+            // The asset's first language stands in, so the texts and fonts are still there.
+            _curConfig = languageConfig.tpls[0];
         }
         _languageDic = new Dictionary<LanguageId, string>();
 

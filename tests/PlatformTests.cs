@@ -46,7 +46,7 @@ public class PlatformTests
 	}
 
 	[Fact]
-	public void GameConfig_TextsInThePlatformsLanguage_AndroidPaths()
+	public void GameConfig_TextsInThePlatformsLanguage_ElseTheFirst_AndroidPaths()
 	{
 		TestEnv.Fresh();
 		Application.platform = RuntimePlatform.Android;
@@ -61,6 +61,10 @@ public class PlatformTests
 		Assert.Equal("", c.GetLanguageById(LanguageId.Error));
 		Assert.Throws<KeyNotFoundException>(() => c.GetLanguageById(LanguageId.ExitGame));
 		Assert.Equal("jar:file://" + Application.dataPath + "!/assets/", c.localAssetsPath);
+
+		TestEnv.Fresh();
+		c = Main(PlatformDataEnum.Test, x => x.platformData.language = Language.KR).GetComponent<GameConfig>();
+		Assert.Equal("提示", c.GetLanguageById(LanguageId.Notice));
 	}
 
 	[Fact]
