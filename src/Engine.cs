@@ -119,6 +119,8 @@ public class Engine : MonoBehaviour
     }
     void OnDestroy()
     {
+        // A duplicate destroyed in Awake leaves the live instance's client and log callback alone.
+        if (_instance != this) return;
         TcpGameClient.GetIns().Clear();
         // Unregistering stops log callbacks from reaching a destroyed object.
         Application.RegisterLogCallback(null);

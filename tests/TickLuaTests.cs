@@ -120,7 +120,7 @@ public class TickLuaTests
 	}
 
 	[Fact]
-	public void Logger_WritesWarningsAndErrorsToPerTypeFiles_EngineStillKeepsErrors()
+	public void Logger_WritesWarningsAndErrorsToPerTypeFiles_EngineStillKeepsErrors_AlsoPastADuplicate()
 	{
 		TestEnv.Fresh();
 		Engine engine = TestEnv.StartUp();
@@ -137,5 +137,10 @@ public class TickLuaTests
 		Assert.False(File.Exists(Path.Combine(dir, "Log")));
 		Assert.Contains("error " + tag, engine.GetLogError());
 		Assert.DoesNotContain("warning " + tag, engine.GetLogError());
+
+		new GameObject("Engine2").AddComponent<Engine>();
+		FrameLoop.Step();
+		Debug.LogError("again " + tag);
+		Assert.Contains("again " + tag, engine.GetLogError());
 	}
 }
