@@ -49,6 +49,7 @@ public class SDKHelper : MonoBehaviour
 		else
 		{
 			Destroy(this);
+			return;
 		}
         _sdkParent = SDKFactory.CreateSDKHelp(GameConfig.instance.platformTag, gameObject);
 	}
