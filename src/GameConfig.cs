@@ -291,6 +291,7 @@ public class GameConfig : MonoBehaviour {
             }
             else
             {
+                www.Dispose();
                 isExist = false;
             }
         }
