@@ -44,9 +44,16 @@ public class LuaClientMTJ : LuaClient {
             return null;
         }
 
-        object[] temp = luaFunc.Call(p1, p2, p3, p4, p5, p6, p7, p8, p9);
-        // The function reference is released after every call.
-        luaFunc.Dispose();
+        object[] temp;
+        try
+        {
+            temp = luaFunc.Call(p1, p2, p3, p4, p5, p6, p7, p8, p9);
+        }
+        finally
+        {
+            // The function reference is released after every call, also when the function raises an error.
+            luaFunc.Dispose();
+        }
         luaFunc = null;
         return temp;
     }
