@@ -128,7 +128,11 @@ public class Logger : MonoBehaviour
         // Concatenation turns a null message into an empty string.
         data.msg = logString+ string.Empty;
         data.stackTrace = stackTrace;
-        _logs.Add(data);
+        // The threaded callback runs on whichever thread logs, while OnGUI flushes on the main thread.
+        lock (_logs)
+        {
+            _logs.Add(data);
+        }
     }
 
     //instance    
@@ -185,8 +189,11 @@ public class Logger : MonoBehaviour
             ObjectPool.ReturnInstance<LogData>(logData);
         }
 
-        // Safe to clear in one go, since every entry was returned to the pool in the loop.
-        _logs.Clear();
+        // Only the entries written above are removed; those another thread queued meanwhile wait for the next call.
+        lock (_logs)
+        {
+            _logs.RemoveRange(0, count);
+        }
     }
 
     class LogData : IClear
