@@ -295,6 +295,18 @@ public class DataTests
 		Assert.Equal(1.5f, io.ReadFloat());
 		Assert.Equal("héllo", io.ReadString());
 		io.Close();
+		io = IOStream.OpenStream("/io/b.bin", FileMode.Create);
+		io.WriteBool(true);
+		io.Close();
+		io = IOStream.OpenStream("/io/b.bin", FileMode.Open);
+		Assert.True(io.ReadBool());
+		io.Close();
+		io = IOStream.OpenStream("/io/c.bin", FileMode.Create);
+		io.WriteInt(-7);
+		io.Close();
+		io = IOStream.OpenStream("/io/c.bin", FileMode.Open);
+		Assert.Equal(-7, io.ReadInt());
+		io.Close();
 		Assert.Null(IOStream.OpenStream("/io/none.bin", FileMode.Open));
 
 		string ip = NetUtil.GetAddressIP();

@@ -44,9 +44,9 @@ namespace Core.IO
         {
             bool b = false;
             byte[] buffer = BitConverter.GetBytes(b);
-            // Reads only when the whole file is longer than the value; otherwise nothing is read
-            // and the default comes back.
-            if (fileStream.Length > buffer.Length)
+            // Reads only when the bytes left hold the whole value; otherwise nothing is read and
+            // the default comes back.
+            if (fileStream.Length - fileStream.Position >= buffer.Length)
             {
                 fileStream.Read(buffer, 0, buffer.Length);
                 b = BitConverter.ToBoolean(buffer, 0);
@@ -58,7 +58,7 @@ namespace Core.IO
         {
             int i = 0;
             byte[] buffer = BitConverter.GetBytes(i);
-            if (fileStream.Length > buffer.Length)
+            if (fileStream.Length - fileStream.Position >= buffer.Length)
             {
                 fileStream.Read(buffer, 0, buffer.Length);
                 i = BitConverter.ToInt32(buffer, 0);
@@ -70,7 +70,7 @@ namespace Core.IO
         {
             float i = 0f;
             byte[] buffer = BitConverter.GetBytes(i);
-            if (fileStream.Length > buffer.Length)
+            if (fileStream.Length - fileStream.Position >= buffer.Length)
             {
                 fileStream.Read(buffer, 0, buffer.Length);
                 i = BitConverter.ToSingle(buffer, 0);
