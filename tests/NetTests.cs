@@ -191,5 +191,10 @@ public class NetTests
 		Assert.Equal(1.0, got.Call()[1]);
 		EventManager.RemoveListener(SocketManager.SOCKET_DATA, "test");
 		server.Stop();
+		EventManager.AddListener(SocketManager.SOCKET_ERROR, Lua("onError", "failed = true"), "test", true);
+		LuaFunction failed = Lua("getFailed", "return failed");
+		SocketManager.instance.Connect("127.0.0.1", TestEnv.FreePort());
+		Assert.True(FrameLoop.RunUntil(() => failed.Call()[0] != null, 300));
+		Assert.Null(SocketManager.instance.client);
 	}
 }

@@ -150,9 +150,19 @@ namespace Core.Manager
         /// <param name="asr"></param>
         private void _OnConnect(IAsyncResult asr)
         {
-            _outStream = _client.GetStream();
+            try
+            {
+                _client.EndConnect(asr);
+                _outStream = _client.GetStream();
 
-            _client.GetStream().BeginRead(_byteBuffer, 0, MAX_READ, new AsyncCallback(_OnRead), null);
+                _client.GetStream().BeginRead(_byteBuffer, 0, MAX_READ, new AsyncCallback(_OnRead), _client);
+            }
+            catch (Exception ex)
+            {
+                Close();
+                EventManager.Dispatch(this, SOCKET_ERROR, ex.Message);
+                return;
+            }
             EventManager.Dispatch(this, SOCKET_CONNECT);
         }
 
@@ -189,12 +199,13 @@ namespace Core.Manager
         /// <param name="asr"></param>
         private void _OnRead(IAsyncResult asr)
         {
+            TcpClient client = (TcpClient)asr.AsyncState;
             int bytesRead = 0;
             try
             {
-                lock (_client.GetStream())
+                lock (client.GetStream())
                 {      //读取字节流到缓冲区  
-                    bytesRead = _client.GetStream().EndRead(asr);
+                    bytesRead = client.GetStream().EndRead(asr);
                 }
                 if (bytesRead < 1)
                 {                //包尺寸有问题，断线处理  
@@ -207,14 +218,18 @@ namespace Core.Manager
                 //分析数据包内容，抛给逻辑层
                 _OnReceive(_byteBuffer, bytesRead);
 
-                lock (_client.GetStream())
+                lock (client.GetStream())
                 {         //分析完，再次监听服务器发过来的新消息  
                     Array.Clear(_byteBuffer, 0, _byteBuffer.Length);   //清空数组 
-                    _client.GetStream().BeginRead(_byteBuffer, 0, MAX_READ, new AsyncCallback(_OnRead), null);
+                    client.GetStream().BeginRead(_byteBuffer, 0, MAX_READ, new AsyncCallback(_OnRead), client);
                 }
             }
             catch (Exception ex)
             {
+                if (client != _client)
+                {   // closed (or reconnected) by Close meanwhile
+                    return;
+                }
                 Close();
                 EventManager.Dispatch(this, SOCKET_ERROR, ex.Message);
                 Debug.LogError(StringUtil.Append("Error: Connection was closed by the server -> ", ex.Message));
@@ -259,7 +274,7 @@ namespace Core.Manager
             //Reset to beginning
             _memStream.Seek(0, SeekOrigin.Begin);
 
-            while (_GetRemainingBytes() > 4)
+            while (_GetRemainingBytes() >= 4)
             {
                 int messageLen = _reader.ReadInt32();
                 if (_GetRemainingBytes() >= messageLen)
@@ -314,8 +329,7 @@ namespace Core.Manager
         {
             if (_client != null)
             {
-                if (_client.Connected)
-                    _client.Close();
+                _client.Close();
                 _client = null;
                 EventManager.Dispatch(this, SOCKET_CLOSE);
             }
