@@ -169,6 +169,7 @@ namespace Core {
                     list.RemoveAt(i);
                     // Same index as in _actives, relying on the parallel-list rule.
                     _gos.RemoveAt(i);
+                    ObjectPool.ReturnInstance(info);
                     break;
                 }
             }
