@@ -80,12 +80,20 @@ public class AssetTests : IDisposable
 		Assert.NotNull(a.transform.Find("Lid"));
 		Assert.Equal("Test_Panel", Resourcer.GetAsset<GameObject>("MAIN/Test_Panel").name);
 		Assert.Null(Resourcer.GetAsset<GameObject>("Test/None"));
+		List<string> logs = TestEnv.Logs();
+		AssetMgr.instance.GC(true);
+		Assert.Contains(logs, l => l.Contains("Test/Box:"));
 		AssetMgr.instance.UnLoadAsset("Test/Box", true);
 		Assert.True(a);
 		Assert.NotNull(AssetMgr.instance.GetAssetsAB("Test/Box"));
 		AssetMgr.instance.UnLoadAsset("Test/Box", true);
 		Assert.False(a);
 		Assert.Null(AssetMgr.instance.GetAssetsAB("Test/Box"));
+		GameObject kept = new GameObject("Kept");
+		Assert.True(AssetMgr.instance.RegisterDontDestroyObject("kept", kept));
+		AssetMgr.instance.Clear();
+		FrameLoop.Step();
+		Assert.False(kept);
 	}
 
 	[Fact]

@@ -211,6 +211,10 @@ namespace Core
 		{
 			if (notExistFiles.Contains(path))
 			{ // 不再尝试打开不存在文件.
+				if (cb != null)
+				{
+					cb(null);
+				}
 				return;
 			}
 			if (printUseAssets)
@@ -233,8 +237,8 @@ namespace Core
 				}
 			}
 			T res = (info != null) ? (T)info.obj : (T)null;
-			if (res == null)
-			{
+			if (res == null && (info == null || t != AssetType.scene))
+			{ // a loaded scene bundle has no object.
 				string err = "repeat load _____:type={0},path={1},resType={2}";
 				Action<UnityEngine.AssetBundle, UnityEngine.Object> onDone = delegate(UnityEngine.AssetBundle ab, UnityEngine.Object obj)
 				{
@@ -508,7 +512,11 @@ namespace Core
 		/// </summary>
 		public void GC(bool force = false)
 		{
-			gcFlg = 0;
+			gcFlg = force ? 0 : 1;
+			if (force)
+			{
+				GC_ing(true);
+			}
 		}
 
 		private void GC_ing(bool force = false)
@@ -615,7 +623,7 @@ namespace Core
 
 		private void DestroyAllDontDestroyObject()
 		{
-			if (_resdientObjects.Count > 1)
+			if (_resdientObjects.Count > 0)
 			{
 				ICollection<UnityEngine.Object> objs = new List<UnityEngine.Object>(_resdientObjects.Values);
 				_resdientObjects.Clear();
@@ -675,6 +683,10 @@ namespace Core
 			{
 				path = null;
 				rr = null;
+				if (www != null)
+				{
+					www.Dispose();
+				}
 				www = null;
 				cbs.Clear();
 				progress = null;
@@ -696,7 +708,8 @@ namespace Core
 						ta = obj as TextAsset;
 						byte[] buff = ta != null ? ta.bytes : null;
 
-						AssetInfo info = AssetMgr.instance.GetAssetIn(path);
+						AssetInfo info = null;
+						AssetMgr.instance._assets.TryGetValue(path, out info);
 						if (info != null)
 						{
 							ab = info.ab;
@@ -716,7 +729,8 @@ namespace Core
 				}
 				else if (abRequest != null)
 				{
-					AssetInfo info = AssetMgr.instance.GetAssetIn(path);
+					AssetInfo info = null;
+					AssetMgr.instance._assets.TryGetValue(path, out info);
 					if (info != null)
 					{
 						ab = info.ab;
@@ -739,7 +753,8 @@ namespace Core
 				{
 					if (www.error == null)
 					{
-						AssetInfo info = AssetMgr.instance.GetAssetIn(path);
+						AssetInfo info = null;
+						AssetMgr.instance._assets.TryGetValue(path, out info);
 						if (info != null)
 						{
 							ab = info.ab;
@@ -816,6 +831,7 @@ namespace Core
 						{
 							byte[] buff = www.bytes;
 							abRequest = UnityEngine.AssetBundle.CreateFromMemory(buff);
+							www.Dispose();
 							www = null;
 						}
 					}
@@ -824,7 +840,7 @@ namespace Core
 						p = www.progress;
 					}
 				}
-				updateProgress(p);
+				updateProgress(isDone ? 1f : p);
 			}
 
 			public void updateProgress(float p)
