@@ -134,6 +134,7 @@ public class StartTests
 			Dictionary<string, byte[]> v2 = Scripts();
 			v2["Lua/Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
 			v2["Sound/bgm.unity3d"] = UpdateData.Bundle("bgm.ogg", new byte[600 * 1024]);
+			v2["Sound/bgm.txt"] = new byte[16];
 			UpdateData.Server(r.files, "1.0.2", v2);
 			UpdateData.Cache(r.data, "1.0.1", "Lua/Main\nLua/Common/Global\n", Scripts());
 			r.StartServer();
@@ -179,8 +180,10 @@ public class StartTests
 	{
 		using (Run r = new Run())
 		{
-			UpdateData.FirstInstall(r.files, "1.0.1", "Lua/Main\nLua/Common/Global\n", Scripts());
-			UpdateData.Server(r.files, "1.0.1", Scripts());
+			Dictionary<string, byte[]> b = Scripts();
+			b["Sound/bgm.unity3d"] = UpdateData.Bundle("bgm.ogg", new byte[16 << 20]);
+			UpdateData.FirstInstall(r.files, "1.0.1", "Lua/Main\nLua/Common/Global\n", b);
+			UpdateData.Server(r.files, "1.0.1", b);
 			byte[] zip = File.ReadAllBytes(Path.Combine(r.files, UpdateData.FirstInstallZip));
 			TestEnv.Write(r.data, "And/And.zip", zip.Take(100).ToArray());
 			r.StartServer();
@@ -189,8 +192,9 @@ public class StartTests
 			Assert.Contains(string.Format("206 ({0} bytes from 100)", zip.Length - 100), r.output);
 			Assert.Contains("[UILabel lbl_state] 解壓資源中", r.output);
 			Assert.Contains("GET And/version.txt", r.output);
+			Assert.DoesNotContain("GET And/md5md5.txt", r.output);
 			Assert.Equal("1.0.1", Cache(r, "version.txt"));
-			Assert.Equal(UpdateData.Md5List(Scripts()), Cache(r, "md5.txt"));
+			Assert.Equal(UpdateData.Md5List(b), Cache(r, "md5.txt"));
 			Assert.Equal(Scripts()["Lua/Common/Global.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Lua/Common/Global.unity3d")));
 			Assert.False(File.Exists(Path.Combine(r.data, "And/Lua/Common/Global.unity3d.pack")));
 			Assert.False(File.Exists(Path.Combine(r.data, "And/And.zip")));
@@ -231,7 +235,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void FirstInstall_ServerDown_ErrorDialog_OkDownloadsOnceServerIsBack()
+	public void FirstInstall_ServerDown_ErrorDialog_OkDownloadsOnceServerIsBack_BrokenZipAsksRestart()
 	{
 		using (Run r = new Run())
 		{
@@ -244,6 +248,14 @@ public class StartTests
 			Click("btn_ok");
 			Assert.True(r.UntilMain(), r.output);
 			Assert.Single(r.output.Split('\n'), l => l.StartsWith("[Server] GET " + UpdateData.FirstInstallZip));
+		}
+		using (Run r = new Run())
+		{
+			TestEnv.Write(r.files, UpdateData.FirstInstallZip, new byte[100]);
+			r.StartServer();
+			r.Boot();
+			Assert.True(r.Until(() => GameObject.Find("btn_ok") != null), r.output);
+			Assert.Equal("解壓失败，請重啟遊戲", Text("txt_label"));
 		}
 	}
 

@@ -666,6 +666,7 @@ namespace Core
             {
                 this._error = null;
                 this._codeDone = false;
+                this._unZipDone = false;
                 this._fileSize = 1;
                 this._processSize = 0;
                 this.state = UpdateState.obbUpZip;
@@ -690,7 +691,7 @@ namespace Core
                     var file = this.diff[index];
                     if (file.FileName.EndsWith(".unity3d"))
                     {
-                        if (downLoadedThread != null && downLoadedThread.ThreadState == ThreadState.AbortRequested)
+                        if (Thread.CurrentThread.ThreadState == ThreadState.AbortRequested)
                         {
                             return;
                         }
@@ -716,6 +717,7 @@ namespace Core
                 {
                     File.Delete(AssetConst.localCacheURI + "And.zip");
                 }
+                this._codeDone = true;
             }
             catch (Exception ex)
             {
@@ -772,7 +774,7 @@ namespace Core
             DeleFile("version.txt", "_version.txt");
 
             Logger.LogWarning("RelaseeObb: ZipDecompress diff.Count " + diff.Count);
-            state = UpdateState.code;
+            _unZipDone = true;
             RelaseeUpk();
         }
 
@@ -827,10 +829,6 @@ namespace Core
                 {
                     OnProgress(_processSize, _fileSize);
                 }
-                if (_fileSize == _processSize)
-                {
-                    _codeDone = true;
-                }
                 if (_error != null)
                 {
                     if (isFirst)
@@ -844,6 +842,7 @@ namespace Core
                         AssetsBehaviour.Confirm(GameConfig.instance.GetLanguageById(LanguageId.Notice), 
                             "解壓失败，請重啟遊戲", string.Empty, Application.Quit, Application.Quit, true, null, 
                             GameConfig.instance.GetLanguageById(LanguageId.ExitGame));
+                        _error = null;
                     } else
                     {
                         OnError(ErrorType.io, _error);
@@ -1085,6 +1084,10 @@ namespace Core
                     break;
                 case UpdateState.obbUpZip:
                     OnProgress(_processSize, _fileSize);
+                    if (_unZipDone || _error != null)
+                    {
+                        state = UpdateState.code;
+                    }
                     break;
 
                 case UpdateState.init: InitHandler(); break;
@@ -1129,6 +1132,7 @@ namespace Core
         private bool _processChange = false;
         private string _error = null;
         private bool _codeDone = false;
+        private bool _unZipDone = false;
         private List<string> _comFiles = null;
         private int _preloadInde = 0;
         private string localVersion;
