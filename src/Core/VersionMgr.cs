@@ -231,6 +231,7 @@ namespace Core
             }
             string txtPath = string.Format("{0}{1}", AssetConst.localCacheURI, fileName);
             File.WriteAllText(txtPath, www.text);
+            www.Dispose();
         }
 
         private string ReadStreamingAssetsFile(string fileName)
@@ -255,7 +256,9 @@ namespace Core
             {
                 Thread.Sleep(10);
             }
-            return w.text;
+            string text = w.text;
+            w.Dispose();
+            return text;
         }
 
         private void DeCodeFile(ref byte[] bs, string streamingCurrentFile)
@@ -273,6 +276,8 @@ namespace Core
                 if(unCompressed == null || unCompressed.Length <= 0)
                 {
                     Debug.LogError(string.Format("Error decompress: {0}", streamingCurrentFile));
+                    decodeNum++;
+                    OnError(ErrorType.io, string.Format("Error decompress: {0}", streamingCurrentFile));
                     return;
                 }
 
@@ -410,6 +415,7 @@ namespace Core
                 return;
             }
             string result = _www.text;
+            this._www.Dispose();
 
             JsonData jsonData = JsonMapper.ToObject(result);
             if (!jsonData.HasKey("flag"))
@@ -486,6 +492,7 @@ namespace Core
                 this.checkUpdateState = CheckUpdateState.CompareVersion;
                 this.timeOutTime = Time.realtimeSinceStartup;
                 string url = string.Format("{0}{1}/version.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                this._www.Dispose();
                 this._www = new WWW(url);
                 return;
             }
@@ -509,6 +516,7 @@ namespace Core
                 this.checkUpdateState = CheckUpdateState.GetMD5;
                 this.timeOutTime = Time.realtimeSinceStartup;
                 string url = string.Format("{0}{1}/md5md5.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                this._www.Dispose();
                 this._www = new WWW(url);
                 return;
             }
@@ -520,6 +528,7 @@ namespace Core
                 this.checkUpdateState = CheckUpdateState.CheckMD5;
                 this.timeOutTime = Time.realtimeSinceStartup;
                 string url = string.Format("{0}{1}/{2}.txt", GameConfig.instance.platformData.versionUrl, "/And/".Trim('/'), md5file);
+                this._www.Dispose();
                 this._www = new WWW(url);
                 return;
             }
@@ -813,7 +822,7 @@ namespace Core
                 }
                 else
                 {
-                    LogHelp.instance.SetAppVer(localVersion);
+                    LogHelp.instance.SetAppVer(serverVersion);
                     AssetMgr.instance.ClearNotExistFiles();
                     localVersion = serverVersion;
                     _updateSize = 0L;
