@@ -231,6 +231,7 @@ namespace Core
             }
             string txtPath = string.Format("{0}{1}", AssetConst.localCacheURI, fileName);
             File.WriteAllText(txtPath, www.text);
+            www.Dispose();
         }
 
         private string ReadStreamingAssetsFile(string fileName)
@@ -255,7 +256,9 @@ namespace Core
             {
                 Thread.Sleep(10);
             }
-            return w.text;
+            string text = w.text;
+            w.Dispose();
+            return text;
         }
 
         private void DeCodeFile(ref byte[] bs, string streamingCurrentFile)
@@ -273,6 +276,8 @@ namespace Core
                 if(unCompressed == null || unCompressed.Length <= 0)
                 {
                     Debug.LogError(string.Format("Error decompress: {0}", streamingCurrentFile));
+                    decodeNum++;
+                    OnError(ErrorType.io, string.Format("Error decompress: {0}", streamingCurrentFile));
                     return;
                 }
 
@@ -410,6 +415,7 @@ namespace Core
                 return;
             }
             string result = _www.text;
+            this._www.Dispose();
 
             JsonData jsonData = JsonMapper.ToObject(result);
             if (!jsonData.HasKey("flag"))
@@ -486,6 +492,7 @@ namespace Core
                 this.checkUpdateState = CheckUpdateState.CompareVersion;
                 this.timeOutTime = Time.realtimeSinceStartup;
                 string url = string.Format("{0}{1}/version.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                this._www.Dispose();
                 this._www = new WWW(url);
                 return;
             }
@@ -509,6 +516,7 @@ namespace Core
                 this.checkUpdateState = CheckUpdateState.GetMD5;
                 this.timeOutTime = Time.realtimeSinceStartup;
                 string url = string.Format("{0}{1}/md5md5.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                this._www.Dispose();
                 this._www = new WWW(url);
                 return;
             }
@@ -520,6 +528,7 @@ namespace Core
                 this.checkUpdateState = CheckUpdateState.CheckMD5;
                 this.timeOutTime = Time.realtimeSinceStartup;
                 string url = string.Format("{0}{1}/{2}.txt", GameConfig.instance.platformData.versionUrl, "/And/".Trim('/'), md5file);
+                this._www.Dispose();
                 this._www = new WWW(url);
                 return;
             }
@@ -666,6 +675,7 @@ namespace Core
             {
                 this._error = null;
                 this._codeDone = false;
+                this._unZipDone = false;
                 this._fileSize = 1;
                 this._processSize = 0;
                 this.state = UpdateState.obbUpZip;
@@ -690,7 +700,7 @@ namespace Core
                     var file = this.diff[index];
                     if (file.FileName.EndsWith(".unity3d"))
                     {
-                        if (downLoadedThread != null && downLoadedThread.ThreadState == ThreadState.AbortRequested)
+                        if (Thread.CurrentThread.ThreadState == ThreadState.AbortRequested)
                         {
                             return;
                         }
@@ -716,6 +726,7 @@ namespace Core
                 {
                     File.Delete(AssetConst.localCacheURI + "And.zip");
                 }
+                this._codeDone = true;
             }
             catch (Exception ex)
             {
@@ -772,7 +783,7 @@ namespace Core
             DeleFile("version.txt", "_version.txt");
 
             Logger.LogWarning("RelaseeObb: ZipDecompress diff.Count " + diff.Count);
-            state = UpdateState.code;
+            _unZipDone = true;
             RelaseeUpk();
         }
 
@@ -811,7 +822,7 @@ namespace Core
                 }
                 else
                 {
-                    LogHelp.instance.SetAppVer(localVersion);
+                    LogHelp.instance.SetAppVer(serverVersion);
                     AssetMgr.instance.ClearNotExistFiles();
                     localVersion = serverVersion;
                     _updateSize = 0L;
@@ -827,10 +838,6 @@ namespace Core
                 {
                     OnProgress(_processSize, _fileSize);
                 }
-                if (_fileSize == _processSize)
-                {
-                    _codeDone = true;
-                }
                 if (_error != null)
                 {
                     if (isFirst)
@@ -844,6 +851,7 @@ namespace Core
                         AssetsBehaviour.Confirm(GameConfig.instance.GetLanguageById(LanguageId.Notice), 
                             "解壓失败，請重啟遊戲", string.Empty, Application.Quit, Application.Quit, true, null, 
                             GameConfig.instance.GetLanguageById(LanguageId.ExitGame));
+                        _error = null;
                     } else
                     {
                         OnError(ErrorType.io, _error);
@@ -1085,6 +1093,10 @@ namespace Core
                     break;
                 case UpdateState.obbUpZip:
                     OnProgress(_processSize, _fileSize);
+                    if (_unZipDone || _error != null)
+                    {
+                        state = UpdateState.code;
+                    }
                     break;
 
                 case UpdateState.init: InitHandler(); break;
@@ -1129,6 +1141,7 @@ namespace Core
         private bool _processChange = false;
         private string _error = null;
         private bool _codeDone = false;
+        private bool _unZipDone = false;
         private List<string> _comFiles = null;
         private int _preloadInde = 0;
         private string localVersion;
