@@ -165,6 +165,25 @@ public class DataTests
 		return "http://127.0.0.1:" + port + "/";
 	}
 
+	/// <summary>Answers one request, whatever it asks, with "HTTP/1.1 " + head and body, then closes.</summary>
+	static string Raw(string head, byte[] body)
+	{
+		System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		l.Start();
+		new Thread(() =>
+		{
+			using (System.Net.Sockets.TcpClient c = l.AcceptTcpClient())
+			{
+				Stream s = c.GetStream();
+				s.Read(new byte[4096], 0, 4096);
+				byte[] h = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 " + head + "\r\nConnection: close\r\n\r\n");
+				s.Write(h.Concat(body).ToArray(), 0, h.Length + body.Length);
+			}
+			l.Stop();
+		}) { IsBackground = true }.Start();
+		return "http://127.0.0.1:" + ((System.Net.IPEndPoint)l.LocalEndpoint).Port + "/f.bin";
+	}
+
 	[Fact]
 	public void WebLoader_DownloadsWithProgressOnThreadRun_ResumesPartialFile_ReportsFailure()
 	{
@@ -211,6 +230,21 @@ public class DataTests
 			loader.Step();
 			Assert.False(done);
 			Assert.NotNull(error);
+
+			// A missing file, a resume answered by the whole file, a body cut short.
+			Func<string, string, bool?> load = (from, to) =>
+			{
+				done = null;
+				loader = new WebLoader();
+				loader.LoadAssets(from, to, ok => done = ok, 1, 0);
+				for (int i = 0; i < 20 && done == null; i++) loader.Step();
+				return done;
+			};
+			Assert.False(load(url + "none.bin", dir + "/none.bin"));
+			File.WriteAllBytes(dir + "/whole.bin", file.Take(3000).ToArray());
+			Assert.True(load(Raw("200 OK\r\nContent-Length: 5000", file), dir + "/whole.bin"));
+			Assert.Equal(file, File.ReadAllBytes(dir + "/whole.bin"));
+			Assert.False(load(Raw("200 OK\r\nContent-Length: 5000", file.Take(3000).ToArray()), dir + "/cut.bin"));
 		}
 		finally
 		{

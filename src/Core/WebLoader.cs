@@ -116,7 +116,7 @@ public class WebLoader:IClear
         else
         {
             string direc = Path.GetDirectoryName(saveFile);
-            if (!Directory.Exists(direc))
+            if (!string.IsNullOrEmpty(direc) && !Directory.Exists(direc))
             {
                 Directory.CreateDirectory(direc);
             }
@@ -149,8 +149,8 @@ public class WebLoader:IClear
         }
         catch (WebException ex)
         {
-            // A protocol error, such as a range past the end, is taken as the file being complete.
-            if (ex.Status == WebExceptionStatus.ProtocolError)
+            // A range past the end is taken as the file being complete; any other status is an error.
+            if (ex.Status == WebExceptionStatus.ProtocolError && ((HttpWebResponse)ex.Response).StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
             {
                 Logger.LogWarning(string.Format("load completed:uri={0},fileLen={1}", uri, fileLen));
                 isDone = true;
@@ -188,6 +188,12 @@ public class WebLoader:IClear
 				Close ();
 				Err ("--ContentLength=" + countLength + ",fileLen=" + fileLen,null,true);
 				return;
+			}
+			// A 200 on resume carries the whole file, so it replaces the bytes on disk.
+			if (fileLen > 0 && _response.StatusCode == HttpStatusCode.OK)
+			{
+				_fileStream.SetLength(0);
+				fileLen = 0;
 			}
 			_responesStream = _response.GetResponseStream();
 			// Moves to the end of the existing data so new bytes are appended.
@@ -284,7 +290,14 @@ public class WebLoader:IClear
             if (readSize > 0)
             {
                 _fileStream.Write(_bufferBytes, 0, readSize);
-            }//error timeout cause readSize==0
+            }
+            else
+            {
+                // The stream ended before countLength: the server closed the connection early.
+                Close();
+                Err("--read end--", null);
+                return;
+            }
             // Progress is taken from the file length, so it includes bytes from an earlier resumed
             // run.
             currentLength = _fileStream.Length;
@@ -321,6 +334,14 @@ public class WebLoader:IClear
             {
                 _fileStream.Close();
             }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(string.Format("WebLoader.Clear,msg={0}",ex.Message));
+        }
+        // The connection is released even if closing the file threw.
+        try
+        {
             if (_responesStream != null)
             {
                 _responesStream.Close();
