@@ -11,8 +11,9 @@ public class VersionConfig
     private int _versionValue;
 
     /// <summary>
-    /// Turns the dotted version into an integer by removing the dots, e.g. "1.2.3" gives 123; the
-    /// value is cached once it is 1 or more.
+    /// Turns the dotted version into an integer, three digits for each of its first three parts and 0
+    /// for a missing part, e.g. "1.2.3" gives 1002003 and "1.10" gives 1010000; the value is cached
+    /// once it is 1 or more.
     /// </summary>
     public int versionValue
     {
@@ -20,8 +21,14 @@ public class VersionConfig
         {
             if(_versionValue < 1)
             {
-                // Throws when version is null or contains anything other than digits and dots.
-                _versionValue = int.Parse( version.Replace( ".", string.Empty ) );
+                // Throws when version is null or a part is not a number.
+                string[] parts = version.Split( '.' );
+                int value = 0;
+                for ( int i = 0; i < 3; i++ )
+                {
+                    value = value * 1000 + ( i < parts.Length ? int.Parse( parts[i] ) : 0 );
+                }
+                _versionValue = value;
             }
             return _versionValue;
         }
@@ -42,8 +49,8 @@ public class VersionBundleConfig
     private int _versionValue;
 
     /// <summary>
-    /// Same rule as VersionConfig: "2.0.1" gives 201, and "1.10" (110) compares greater than "2.0"
-    /// (20).
+    /// Same rule as VersionConfig: "2.0.1" gives 2000001, so "1.10" (1010000) compares below "2.0"
+    /// (2000000).
     /// </summary>
     public int versionValue
     {
@@ -51,7 +58,13 @@ public class VersionBundleConfig
         {
             if(_versionValue < 1)
             {
-                _versionValue = int.Parse( version.Replace( ".", string.Empty ) );
+                string[] parts = version.Split( '.' );
+                int value = 0;
+                for ( int i = 0; i < 3; i++ )
+                {
+                    value = value * 1000 + ( i < parts.Length ? int.Parse( parts[i] ) : 0 );
+                }
+                _versionValue = value;
             }
             return _versionValue;
         }

@@ -152,6 +152,12 @@ public class DataTests
 		load();
 		Assert.True(FrameLoop.RunUntil(() => ok != null, 300));
 		Assert.Equal("error", ok);
+
+		File.WriteAllText(cache, "{\"version\":\"1.10\",\"bundles\":[]}");
+		typeof(VersionManager).GetField("_version", Any).SetValue(vm, new VersionConfig { version = "2.0" });
+		load();
+		Assert.True(FrameLoop.RunUntil(() => ok != null, 300));
+		Assert.Equal("error", ok);
 	}
 
 	static string Serve(out HttpServer server, byte[] file)
