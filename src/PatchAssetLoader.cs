@@ -46,7 +46,7 @@ class PatchAssetLoader
         {
             return;
         }
-        index = 0; isDone = false;
+        index = 0; isDone = false; error = null; download = 0;
         if(thread != null)
             thread.Abort();
         thread = new System.Threading.Thread(DownloadAsync);
@@ -158,6 +158,7 @@ class PatchAssetLoader
                     }
                     catch (System.Exception ex)
                     {
+                        error = ex.Message;
                         Logger.LogError("RelaseeUpk: RelaseeUpk " + ex.Message);
                         return false;
                     }
@@ -173,6 +174,9 @@ class PatchAssetLoader
 				downloadSize += temp.AssetSize;
             }
             download = downloadSize;
+            // A file that does not match its md5 is reported, and the error dialog's OK starts the update again.
+            error = string.Format("MD5 mismatch: {0}", url);
+            return false;
         }
     }
     

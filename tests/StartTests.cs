@@ -247,23 +247,37 @@ public class StartTests
 		}
 	}
 
-	[Fact]
-	public void MissingFile_ErrorDialog_CancelQuits()
+	[Theory]
+	[InlineData("missing")]
+	[InlineData("changed")]
+	[InlineData("unpack fails")]
+	public void MissingOrBadFile_ErrorDialog_CancelQuits(string fault)
 	{
 		using (Run r = new Run())
 		{
 			Dictionary<string, byte[]> v2 = Scripts();
 			v2["Lua/Common/Global.unity3d"] = UpdateData.Lua("Global", "globalLoaded = 2");
 			UpdateData.Server(r.files, "1.0.2", v2);
-			File.Delete(Path.Combine(r.files, "And/Lua/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Lua/Common/Global.unity3d"])) + ".unity3d"));
+			string served = Path.Combine(r.files, "And/Lua/Common/" + UpdateData.Md5(UpdateData.Pack(v2["Lua/Common/Global.unity3d"])) + ".unity3d");
+			if (fault == "missing") File.Delete(served);
+			if (fault == "changed") File.WriteAllBytes(served, new byte[10]);
 			UpdateData.Cache(r.data, "1.0.1", "", Scripts());
+			string cached = Path.Combine(r.data, "And/Lua/Common/Global.unity3d");
+			if (fault == "unpack fails") { File.Delete(cached); Directory.CreateDirectory(cached); }
 			r.StartServer();
 			r.Boot();
 			Assert.True(r.Until(() => GameObject.Find("btn_cancel") != null), r.output);
 			Assert.Equal(Msg, Text("txt_label"));
+			Assert.Equal("1.0.1", Cache(r, "version.txt"));
+			if (fault == "missing")
+			{
+				// The same loader, asked again once the file is there, starts afresh.
+				UpdateData.Server(r.files, "1.0.2", v2);
+				VersionMgr.instance.UpdateNextVersion();
+				Assert.True(r.Until(() => r.output.Contains("OnLoaded:flg=True")), r.output);
+			}
 			Click("btn_cancel");
 			Assert.True(Application.isQuitting);
-			Assert.Equal("1.0.1", Cache(r, "version.txt"));
 		}
 	}
 
