@@ -35,6 +35,7 @@ internal class DataDownLoader
     {
         error = string.Empty;
         num = 0;
+        download = 0;
         isDone = false;
         if (thread != null)
         {
@@ -70,11 +71,14 @@ internal class DataDownLoader
         request.Method = "HEAD";
 
         HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-        return response.ContentLength;
+        long length = response.ContentLength;
+        response.Close();
+        return length;
     }
 
     private bool DownloadFile(string url, string savePath, bool postProgress = true)
     {
+        Stream stream = null;
         try
         {
             string saveDir = Path.GetDirectoryName(savePath);
@@ -100,7 +104,7 @@ internal class DataDownLoader
 
                 var req = WebRequest.Create(url) as HttpWebRequest;
                 req.AddRange((int)localFileLen);
-                var stream = req.GetResponse().GetResponseStream();
+                stream = req.GetResponse().GetResponseStream();
 
                 byte[] bytes = new byte[4096];
                 int n = stream.Read(bytes, 0, bytes.Length);
@@ -143,6 +147,8 @@ internal class DataDownLoader
             Debug.LogError(error);
             if (fs != null)
                 fs.Close();
+            if (stream != null)
+                stream.Close();
         }
 
         return false;

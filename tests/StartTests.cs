@@ -194,6 +194,12 @@ public class StartTests
 			Assert.Equal(Scripts()["Lua/Common/Global.unity3d"], File.ReadAllBytes(Path.Combine(r.data, "And/Lua/Common/Global.unity3d")));
 			Assert.False(File.Exists(Path.Combine(r.data, "And/Lua/Common/Global.unity3d.pack")));
 			Assert.False(File.Exists(Path.Combine(r.data, "And/And.zip")));
+
+			// Started again, as the stall dialog's OK does, the loader counts only the new try's bytes and is done.
+			object loader = typeof(VersionMgr).GetField("dataLoader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(VersionMgr.instance);
+			loader.GetType().GetMethod("StartDownload").Invoke(loader, null);
+			FieldInfo done = loader.GetType().GetField("isDone", BindingFlags.NonPublic | BindingFlags.Instance);
+			Assert.True(SpinWait.SpinUntil(() => (bool)done.GetValue(loader), 5000));
 		}
 	}
 
