@@ -726,7 +726,8 @@ namespace Core
                 {
                     File.Delete(AssetConst.localCacheURI + "And.zip");
                 }
-                this._codeDone = true;
+                // Full progress only now, after the last file and the renames, so CodeHandler sees the end.
+                SetProgressPercent(_fileSize, _fileSize);
             }
             catch (Exception ex)
             {
@@ -783,6 +784,7 @@ namespace Core
             DeleFile("version.txt", "_version.txt");
 
             Logger.LogWarning("RelaseeObb: ZipDecompress diff.Count " + diff.Count);
+            SetProgressPercent(0, 1);    // the unzip's full progress is not the unpack's
             _unZipDone = true;
             RelaseeUpk();
         }
@@ -795,7 +797,7 @@ namespace Core
             for (int assetIndex = 0; assetIndex < assetList.Count; assetIndex++)
             {
                 AssetFileInfo assetInfo = assetList[assetIndex];
-                if (assetIndex <= index)
+                if (assetIndex < index)
                 {
                     processSize = processSize + assetInfo.AssetSize;
                 }
@@ -837,6 +839,10 @@ namespace Core
                 if (_fileSize > 0L)
                 {
                     OnProgress(_processSize, _fileSize);
+                }
+                if (_fileSize == _processSize)
+                {
+                    _codeDone = true;
                 }
                 if (_error != null)
                 {
