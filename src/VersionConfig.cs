@@ -21,17 +21,24 @@ public class VersionConfig
         {
             if(_versionValue < 1)
             {
-                // Throws when version is null or a part is not a number.
-                string[] parts = version.Split( '.' );
-                int value = 0;
-                for ( int i = 0; i < 3; i++ )
-                {
-                    value = value * 1000 + ( i < parts.Length ? int.Parse( parts[i] ) : 0 );
-                }
-                _versionValue = value;
+                _versionValue = ToValue( version );
             }
             return _versionValue;
         }
+    }
+
+    /// <summary>
+    /// The rule versionValue follows; throws when version is null or a part is not a number.
+    /// </summary>
+    public static int ToValue( string version )
+    {
+        string[] parts = version.Split( '.' );
+        int value = 0;
+        for ( int i = 0; i < 3; i++ )
+        {
+            value = value * 1000 + ( i < parts.Length ? int.Parse( parts[i] ) : 0 );
+        }
+        return value;
     }
 }
 
@@ -58,13 +65,7 @@ public class VersionBundleConfig
         {
             if(_versionValue < 1)
             {
-                string[] parts = version.Split( '.' );
-                int value = 0;
-                for ( int i = 0; i < 3; i++ )
-                {
-                    value = value * 1000 + ( i < parts.Length ? int.Parse( parts[i] ) : 0 );
-                }
-                _versionValue = value;
+                _versionValue = VersionConfig.ToValue( version );
             }
             return _versionValue;
         }

@@ -275,9 +275,10 @@ namespace Core
                 
                 if(unCompressed == null || unCompressed.Length <= 0)
                 {
-                    Debug.LogError(string.Format("Error decompress: {0}", streamingCurrentFile));
+                    string err = string.Format("Error decompress: {0}", streamingCurrentFile);
+                    Debug.LogError(err);
                     decodeNum++;
-                    OnError(ErrorType.io, string.Format("Error decompress: {0}", streamingCurrentFile));
+                    OnError(ErrorType.io, err);
                     return;
                 }
 
