@@ -128,7 +128,7 @@ namespace Core
             {
                 decodeLoadIndex = decodeNum;
             }
-            DodeAppNexts();
+            LoadNextAppFiles();
         }
 
         private EncryptKeys ReadEncryptKey()
@@ -136,15 +136,15 @@ namespace Core
             return null;
         }
 
-        private void DodeAppNexts()
+        private void LoadNextAppFiles()
         {
             for (int i = 0; i < wwwNum; i++)
             {
-                DodeAppNext();
+                LoadNextAppFile();
             }
         }
 
-        private void DodeAppNext()
+        private void LoadNextAppFile()
         {
             if (decodeLoadIndex == assetFileDic.Count)
             {
@@ -200,7 +200,7 @@ namespace Core
                             _wwwdic.Remove(key);
                             DeCodeFile(ref webData, key);
                             webData = null;
-                            DodeAppNext();
+                            LoadNextAppFile();
                         }
                     }
                 }
@@ -424,14 +424,14 @@ namespace Core
                 OnError(ErrorType.net, "初始化失敗，無法訪問版本信息");
                 return;
             }
-            int falg = (int)jsonData["flag"];
+            int updateFlag = (int)jsonData["flag"];
 
             GameConfig.instance.isIosCheck = false;
-            if (falg == 0)
+            if (updateFlag == 0)
             {
                 GameConfig.instance.isIosCheck = false;
             }
-            else if (falg == 1) // 1是强制更新
+            else if (updateFlag == 1) // 1是强制更新
             {
                 if (jsonData["updateUrl"] != null)
                 {
@@ -446,7 +446,7 @@ namespace Core
                     GameConfig.instance.isIosCheck = false;
                 }
             }
-            else if (falg == 2)
+            else if (updateFlag == 2)
             {
                 GameConfig.instance.isIosCheck = true;
                 Logger.LogWarning("GameConfig.instance.isIosCheck = true");
@@ -663,7 +663,7 @@ namespace Core
                 {
                     this.LoadedThread.Abort();
                 }
-                this.LoadedThread = new Thread(new ThreadStart(this.RelaseeUpk));
+                this.LoadedThread = new Thread(new ThreadStart(this.UnpackFiles));
                 this.LoadedThread.Start();
                 Threader.RunFunc(this.LoadedThread);
             }
@@ -684,13 +684,13 @@ namespace Core
                 {
                     this.downLoadedThread.Abort();
                 }
-                this.downLoadedThread = new Thread(new ThreadStart(this.RelaseeObb));
+                this.downLoadedThread = new Thread(new ThreadStart(this.UnpackObb));
                 this.downLoadedThread.Start();
                 Threader.RunFunc(this.downLoadedThread);
             }
         }
 
-        private void RelaseeUpk()
+        private void UnpackFiles()
         {
             Logger.LogWarning("RelaseeUpk:localUPKURL={0}", AssetConst.localCacheURI);
 
@@ -751,7 +751,7 @@ namespace Core
             }
         }
 
-        private void RelaseeObb()
+        private void UnpackObb()
         {
             Logger.LogWarning("RelaseeObb:localUPKURL={0}", AssetConst.localCacheURI);
             try
@@ -787,7 +787,7 @@ namespace Core
             Logger.LogWarning("RelaseeObb: ZipDecompress diff.Count " + diff.Count);
             SetProgressPercent(0, 1);    // the unzip's full progress is not the unpack's
             _unZipDone = true;
-            RelaseeUpk();
+            UnpackFiles();
         }
 
         private void SetDecompressProgress(int index, List<AssetFileInfo> assetList)
@@ -912,7 +912,7 @@ namespace Core
 
             if (_comFiles.Count > 0)
             {
-                _preloadInde = 0;
+                _preloadIndex = 0;
                 state = UpdateState.preload;
             }
             else
@@ -930,15 +930,15 @@ namespace Core
                 Done();
                 return;
             }
-            OnProgress(_preloadInde, _comFiles.Count);
-            string p = _comFiles[_preloadInde];
+            OnProgress(_preloadIndex, _comFiles.Count);
+            string p = _comFiles[_preloadIndex];
             Object o = AssetMgr.instance.GetAsset<Object>(p, (AssetType)AssetConst.GetAssetType(p));
             if (AssetConst.CanUnLoadAsset(p))
             {
                 AssetMgr.instance.UnLoadAsset(p, false, 1);
             }
-            ++_preloadInde;
-            if (_preloadInde == _comFiles.Count)
+            ++_preloadIndex;
+            if (_preloadIndex == _comFiles.Count)
             {
                 _comFiles = null;
                 UnityEngine.Debug.LogWarning("Preload Done()");
@@ -1150,7 +1150,7 @@ namespace Core
         private bool _codeDone = false;
         private bool _unZipDone = false;
         private List<string> _comFiles = null;
-        private int _preloadInde = 0;
+        private int _preloadIndex = 0;
         private string localVersion;
         private string serverVersion;
         private long _updateSize;
