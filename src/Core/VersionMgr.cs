@@ -56,8 +56,7 @@ namespace Core
             }
             set
             {
-                var changed = _state != value;
-                ChangeState = changed;
+                stateChanged = _state != value;
                 _state = value;
             }
         }
@@ -175,10 +174,10 @@ namespace Core
                 {
                     onProcess(decodeNum, assetFileDic.Count);
                 }
-                List<String> delekey = new List<string>(_wwwdic.Keys);
-                for (int i = delekey.Count - 1; i >= 0; i--)
+                List<String> keys = new List<string>(_wwwdic.Keys);
+                for (int i = keys.Count - 1; i >= 0; i--)
                 {
-                    string key = delekey[i];
+                    string key = keys[i];
                     WWW www = _wwwdic[key];
                     if (www != null && www.isDone)
                     {
@@ -261,9 +260,9 @@ namespace Core
             return text;
         }
 
-        private void DeCodeFile(ref byte[] bs, string streamingCurrentFile)
+        private void DeCodeFile(ref byte[] bs, string fileName)
         {
-            string outPath = string.Format(stringFormat2, AssetConst.localCacheURI, streamingCurrentFile);
+            string outPath = string.Format(stringFormat2, AssetConst.localCacheURI, fileName);
             if (AssetConst.app_stream_lz4)
             {
                 byte[] unCompressed = null;
@@ -275,7 +274,7 @@ namespace Core
                 
                 if(unCompressed == null || unCompressed.Length <= 0)
                 {
-                    string err = string.Format("Error decompress: {0}", streamingCurrentFile);
+                    string err = string.Format("Error decompress: {0}", fileName);
                     Debug.LogError(err);
                     decodeNum++;
                     OnError(ErrorType.io, err);
@@ -649,10 +648,10 @@ namespace Core
 
         public string GetShowNewVersion() { return serverVersion; }
 
-        private void OnLoaded(bool flg)
+        private void OnLoaded(bool success)
         {
-            Logger.LogWarning("OnLoaded:flg={0}", flg);
-            if (flg)
+            Logger.LogWarning("OnLoaded:flg={0}", success);
+            if (success)
             {
                 this._error = null;
                 this._codeDone = false;
@@ -669,10 +668,10 @@ namespace Core
             }
         }
 
-        private void OnDownLoaded(bool flg)
+        private void OnDownLoaded(bool success)
         {
-            Logger.LogWarning("OnDownLoaded:flg={0}", flg);
-            if (flg)
+            Logger.LogWarning("OnDownLoaded:flg={0}", success);
+            if (success)
             {
                 this._error = null;
                 this._codeDone = false;
@@ -717,11 +716,11 @@ namespace Core
                         System.GC.Collect();
                     }
                 }
-                DeleFile("_md5.txt", "md5.txt");
-                DeleFile("_md5md5.txt", "md5md5.txt");
-                DeleFile("_preload.txt", "preload.txt");
-                DeleFile("_state.txt", "state.txt");
-                DeleFile("_version.txt", "version.txt");
+                MoveFile("_md5.txt", "md5.txt");
+                MoveFile("_md5md5.txt", "md5md5.txt");
+                MoveFile("_preload.txt", "preload.txt");
+                MoveFile("_state.txt", "state.txt");
+                MoveFile("_version.txt", "version.txt");
 
                 if (File.Exists(AssetConst.localCacheURI + "And.zip"))
                 {
@@ -737,7 +736,7 @@ namespace Core
             }
         }
 
-        private void DeleFile(string file, string newFile)
+        private void MoveFile(string file, string newFile)
         {
             string newNamePath = AssetConst.localCacheURI + newFile;
             string oldNamePath = AssetConst.localCacheURI + file;
@@ -778,11 +777,11 @@ namespace Core
                 diff.Add(item);
             }
             
-            DeleFile("md5.txt", "_md5.txt");
-            DeleFile("md5md5.txt", "_md5md5.txt");
-            DeleFile("preload.txt", "_preload.txt");
-            DeleFile("state.txt", "_state.txt");
-            DeleFile("version.txt", "_version.txt");
+            MoveFile("md5.txt", "_md5.txt");
+            MoveFile("md5md5.txt", "_md5md5.txt");
+            MoveFile("preload.txt", "_preload.txt");
+            MoveFile("state.txt", "_state.txt");
+            MoveFile("version.txt", "_version.txt");
 
             Logger.LogWarning("RelaseeObb: ZipDecompress diff.Count " + diff.Count);
             SetProgressPercent(0, 1);    // the unzip's full progress is not the unpack's
@@ -901,16 +900,16 @@ namespace Core
             if (File.Exists(relativePath))
             {
                 string[] files = System.IO.File.ReadAllLines(relativePath);//一次性读取所有行
-                _comFiles = new List<string>(files);
+                _preloadFiles = new List<string>(files);
             }
             else
             {
                 string txt = ReadStreamingAssetsFile("preload.txt");
                 string[] files = txt.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                _comFiles = new List<string>(files);
+                _preloadFiles = new List<string>(files);
             }
 
-            if (_comFiles.Count > 0)
+            if (_preloadFiles.Count > 0)
             {
                 _preloadIndex = 0;
                 state = UpdateState.preload;
@@ -930,17 +929,17 @@ namespace Core
                 Done();
                 return;
             }
-            OnProgress(_preloadIndex, _comFiles.Count);
-            string p = _comFiles[_preloadIndex];
+            OnProgress(_preloadIndex, _preloadFiles.Count);
+            string p = _preloadFiles[_preloadIndex];
             Object o = AssetMgr.instance.GetAsset<Object>(p, (AssetType)AssetConst.GetAssetType(p));
             if (AssetConst.CanUnLoadAsset(p))
             {
                 AssetMgr.instance.UnLoadAsset(p, false, 1);
             }
             ++_preloadIndex;
-            if (_preloadIndex == _comFiles.Count)
+            if (_preloadIndex == _preloadFiles.Count)
             {
-                _comFiles = null;
+                _preloadFiles = null;
                 UnityEngine.Debug.LogWarning("Preload Done()");
                 Done();
             }
@@ -1064,9 +1063,9 @@ namespace Core
 
         public void Step()
         {
-            if (ChangeState)
+            if (stateChanged)
             {
-                ChangeState = false;
+                stateChanged = false;
                 if (onState != null)
                 {
                     onState(_state);
@@ -1149,7 +1148,7 @@ namespace Core
         private string _error = null;
         private bool _codeDone = false;
         private bool _unZipDone = false;
-        private List<string> _comFiles = null;
+        private List<string> _preloadFiles = null;
         private int _preloadIndex = 0;
         private string localVersion;
         private string serverVersion;
@@ -1165,7 +1164,7 @@ namespace Core
         PatchAssetLoader patchLoader;
         DataDownLoader dataLoader;
 
-        bool ChangeState = false;
+        bool stateChanged = false;
 
         private int wwwNum = 10;
 
