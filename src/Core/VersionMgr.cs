@@ -377,7 +377,7 @@ namespace Core
             {
                 this.timeOutTime = Time.realtimeSinceStartup;
                 this.checkUpdateState = CheckUpdateState.CheckUpdateServerState;
-                string url = string.Format("{0}{1}/state.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                string url = string.Format("{0}{1}/state.txt", GameConfig.instance.platformData.newVerUrl, AssetConst.RELEASE_PLATFORM.Trim('/'));
                 this._www = new WWW(url);
             }
         }
@@ -491,7 +491,7 @@ namespace Core
 
                 this.checkUpdateState = CheckUpdateState.CompareVersion;
                 this.timeOutTime = Time.realtimeSinceStartup;
-                string url = string.Format("{0}{1}/version.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                string url = string.Format("{0}{1}/version.txt", GameConfig.instance.platformData.newVerUrl, AssetConst.RELEASE_PLATFORM.Trim('/'));
                 this._www.Dispose();
                 this._www = new WWW(url);
                 return;
@@ -515,7 +515,7 @@ namespace Core
 
                 this.checkUpdateState = CheckUpdateState.GetMD5;
                 this.timeOutTime = Time.realtimeSinceStartup;
-                string url = string.Format("{0}{1}/md5md5.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                string url = string.Format("{0}{1}/md5md5.txt", GameConfig.instance.platformData.newVerUrl, AssetConst.RELEASE_PLATFORM.Trim('/'));
                 this._www.Dispose();
                 this._www = new WWW(url);
                 return;
@@ -527,7 +527,7 @@ namespace Core
 
                 this.checkUpdateState = CheckUpdateState.CheckMD5;
                 this.timeOutTime = Time.realtimeSinceStartup;
-                string url = string.Format("{0}{1}/{2}.txt", GameConfig.instance.platformData.versionUrl, "/And/".Trim('/'), md5file);
+                string url = string.Format("{0}{1}/{2}.txt", GameConfig.instance.platformData.versionUrl, AssetConst.RELEASE_PLATFORM.Trim('/'), md5file);
                 this._www.Dispose();
                 this._www = new WWW(url);
                 return;
@@ -976,8 +976,7 @@ namespace Core
             {
                 return null;
             }
-            AssetBundle assetBundle = CreateFromCache(subPath);
-            return assetBundle;
+            return CreateFromCache(subPath);
         }
 
         public AssetBundle CreateFromCache(string subPath)
@@ -1078,7 +1077,7 @@ namespace Core
                             GameConfig.instance.isIosCheck = false;
                             this.timeOutTime = Time.realtimeSinceStartup;
                             this.checkUpdateState = CheckUpdateState.CheckUpdateServerState;
-                            string url = string.Format("{0}{1}/state.txt", GameConfig.instance.platformData.newVerUrl, "/And/".Trim('/'));
+                            string url = string.Format("{0}{1}/state.txt", GameConfig.instance.platformData.newVerUrl, AssetConst.RELEASE_PLATFORM.Trim('/'));
                             this._www = new WWW(url);
                             state = UpdateState.check;
                         }
