@@ -13,7 +13,7 @@ public class WebLoader:IClear
 {
     private HttpWebRequest _request;
     private HttpWebResponse _response;
-    private Stream _responesStream;
+    private Stream _responseStream;
     private FileStream _fileStream;
     private Action<bool> _onComplete;
     //buffer
@@ -94,12 +94,12 @@ public class WebLoader:IClear
         // bufferSize is given in KiB, e.g. 1024 gives a 1 MiB read buffer.
         _bufferSize = bufferSize * 1024;
 
-        FPointDown();
+        ResumeDownload();
     }
     /// <summary>
     /// 下始化下载点
     /// </summary>
-    private void FPointDown()
+    private void ResumeDownload()
     {
         loading = true;
         isDone = false;
@@ -195,7 +195,7 @@ public class WebLoader:IClear
 				_fileStream.SetLength(0);
 				fileLen = 0;
 			}
-			_responesStream = _response.GetResponseStream();
+			_responseStream = _response.GetResponseStream();
 			// Moves to the end of the existing data so new bytes are appended.
 			_fileStream.Seek(fileLen, SeekOrigin.Current);
         }
@@ -279,7 +279,7 @@ public class WebLoader:IClear
         {
             try
             {
-                readSize = _responesStream.Read(_bufferBytes, 0, _bufferSize);
+                readSize = _responseStream.Read(_bufferBytes, 0, _bufferSize);
             }
             catch (Exception ex)
             {
@@ -342,9 +342,9 @@ public class WebLoader:IClear
         // The connection is released even if closing the file threw.
         try
         {
-            if (_responesStream != null)
+            if (_responseStream != null)
             {
-                _responesStream.Close();
+                _responseStream.Close();
             }
             if (_response != null)
             {
@@ -362,7 +362,7 @@ public class WebLoader:IClear
         // References are cleared even if closing threw, so the next start opens new streams.
         _request = null;
         _response = null;
-        _responesStream = null;
+        _responseStream = null;
         _fileStream = null;
     }
 
@@ -399,7 +399,7 @@ public class WebLoader:IClear
             Close();
             if (!val)
             {
-                FPointDown();
+                ResumeDownload();
             }
         }
     }
