@@ -34,7 +34,7 @@ internal class DataDownLoader
     public void StartDownload()
     {
         error = string.Empty;
-        num = 0;
+        stallCount = 0;
         download = 0;
         isDone = false;
         if (thread != null)
@@ -53,12 +53,12 @@ internal class DataDownLoader
         string flagFile = Path.Combine(AssetConst.localCacheURI, "DownloadFlg");
 
         DateTime startTime = DateTime.Now;
-        var download = DownloadFile(webUri, saveFile);
+        var downloaded = DownloadFile(webUri, saveFile);
         DateTime endTime = DateTime.Now;
         TimeSpan time = endTime.Subtract(startTime);
         Logger.LogWarning("DownloadFile()总共花费{0}s.", time.TotalMilliseconds / 1000);
 
-        if (!download) return;
+        if (!downloaded) return;
 
         isDone = true;
 
@@ -85,13 +85,12 @@ internal class DataDownLoader
             if (!Directory.Exists(saveDir))
                 Directory.CreateDirectory(saveDir);
 
-            string tmpFile = savePath;
             if (fs != null)
             {
                 fs.Close();
                 fs.Dispose();
             }
-            fs = new FileStream(tmpFile, FileMode.OpenOrCreate, FileAccess.Write);
+            fs = new FileStream(savePath, FileMode.OpenOrCreate, FileAccess.Write);
             long localFileLen = fs.Length;
 
             long serverFileLen = GetLength(url);
@@ -174,8 +173,8 @@ internal class DataDownLoader
         }
     }
 
-    private long Last = 0;
-    private int num = 0;
+    private long lastDownload = 0;
+    private int stallCount = 0;
     private void PostProgress()
     {
         
@@ -186,10 +185,10 @@ internal class DataDownLoader
 
         if (download > 0 && download < totalSize)
         {
-            if (download == Last)
+            if (download == lastDownload)
             {
-                num++;
-                if (num > 500)
+                stallCount++;
+                if (stallCount > 500)
                 {
                     Debug.Log("更新下載失敗，請重試");
                     AssetsBehaviour.Confirm(GameConfig.instance.GetLanguageById(LanguageId.Notice), "下载失败，請重啟遊戲", string.Empty, delegate
@@ -204,7 +203,7 @@ internal class DataDownLoader
             }
             else
             {
-                num = 0;
+                stallCount = 0;
             }
         
         }
@@ -215,7 +214,7 @@ internal class DataDownLoader
         {
             this.onUpdateProcess(download, totalSize);
         }
-        Last = download;
+        lastDownload = download;
 
     }
 }
