@@ -95,9 +95,9 @@ class PatchAssetLoader
 		}
 		Logger.LogWarning("PatchAssetLoader:DownloadAsync md5md5 ");
 		{
-			string md5_ = File.ReadAllText(Path.Combine(AssetConst.localCacheURI, "md5md5.txt"));
+			string md5File = File.ReadAllText(Path.Combine(AssetConst.localCacheURI, "md5md5.txt"));
 
-			string url = string.Format("{0}{1}/{2}.txt", GameConfig.instance.platformData.versionUrl, AssetConst.RELEASE_PLATFORM.Trim(new char[]{'/'}), md5_);
+			string url = string.Format("{0}{1}/{2}.txt", GameConfig.instance.platformData.versionUrl, AssetConst.RELEASE_PLATFORM.Trim(new char[]{'/'}), md5File);
 			string file = Path.Combine(AssetConst.localCacheURI, "md5.txt");
 
 				bool ok = DownloadFile(url, file);
@@ -170,8 +170,7 @@ class PatchAssetLoader
             long downloadSize = 0;
             for (int i = 0; i < index; i++)
             {
-				AssetFileInfo temp = assets [i];
-				downloadSize += temp.AssetSize;
+				downloadSize += assets [i].AssetSize;
             }
             download = downloadSize;
             // A file that does not match its md5 is reported, and the error dialog's OK starts the update again.
