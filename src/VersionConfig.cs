@@ -228,9 +228,9 @@ public class VersionManager : IVersionManager
     /// Returns null when the file is missing or cannot be read or parsed, so a bad cache leads to
     /// reloading rather than an exception.
     /// </summary>
-    private VersionBundleConfig _Read( string url )
+    private VersionBundleConfig _Read( string fileName )
     {
-        string path = GameConfig.instance.cachePath + url;
+        string path = GameConfig.instance.cachePath + fileName;
         try
         {
             if ( System.IO.File.Exists( path ) )
@@ -251,14 +251,14 @@ public class VersionManager : IVersionManager
         return null;
     }
 
-    private void _Write( string url, VersionBundleConfig config )
+    private void _Write( string fileName, VersionBundleConfig config )
     {
-        string path = GameConfig.instance.cachePath + url;
+        string path = GameConfig.instance.cachePath + fileName;
         try
         {
-            System.IO.FileInfo t = new System.IO.FileInfo( path );
+            System.IO.FileInfo fileInfo = new System.IO.FileInfo( path );
             System.IO.StreamWriter sw;
-            if ( ! t.Exists )
+            if ( ! fileInfo.Exists )
             {
                 // Needs a '/' in the path; without one Substring gets -1 and throws, which the
                 // catch below only logs.
@@ -267,20 +267,18 @@ public class VersionManager : IVersionManager
                 {
                     System.IO.Directory.CreateDirectory( dir );
                 }
-                sw = t.CreateText();
+                sw = fileInfo.CreateText();
             }
             else
             {
                 // An existing file is deleted and recreated, so the new content fully replaces the
                 // old.
-                t.Delete();
-                t = new System.IO.FileInfo( path );
-                sw = t.CreateText();
+                fileInfo.Delete();
+                fileInfo = new System.IO.FileInfo( path );
+                sw = fileInfo.CreateText();
             }
 
-            string context = JsonFx.Json.JsonWriter.Serialize( config );
-
-            sw.Write( context );
+            sw.Write( JsonFx.Json.JsonWriter.Serialize( config ) );
             sw.Close();
             sw.Dispose();
         }
