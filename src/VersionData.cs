@@ -169,9 +169,9 @@ public class VersionData
         int count = ups.Length;
         for (int i = 0; i < count; i++)
         {
-            string[] ups2 = ups[i].Split('=');
-            int v = int.Parse(ups2[0]);
-            int s = ups2.Length > 1 ? int.Parse(ups2[1]) : 0;
+            string[] entry = ups[i].Split('=');
+            int v = int.Parse(entry[0]);
+            int s = entry.Length > 1 ? int.Parse(entry[1]) : 0;
             // updateVersion comes from the last entry, so entries are expected in ascending order.
             if (i == count - 1)
             {
@@ -195,31 +195,31 @@ public class VersionData
         return this;
     }
 
-    public void AddVersionSize(int versionNumver, int size)
+    public void AddVersionSize(int versionNumber, int size)
     {
         // Rejecting duplicates keeps the two lists the same length and aligned.
-        int index = _upVersions.IndexOf(versionNumver);
+        int index = _upVersions.IndexOf(versionNumber);
         if (index != -1)
         {
-            Debug.LogError("versionNumver exist:" + versionNumver);
+            Debug.LogError("versionNumver exist:" + versionNumber);
             return;
         }
-        _upVersions.Add(versionNumver);
+        _upVersions.Add(versionNumber);
         _upVersionsSize.Add(size);
     }
 
-    public int GetNextVersion(int versionNumver)
+    public int GetNextVersion(int versionNumber)
     {
-        int index = _upVersions.IndexOf(versionNumver);
+        int index = _upVersions.IndexOf(versionNumber);
         // Returns -1 when the version is unknown or already the last one.
         if (index >= 0 && index < _upVersions.Count - 1)
             return _upVersions[index + 1];
         return -1;
     }
 
-    public int GetUpdateVersionSize(int versionNumver)
+    public int GetUpdateVersionSize(int versionNumber)
     {
-        int index = _upVersions.IndexOf(versionNumver);
+        int index = _upVersions.IndexOf(versionNumber);
         // An unknown version is treated as the last entry, so the total is 0.
         if (index == -1)
         {
