@@ -77,8 +77,7 @@ public class AssetFileInfo
         List<AssetFileInfo> list = new List<AssetFileInfo>();
         foreach (string line in lines)
         {
-            AssetFileInfo assetInfo = ParseLine(line);
-            list.Add(assetInfo);
+            list.Add(ParseLine(line));
         }
         return list;
     }
@@ -103,8 +102,7 @@ public class AssetFileInfo
         try
         {
             string path = string.Format("{0}md5.txt", AssetConst.localCacheURI);
-            string strText = File.ReadAllText(path);
-            return LoadFromText(strText);
+            return LoadFromText(File.ReadAllText(path));
         }
         catch (Exception e)
         {
