@@ -15,7 +15,7 @@ namespace Core
 		private string _sceneDir = AssetConst.GetAssetDir(AssetType.scene);
 		// ref2count
 		private Dictionary<string, AssetInfo> _assets = new Dictionary<string, AssetInfo>();
-		private IDictionary<string, UnityEngine.Object> _resdientObjects = new Dictionary<string, UnityEngine.Object>();
+		private IDictionary<string, UnityEngine.Object> _residentObjects = new Dictionary<string, UnityEngine.Object>();
 		private int gcFlg;
 		private List<AssetInfo> _bundleHandleWaits = new List<AssetInfo>();
 		private Dictionary<string, LoadInfo> _loadingInfo = new Dictionary<string, LoadInfo>();
@@ -50,7 +50,7 @@ namespace Core
 		{
 			if (notExistFiles.Contains(path))
 			{
-				return (T)null;
+				return null;
 			}
 			if (printUseAssets)
 			{
@@ -58,7 +58,7 @@ namespace Core
 				{
 					useAssets.Add(path);
 					useAssets.Sort();
-					UnityEngine.Debug.LogWarning((object)(string.Join("\n", useAssets.ToArray())));
+					UnityEngine.Debug.LogWarning(string.Join("\n", useAssets.ToArray()));
 				}
 			}
 			AssetType t = (AssetType)AssetConst.GetAssetType(path);
@@ -70,7 +70,7 @@ namespace Core
 					return null;
 				}
 			}
-			T res = (info != null) ? (T)info.obj : (T)null;
+			T res = (info != null) ? (T)info.obj : null;
 			if (res == null)
 			{
 				UnityEngine.AssetBundle ab = useUpdate ? VersionMgr.instance.GetUpdateAssets<T>(path, t) : null;
@@ -223,7 +223,7 @@ namespace Core
 				{
 					useAssets.Add(path);
 					useAssets.Sort();
-					UnityEngine.Debug.LogWarning((object)(string.Join("\n", useAssets.ToArray())));
+					UnityEngine.Debug.LogWarning(string.Join("\n", useAssets.ToArray()));
 				}
 			}
 			AssetType t = (AssetType)AssetConst.GetAssetType(path);
@@ -236,7 +236,7 @@ namespace Core
 					return;
 				}
 			}
-			T res = (info != null) ? (T)info.obj : (T)null;
+			T res = (info != null) ? (T)info.obj : null;
 			if (res == null && (info == null || t != AssetType.scene))
 			{ // a loaded scene bundle has no object.
 				string err = "repeat load _____:type={0},path={1},resType={2}";
@@ -602,31 +602,31 @@ namespace Core
 			{
 				return false;
 			}
-			if (_resdientObjects.ContainsKey(name))
+			if (_residentObjects.ContainsKey(name))
 			{
 				return false;
 			}
 			UnityEngine.Object.DontDestroyOnLoad(o);
-			_resdientObjects.Add(name, o);
+			_residentObjects.Add(name, o);
 
 			return true;
 		}
 
 		public void DestroyDontDestroyObject(string name)
 		{
-			if (_resdientObjects.ContainsKey(name))
+			if (_residentObjects.ContainsKey(name))
 			{
-				UnityEngine.Object.Destroy(_resdientObjects[name]);
-				_resdientObjects.Remove(name);
+				UnityEngine.Object.Destroy(_residentObjects[name]);
+				_residentObjects.Remove(name);
 			}
 		}
 
 		private void DestroyAllDontDestroyObject()
 		{
-			if (_resdientObjects.Count > 0)
+			if (_residentObjects.Count > 0)
 			{
-				ICollection<UnityEngine.Object> objs = new List<UnityEngine.Object>(_resdientObjects.Values);
-				_resdientObjects.Clear();
+				ICollection<UnityEngine.Object> objs = new List<UnityEngine.Object>(_residentObjects.Values);
+				_residentObjects.Clear();
 				foreach (UnityEngine.Object o in objs)
 				{
 					UnityEngine.Object.Destroy(o);
