@@ -10,7 +10,7 @@ namespace Core {
     /// </summary>
     public class CameraActiveMgr
     {
-        private static Camera _cameraer;
+        private static Camera _camera;
         public static int maxActive = 512;
 
         /// <summary>
@@ -24,14 +24,14 @@ namespace Core {
 
         public static void InitScene()
         {
-            if (_cameraer == null)
+            if (_camera == null)
             {
                 SetCamera(Camera.main);
             }
 
             // When there is no main camera, the last camera in the found array with a skybox clear
             // flag is used.
-            if (_cameraer == null)
+            if (_camera == null)
             {
                 Camera[] cs = GameObject.FindObjectsOfType<Camera>();
                 for (int i = cs.Length - 1; i >= 0; i--)
@@ -47,7 +47,7 @@ namespace Core {
 
         public static void SetCamera(Camera c)
         {
-            _cameraer = c;
+            _camera = c;
         }
 
         /// <summary>
@@ -107,11 +107,11 @@ namespace Core {
             for (int i = gs.Count - 1; i >= 0; i--)
             {
                 GameObject go = gs[i];
-                var key = 0;
+                var count = 0;
                 var name = go.name;
-                if (ss.TryGetValue(name, out key))
+                if (ss.TryGetValue(name, out count))
                 {
-                    ss[name] = key + 1;
+                    ss[name] = count + 1;
                 }
                 else
                 {
@@ -283,7 +283,7 @@ namespace Core {
         /**得到场景所有物品AABB相对于planes的是否在planes里面*/
         public static void UpdateAll()
         {
-            planes = GeometryUtility.CalculateFrustumPlanes(_cameraer);
+            planes = GeometryUtility.CalculateFrustumPlanes(_camera);
             bool state;
             ActiveInfo info;
             GameObject go;
@@ -334,7 +334,7 @@ namespace Core {
         /// </summary>
         public static void Update(int type)
         {
-            planes = GeometryUtility.CalculateFrustumPlanes(_cameraer);
+            planes = GeometryUtility.CalculateFrustumPlanes(_camera);
             bool state;
             ActiveInfo info;
             GameObject go;
@@ -395,7 +395,7 @@ namespace Core {
         public static void Clear()
         {
             // Pooled infos are returned before the lists are cleared. Handlers are kept.
-            _cameraer = null;
+            _camera = null;
             var list = _actives;
             for (int i = list.Count - 1; i >= 0; i--)
             {
