@@ -68,14 +68,14 @@ namespace Core.IO
 
         public float ReadFloat()
         {
-            float i = 0f;
-            byte[] buffer = BitConverter.GetBytes(i);
+            float f = 0f;
+            byte[] buffer = BitConverter.GetBytes(f);
             if (fileStream.Length - fileStream.Position >= buffer.Length)
             {
                 fileStream.Read(buffer, 0, buffer.Length);
-                i = BitConverter.ToSingle(buffer, 0);
+                f = BitConverter.ToSingle(buffer, 0);
             }
-            return i;
+            return f;
         }
 
         public string ReadString()
@@ -85,8 +85,7 @@ namespace Core.IO
             int len = ReadInt();
             byte[] buffer = new byte[len];
             fileStream.Read(buffer, 0, len);
-            string s = Encoding.UTF8.GetString(buffer);
-            return s;
+            return Encoding.UTF8.GetString(buffer);
         }
 
         public byte[] ReadAll()
@@ -145,8 +144,7 @@ namespace Core.IO
                     Logger.Log("CreateDirectory:" + Path.GetDirectoryName(path));
                 }
 
-                var fs = new FileStream(path, mode);
-                return new IOStream(path, fs);
+                return new IOStream(path, new FileStream(path, mode));
             }
             catch (Exception e)
             {
