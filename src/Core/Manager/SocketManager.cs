@@ -177,8 +177,7 @@ namespace Core.Manager
             {
                 ms.Position = 0;
                 BinaryWriter writer = new BinaryWriter(ms);
-                int msglen = message.Length;
-                writer.Write(msglen);
+                writer.Write(message.Length);
                 writer.Write(message);
                 writer.Flush();
                 if (_client != null && _client.Connected)
