@@ -12,17 +12,17 @@ namespace Core
         /// <returns></returns>
         public static string GetAddressIP()
         {
-            string AddressIP = string.Empty;
+            string address = string.Empty;
             // The last IPv4 address found wins; with none the result is an empty string. A failed
             // DNS lookup throws.
-            foreach (IPAddress _IPAddress in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
+            foreach (IPAddress ip in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
             {
-                if (_IPAddress.AddressFamily.ToString() == "InterNetwork")
+                if (ip.AddressFamily.ToString() == "InterNetwork")
                 {
-                    AddressIP = _IPAddress.ToString();
+                    address = ip.ToString();
                 }
             }
-            return AddressIP;
+            return address;
         }
     }
 
