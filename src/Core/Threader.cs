@@ -80,10 +80,10 @@ namespace Core
 		{
             if (aloneThread)
             {
-                Thread _thread = new Thread(run);
-                _thread.IsBackground = true;
-                _thread.Start();
-                _threads.Add(_thread);
+                Thread thread = new Thread(run);
+                thread.IsBackground = true;
+                thread.Start();
+                _threads.Add(thread);
             }
             else
             {
