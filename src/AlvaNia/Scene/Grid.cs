@@ -29,13 +29,13 @@ namespace AlvaNia.Scene
         /// Steering tries offsets of 5 to 60 degrees in steps of 5, checking the minus side before
         /// the plus side.
         /// </summary>
-        private int angleEnable = 60;
+        private int maxTurn = 60;
         /// <summary>
         /// Degrees to radians, which is pi/180.
         /// </summary>
-        private float conss = 0.0174532925f;
-		  private Vector3 opt = new Vector3(0,100,0);
-		  private Vector3 st = new Vector3(0,-1,0);
+        private float degToRad = 0.0174532925f;
+		  private Vector3 rayOrigin = new Vector3(0,100,0);
+		  private Vector3 rayDown = new Vector3(0,-1,0);
 
 
 		public Grid(byte[] data) {
@@ -183,11 +183,11 @@ namespace AlvaNia.Scene
 			float tz = pt.z;
 			float tx = pt.x;
 
-			for  (int mt = 5; mt <= angleEnable; mt += 5)
+			for  (int turn = 5; turn <= maxTurn; turn += 5)
 			{
-				float cangel = (angle - mt) * conss;	
-				float cosa = Mathf.Cos(cangel);
-				float sina = Mathf.Sin(cangel);
+				float radians = (angle - turn) * degToRad;	
+				float cosa = Mathf.Cos(radians);
+				float sina = Mathf.Sin(radians);
 				float nextZ = tz + cosa * SIDE_LENGTH * 2;
 				float nextX = tx + sina * SIDE_LENGTH * 2;
 				GridNode node = getNode(nextZ, nextX);
@@ -201,9 +201,9 @@ namespace AlvaNia.Scene
 					return pt;
 				}
 
-				cangel = (angle + mt) * conss;
-				cosa = Mathf.Cos(cangel);
-				sina = Mathf.Sin(cangel);
+				radians = (angle + turn) * degToRad;
+				cosa = Mathf.Cos(radians);
+				sina = Mathf.Sin(radians);
 				nextZ = tz + cosa * SIDE_LENGTH * 2;
 				nextX = tx + sina * SIDE_LENGTH * 2;
 				node = getNode(nextZ, nextX);
@@ -223,28 +223,28 @@ namespace AlvaNia.Scene
 
 		public int GetCanMoveAngel(float x, float y, int angle, float speed)
 		{
-			for (int mt = 5; mt <= angleEnable; mt += 5)
+			for (int turn = 5; turn <= maxTurn; turn += 5)
 			{
-				float cangel = (angle - mt) * conss;				
-				float cosa = Mathf.Cos(cangel);
-				float sina = Mathf.Sin(cangel);
+				float radians = (angle - turn) * degToRad;				
+				float cosa = Mathf.Cos(radians);
+				float sina = Mathf.Sin(radians);
 				float nextX = x + cosa * SIDE_LENGTH * 2;
 				float nextY = y + sina * SIDE_LENGTH * 2;
 				GridNode node = getNode(nextX, nextY);
 				if (node != null && node.walkable == true && balkRound(node.row, node.col,1) == false)
 				{					
-					return angle - mt;
+					return angle - turn;
 				}
 
-				cangel = (angle + mt) * conss;
-				cosa = Mathf.Cos(cangel);
-				sina = Mathf.Sin(cangel);
+				radians = (angle + turn) * degToRad;
+				cosa = Mathf.Cos(radians);
+				sina = Mathf.Sin(radians);
 				nextX = x + cosa * SIDE_LENGTH * 2;
 				nextY = y + sina * SIDE_LENGTH * 2;
 				node = getNode(nextX, nextY);
 				if (node != null && node.walkable == true && balkRound(node.row, node.col,1) == false)
 				{					
-					return angle + mt;
+					return angle + turn;
 				}
 			}
 			return angle;
@@ -258,12 +258,12 @@ namespace AlvaNia.Scene
 
 
 		public bool CheckInTerrain(float x,float y){
-			opt.x = x;
-			opt.z = y;
+			rayOrigin.x = x;
+			rayOrigin.z = y;
 			RaycastHit hit;
 			// Casts down from a height of 100 over a distance of 200, so only ground between y of
 			// 100 and -100 is found.
-			Physics.Raycast (opt, st, out hit, 200, AssetConst.PHY_LAYER);
+			Physics.Raycast (rayOrigin, rayDown, out hit, 200, AssetConst.PHY_LAYER);
 			if(hit.collider != null) {
 				return true;
 			}
