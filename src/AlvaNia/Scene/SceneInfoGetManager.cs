@@ -13,9 +13,9 @@ namespace AlvaNia.Scene
         {
             string retStr = " return {";
             int tmpIndex = 1;
-            foreach (char go in in_str)
+            foreach (char c in in_str)
             {
-                retStr += "[" + tmpIndex + "]='" + (go == '\'' || go == '\\' ? "\\" + go : go.ToString()) + "',";
+                retStr += "[" + tmpIndex + "]='" + (c == '\'' || c == '\\' ? "\\" + c : c.ToString()) + "',";
                 tmpIndex++;
             }
             retStr += "};";
@@ -28,9 +28,9 @@ namespace AlvaNia.Scene
         public string StringTonString(string in_str)
         {
             string retStr = string.Empty;
-            foreach (char go in in_str)
+            foreach (char c in in_str)
             {
-                retStr += go + "\n";
+                retStr += c + "\n";
             }
             return retStr;
         }
@@ -46,15 +46,15 @@ namespace AlvaNia.Scene
                 int tmpIndex = 1;
                 retstr = "return {";
                 //写出坐标
-                foreach (Transform go in parentObj.transform)
+                foreach (Transform child in parentObj.transform)
                 {
-                    Vector3 tmpPos = go.position;
+                    Vector3 tmpPos = child.position;
                     // Every direct child must carry MonutLangInfo, otherwise reading its fields
                     // throws.
-                    MonutLangInfo tmpLnfos = go.GetComponent<MonutLangInfo>();
+                    MonutLangInfo info = child.GetComponent<MonutLangInfo>();
                     // Floats are turned into text with the invariant culture, so the decimal
                     // separator is a point whatever the device's locale.
-                    retstr += ("[" + tmpIndex + "]={x=" + tmpPos.x.ToString(CultureInfo.InvariantCulture) + ",y=" + tmpPos.y.ToString(CultureInfo.InvariantCulture) + ",z=" + tmpPos.z.ToString(CultureInfo.InvariantCulture) + ",trigger_radius=" + tmpLnfos.trigger_radius.ToString(CultureInfo.InvariantCulture) + ",mount_id=" + tmpLnfos.mount_id + "},");
+                    retstr += ("[" + tmpIndex + "]={x=" + tmpPos.x.ToString(CultureInfo.InvariantCulture) + ",y=" + tmpPos.y.ToString(CultureInfo.InvariantCulture) + ",z=" + tmpPos.z.ToString(CultureInfo.InvariantCulture) + ",trigger_radius=" + info.trigger_radius.ToString(CultureInfo.InvariantCulture) + ",mount_id=" + info.mount_id + "},");
                     tmpIndex++;
                 }
                 retstr += "};";
