@@ -10,7 +10,7 @@ namespace AlvaNia.Scene
 	public class AStar
 	{
 		private List<AStarNode> _openList = new List<AStarNode>();
-		private const int COST_MAXVALUE= 50000;
+		private const int MAX_LOOPS= 50000;
 		private AStarNode _startNode;
 		private AStarNode _endNode;
 		private AStarNode _curNode;
@@ -108,7 +108,7 @@ namespace AlvaNia.Scene
 			_openList.Add(_startNode);
 			// The loop cap bounds the work on large or unreachable maps, and null is returned when
 			// it is reached.
-			while(_openList.Count>0 && loop < COST_MAXVALUE) {
+			while(_openList.Count>0 && loop < MAX_LOOPS) {
 				 _curNode = _openList[0];
 				_openList.RemoveAt(0);
 				_closeSet[_curNode.node.col,_curNode.node.row] = 1;
