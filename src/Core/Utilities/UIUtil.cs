@@ -240,8 +240,7 @@ namespace Core.Utilities
 			
 			public static Texture2D GetTexture (string name)
 			{
-				Texture2D tex = Resourcer.GetTexture("Texture", name) as Texture2D;
-				return tex;
+				return Resourcer.GetTexture("Texture", name) as Texture2D;
 			}
 			
 			public static Texture2D GetBGTexture (string name)
