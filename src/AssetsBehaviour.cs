@@ -20,7 +20,7 @@ public class AssetsBehaviour
     private string unitDes;
     private bool reUpdate;
     private Action reCheckCB;
-    private int reClearFlg;
+    private int restartCountdown;
     private long startUpdateTime;
     private bool useUpdate = true;
     private bool initFont;
@@ -52,7 +52,7 @@ public class AssetsBehaviour
     {
 		Debug.LogWarning("StartUpdate");
         OnDecodeFont();
-        vm.StartUpdate(Complete, Progerss, State, Error, useUpdate, CheckedUpdate, AppUpdate);
+        vm.StartUpdate(Complete, Progress, State, Error, useUpdate, CheckedUpdate, AppUpdate);
     }
 
     /// <summary>
@@ -92,7 +92,7 @@ public class AssetsBehaviour
         reUpdate = true;
         reCheckCB = cb;
 		Debug.LogWarning("RecheckUpdate ");
-        vm.StartUpdate(Complete, Progerss, State, Error, true, CheckedUpdate, AppUpdate);
+        vm.StartUpdate(Complete, Progress, State, Error, true, CheckedUpdate, AppUpdate);
     }
 
     /// <summary>
@@ -101,10 +101,10 @@ public class AssetsBehaviour
     private void AppUpdate(bool force)
     {
         string msg = force ? GameConfig.instance.GetLanguageById(LanguageId.NeedUpdate) : GameConfig.instance.GetLanguageById(LanguageId.AskUpdate);
-        Confirm(GameConfig.instance.GetLanguageById(LanguageId.Notice), msg, string.Empty, AppUpdateGetConfig, Application.Quit, true);
+        Confirm(GameConfig.instance.GetLanguageById(LanguageId.Notice), msg, string.Empty, OpenAppUpdateURL, Application.Quit, true);
     }
 
-    private void AppUpdateGetConfig()
+    private void OpenAppUpdateURL()
     {
         Application.OpenURL(vm.appUpdateURL);
         Application.Quit();
@@ -127,7 +127,7 @@ public class AssetsBehaviour
         {
             Logger.LogError("GetAppUrl.error:" + vm.appUpdateURL + ":" + error);
             string msg = GameConfig.instance.GetLanguageById(LanguageId.Reconnet);
-            Alert(GameConfig.instance.GetLanguageById(LanguageId.Notice), msg, AppUpdateGetConfig, true);
+            Alert(GameConfig.instance.GetLanguageById(LanguageId.Notice), msg, OpenAppUpdateURL, true);
             Application.Quit();
             return;
         }
@@ -194,12 +194,12 @@ public class AssetsBehaviour
                 yield break;
             }
 
-            Texture2D tue = www.texture;
+            Texture2D texture = www.texture;
             // Drops the four-character extension, so "loginBg.jpg" becomes "loginBg".
-            tue.name = bgName.Substring(0, bgName.Length - 4);
-            GameConfig.instance.listLoginBG.Add(tue);
+            texture.name = bgName.Substring(0, bgName.Length - 4);
+            GameConfig.instance.listLoginBG.Add(texture);
             if(panel != null)
-                panel.bg.mainTexture = tue;
+                panel.bg.mainTexture = texture;
             if(www.isDone)
                 www.Dispose();
             yield break;
@@ -227,7 +227,7 @@ public class AssetsBehaviour
     private void CheckedUpdate(bool hasUpdate)
     {
         // Cancels any teardown countdown still pending from an earlier check.
-        reClearFlg = 0;
+        restartCountdown = 0;
         if(!hasUpdate)
         {
             // On the first run, a finished check goes on to preload. On a recheck, it closes the
@@ -254,7 +254,7 @@ public class AssetsBehaviour
         if(reUpdate)
         {
             Scene.instance.ClearCamera();
-            reClearFlg = 2;
+            restartCountdown = 2;
             return;
         }
 
@@ -391,7 +391,7 @@ public class AssetsBehaviour
         }
     }
 
-    private void Progerss(long cur, long total)
+    private void Progress(long cur, long total)
     {
         // Without this guard the slider ratio would be NaN or infinity.
         if(total == 0L)
@@ -483,16 +483,16 @@ public class AssetsBehaviour
         go.transform.Find("trsContent/txt_title").GetComponent<UILabel>().text = title;
         go.transform.Find("trsContent/txt_label").GetComponent<UILabel>().text = msg;
         go.GetComponent<UIPanel>().depth = isupdate ? alertDepth : alertDepth2;
-        int logFlg = 0;
+        int titleTaps = 0;
         // Tapping the title five times opens the log panel. The counter belongs to this dialog
         // only and resets after each fifth tap.
         go.transform.Find("trsContent/txt_title").GetComponent<UIButton>().onClick.Add(new EventDelegate(() =>
         {
-            logFlg++;
-            if(logFlg == 5)
+            titleTaps++;
+            if(titleTaps == 5)
             {
                 Engine.instance.ShowLogPanel();
-                logFlg = 0;
+                titleTaps = 0;
             }
         }));
 
@@ -508,9 +508,9 @@ public class AssetsBehaviour
 
     /// <summary>
     /// Only one confirm dialog exists at a time. Each button destroys the dialog and then runs its
-    /// own action. A null okTxt or cannelTxt keeps the prefab's label.
+    /// own action. A null okTxt or cancelTxt keeps the prefab's label.
     /// </summary>
-    public static void Confirm(string title, string msg, string msg2, Action onOk, Action onCancel, bool isupdate, string okTxt = null, string cannelTxt = null)
+    public static void Confirm(string title, string msg, string msg2, Action onOk, Action onCancel, bool isupdate, string okTxt = null, string cancelTxt = null)
     {
         if(confirmGo)
             GameObject.Destroy(confirmGo);
@@ -520,8 +520,8 @@ public class AssetsBehaviour
         go.transform.Find("trsContent/txt_label2").GetComponent<UILabel>().text = msg2;
         if(okTxt != null)
             go.transform.Find("trsContent/btn_ok/Label").GetComponent<UILabel>().text = okTxt;
-        if(cannelTxt != null)
-            go.transform.Find("trsContent/btn_cancel/Label").GetComponent<UILabel>().text = cannelTxt;
+        if(cancelTxt != null)
+            go.transform.Find("trsContent/btn_cancel/Label").GetComponent<UILabel>().text = cancelTxt;
         go.GetComponent<UIPanel>().depth = isupdate ? alertDepth : (alertDepth2);
         go.transform.Find("trsContent/btn_ok").GetComponent<UIButton>().onClick.Add(new EventDelegate(() =>
         {
@@ -565,12 +565,12 @@ public class AssetsBehaviour
             GetAppUrl();
         }
 
-        if(reClearFlg > 0)
+        if(restartCountdown > 0)
         {
-            reClearFlg--;
-            if(reClearFlg == 1)
+            restartCountdown--;
+            if(restartCountdown == 1)
                 ClearGame();
-            else if(reClearFlg == 0)
+            else if(restartCountdown == 0)
                 ReStartGame();
             return;
         }
