@@ -15,9 +15,9 @@ public class AssetsBehaviour
 
     private VersionMgr vm;
     private AssetMgr am;
-    private string totalDes;
+    private string unitName;
     private float unit;
-    private string unitDes;
+    private string sizeFormat;
     private bool reUpdate;
     private Action reCheckCB;
     private int restartCountdown;
@@ -269,7 +269,7 @@ public class AssetsBehaviour
             return;
         }
         Confirm(GameConfig.instance.GetLanguageById(LanguageId.Notice),
-                GameConfig.instance.GetLanguageById(LanguageId.OldVersionNeedUpdate) + (total / unit).ToString(unitDes) + totalDes,
+                GameConfig.instance.GetLanguageById(LanguageId.OldVersionNeedUpdate) + (total / unit).ToString(sizeFormat) + unitName,
                 GameConfig.instance.GetLanguageById(LanguageId.SuggestDownload),
                 () => UpdateSources(),
                 () => Application.Quit(), true);
@@ -310,9 +310,9 @@ public class AssetsBehaviour
     {
         if(val < 500L)
         {
-            totalDes = "KB";
+            unitName = "KB";
             unit = 1024f;
-            unitDes = string.Empty;
+            sizeFormat = string.Empty;
         }
         else
         {
@@ -320,14 +320,14 @@ public class AssetsBehaviour
 
             if(val < 10f * unit)
             {
-                unitDes = "F2";
+                sizeFormat = "F2";
             }
             else
             {
-                unitDes = "F1";
+                sizeFormat = "F1";
             }
 
-            totalDes = "MB";
+            unitName = "MB";
         }
     }
 
@@ -408,10 +408,10 @@ public class AssetsBehaviour
         switch(currentState)
         {
             case VersionMgr.UpdateState.load:
-                progress = string.Format("{0}{1}/{2}{3}", state, (cur / unit).ToString(unitDes), (total / unit).ToString(unitDes), totalDes);
+                progress = string.Format("{0}{1}/{2}{3}", state, (cur / unit).ToString(sizeFormat), (total / unit).ToString(sizeFormat), unitName);
                 break;
             case VersionMgr.UpdateState.code:
-                progress = string.Format("{0}{1}/{2}{3}", state, (cur / unit).ToString(unitDes), (total / unit).ToString(unitDes), totalDes);
+                progress = string.Format("{0}{1}/{2}{3}", state, (cur / unit).ToString(sizeFormat), (total / unit).ToString(sizeFormat), unitName);
                 break;
             // Preload and app decoding show raw counts, not sizes.
             case VersionMgr.UpdateState.preload:
@@ -425,9 +425,9 @@ public class AssetsBehaviour
             // progress keeps this format until SetLoadingTotal runs again.
             case VersionMgr.UpdateState.obb:
                 unit = 1024f * 1024f;
-                 unitDes = "F1";
-                totalDes = "MB";
-                progress = string.Format("{0}{1}/{2}{3}", state, (cur / unit).ToString(unitDes), (total / unit).ToString(unitDes), totalDes);
+                 sizeFormat = "F1";
+                unitName = "MB";
+                progress = string.Format("{0}{1}/{2}{3}", state, (cur / unit).ToString(sizeFormat), (total / unit).ToString(sizeFormat), unitName);
                 break;
             
             case VersionMgr.UpdateState.obbUpZip:
