@@ -156,7 +156,7 @@ public class Engine : MonoBehaviour
     {
         // Restart is deferred. The next Update runs ClearGame and the one after runs InitGame, so
         // teardown and rebuild happen in separate frames.
-        flg = 1;
+        restartStep = 1;
     }
 
     public void InitGame()
@@ -167,10 +167,10 @@ public class Engine : MonoBehaviour
         gameObject.AddComponent<LuaClientMTJ>();
         enabled = true;
 
-        flg = 0;
+        restartStep = 0;
     }
 
-    public void ClearGame(int flg = 0)
+    public void ClearGame(int restartStep = 0)
     {
         if (LuaClient.Instance)
         {
@@ -180,7 +180,7 @@ public class Engine : MonoBehaviour
 
         ClearUICamera();
 
-        this.flg = flg;
+        this.restartStep = restartStep;
     }
 
     void ClearUICamera()
@@ -206,20 +206,20 @@ public class Engine : MonoBehaviour
     }
 
     //判断是否在重启过程中
-    private int flg = 0;
+    private int restartStep = 0;
 
     /// <summary>
     /// 重新游戏过程更新(游戏中)
     /// </summary>
     void Update()
     {
-        if (flg != 0)
+        if (restartStep != 0)
         {
-            if (flg == 1)
+            if (restartStep == 1)
             {
                 ClearGame(2);
             }
-            else if (flg == 2)
+            else if (restartStep == 2)
             {
                 InitGame();
             }
