@@ -68,7 +68,7 @@ public class SceneLoader : MonoBehaviour
 
         // Share of the bar used by the scene stage: 1 when local assets are used, otherwise bundle
         // loading fills the first half and the scene the second.
-        float flg = 1.0f;
+        float progressSplit = 1.0f;
 
         #region 加載資源包
         if ( !GameConfig.instance.useLocalAssets)
@@ -76,13 +76,13 @@ public class SceneLoader : MonoBehaviour
             AssetMgr.instance.DestroyLastScene();
             yield return null;
             float progress = 0;
-            flg = 0.5f;
+            progressSplit = 0.5f;
 
             bool completed = false;
             
-            AssetMgr.instance.LoadUpdateScene( levelName, ( gress ) =>
+            AssetMgr.instance.LoadUpdateScene( levelName, ( value ) =>
              {
-                 progress = gress;
+                 progress = value;
              }, (obj) =>
               {
                   completed = true;
@@ -95,7 +95,7 @@ public class SceneLoader : MonoBehaviour
                 if(onProgress != null)
                 {
                     // Bundle progress is scaled into 0 to 0.5, e.g. 0.6 shows as 0.3.
-                    onProgress(progress*flg);
+                    onProgress(progress*progressSplit);
                 }
                 yield return new WaitForEndOfFrame();
             }
@@ -121,11 +121,11 @@ public class SceneLoader : MonoBehaviour
             {
                 displayProgress++;
                 float p = displayProgress / 100.0f;
-                if ( flg != 1 )
+                if ( progressSplit != 1 )
                 {
                     // Maps scene progress into the second half, e.g. 40% gives 0.4 * 0.5 + 0.5 =
                     // 0.7.
-                    p = p * ( 1 - flg ) + flg;
+                    p = p * ( 1 - progressSplit ) + progressSplit;
                 }
                 if(onProgress != null)
                 {
@@ -144,9 +144,9 @@ public class SceneLoader : MonoBehaviour
         {
             displayProgress++;
             float p = displayProgress/ 100.0f;
-            if ( flg != 1 )
+            if ( progressSplit != 1 )
             {
-                p = p * ( 1 - flg ) + flg;
+                p = p * ( 1 - progressSplit ) + progressSplit;
             }
             if (onProgress != null)
             {
@@ -164,7 +164,7 @@ public class SceneLoader : MonoBehaviour
 
         yield return new WaitForEndOfFrame();
         // Scene bundles are only cleaned up when they were loaded for this scene.
-        if ( flg != 1 )
+        if ( progressSplit != 1 )
         {
             AssetMgr.instance.CleanSceneBundle();
         }
