@@ -277,14 +277,14 @@ public class GameConfig : MonoBehaviour {
                 }
                 else
                 {
-                    Texture2D tue = www.texture;
+                    Texture2D texture = www.texture;
                     // Assumes a four-character extension such as ".jpg".
-                    tue.name = bgName.Substring(0, bgName.Length - 4);
+                    texture.name = bgName.Substring(0, bgName.Length - 4);
                     if (n > 0)
                     {
-                        tue.name = tue.name + n;
+                        texture.name = texture.name + n;
                     }
-                    listBG.Add(tue);
+                    listBG.Add(texture);
                     if (www.isDone) www.Dispose();
                     n++;
                 }
