@@ -24,10 +24,10 @@ public class LoadingPanel : MonoBehaviour
     {
         set
         {
-            bool flag = !value;
-            version.gameObject.SetActive(flag);
-            newVersion.gameObject.SetActive(flag);
-            stateDes.gameObject.SetActive(flag);
+            bool show = !value;
+            version.gameObject.SetActive(show);
+            newVersion.gameObject.SetActive(show);
+            stateDes.gameObject.SetActive(show);
         }
     }
 
@@ -96,8 +96,6 @@ public class LoadingPanel : MonoBehaviour
 
     public static void UpdateMD5(AssetFileInfo asset)
     {
-        var sb = new StringBuilder();
-
         if (localAssetList.ContainsKey(asset.FileName))
         {
             localAssetList[asset.FileName] = asset;
