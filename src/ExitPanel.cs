@@ -9,7 +9,7 @@ public class ExitPanel : MonoBehaviour
     {
         // The handlers are added to the listener already on each button and removed in OnDestroy.
         btnOk.GetComponent<UIEventListener>().onClick += _OnClickBtnOk;
-        btnCancle.GetComponent<UIEventListener>().onClick += _OnClickBtnCancle;
+        btnCancle.GetComponent<UIEventListener>().onClick += _OnClickBtnCancel;
         if (!SDKHelper.liveness)
         {
             transform.Find("trsContent/txt_label").GetComponent<UILabel>().text = GameConfig.instance.GetLanguageById(LanguageId.ExitGameHint);
@@ -19,7 +19,7 @@ public class ExitPanel : MonoBehaviour
     void OnDestroy()
     {
         btnOk.GetComponent<UIEventListener>().onClick -= _OnClickBtnOk;
-        btnCancle.GetComponent<UIEventListener>().onClick -= _OnClickBtnCancle;
+        btnCancle.GetComponent<UIEventListener>().onClick -= _OnClickBtnCancel;
 
         btnOk = null;
         btnCancle = null;
@@ -32,7 +32,7 @@ public class ExitPanel : MonoBehaviour
         Application.Quit();
     }
 
-    private void _OnClickBtnCancle(GameObject go)
+    private void _OnClickBtnCancel(GameObject go)
     {
         //关闭退出面板
         Destroy(gameObject);

@@ -149,7 +149,7 @@ public class SplashPanel : MonoBehaviour
         return true;
     }
 
-    private float _GetProcess()
+    private float _GetProgress()
     {
         System.Collections.Generic.IDictionary<string, IBundleLoader> loaders = BundleManager.instance.GetAllBundleLoader();
         uint allSize = 0;
