@@ -40,15 +40,15 @@ public class Avtar : MonoBehaviour
         stayAnimTypes.Add("tqm_00");
         stayAnimTypes.Add("tyg_00");
         _heroShader = Shader.Find("Game-X/GameEntity/SphereReflectionHero");
-        _hero_cover_textrue = "hero_cover";
+        _heroCoverTexture = "hero_cover";
         _ReflectTex = "_ReflectTex";
         _AfterTex = "_AfterTex";
     }
 
     public static void Clear()
     {
-        List<string> tokens = new List<string>(_allControllers.Keys);
-        foreach (var type in tokens)
+        List<string> types = new List<string>(_allControllers.Keys);
+        foreach (var type in types)
         {
             Clear(type, _allControllers[type]);
         }
@@ -247,7 +247,7 @@ public class Avtar : MonoBehaviour
     }
 
     static Shader _heroShader;
-    static string _hero_cover_textrue;
+    static string _heroCoverTexture;
     static string _ReflectTex;
     static string _AfterTex;
 
@@ -376,7 +376,7 @@ public class Avtar : MonoBehaviour
             if ((m.shader.name == "Game-X/GameEntity/SphereReflection") || (m.shader.name == "Game-X/GameEntity/SphereRealm"))
             {
                 m.shader = _heroShader;
-                m.SetTexture(_AfterTex, Resourcer.GetTexture("Texture", _hero_cover_textrue));
+                m.SetTexture(_AfterTex, Resourcer.GetTexture("Texture", _heroCoverTexture));
             }
         }
     }
