@@ -24,7 +24,7 @@ public class SymbolLabel : MonoBehaviour
 
 	private BetterList<string> symbolNames;
 	private int depth;
-	private string symbolPlace2;
+	private string hiddenSymbolPlace;
 	private List<SymbolInfo> symbols = new List<SymbolInfo>();
 
 	/// <summary>
@@ -52,7 +52,7 @@ public class SymbolLabel : MonoBehaviour
 
 		if (symbolSize == -1)
 		{
-			symbolSize = (int) (label.fontSize*2);
+			symbolSize = label.fontSize*2;
 		}
 	}
 
@@ -89,9 +89,9 @@ public class SymbolLabel : MonoBehaviour
 		}
         string text = label.text;
 		// Placeholders left by the last update take back their codes, so they pair with symbols again.
-		for (int i = 0, at; i < symbols.Count && (at = text.IndexOf(symbolPlace2)) >= 0; i++)
+		for (int i = 0, at; i < symbols.Count && (at = text.IndexOf(hiddenSymbolPlace)) >= 0; i++)
 		{
-			text = text.Remove(at, symbolPlace2.Length).Insert(at, patternFlg + symbols[i].spriteName + patternFlg);
+			text = text.Remove(at, hiddenSymbolPlace.Length).Insert(at, patternFlg + symbols[i].spriteName + patternFlg);
 		}
 		ClearSymbols();
 	    MatchCollection ms = Regex.Matches(text, pattern);
@@ -101,14 +101,14 @@ public class SymbolLabel : MonoBehaviour
 
 	    // The colour tag's alpha of 00 keeps the placeholder's space in the layout while hiding it
 	    // behind the sprite.
-	    symbolPlace2 = string.Format("[00000000]{0}[-]", symbolPlace);
+	    hiddenSymbolPlace = string.Format("[00000000]{0}[-]", symbolPlace);
 	    if (symbolNames == null)
 	    {
 		    // Runs on the first update that finds a code, so the atlas must be set by then.
 		    Init();
 	    }
 		Match m;
-		List<string> sss = new List<string>();
+		List<string> codes = new List<string>();
         for (int i = 0; i < count; i++)
         {
             m = ms[i];
@@ -122,14 +122,13 @@ public class SymbolLabel : MonoBehaviour
             symbols.Add(spr);
 
             // Each distinct code is replaced once, while symbols holds one entry per occurrence.
-            if (!sss.Contains(m.Value))
-                sss.Add(m.Value);
+            if (!codes.Contains(m.Value))
+                codes.Add(m.Value);
         }
 
-        int spriteCount = sss.Count;
-	    for (int i = spriteCount - 1; i >= 0; i--)
+	    for (int i = codes.Count - 1; i >= 0; i--)
 	    {
-		    var str = sss[i];
+		    var str = codes[i];
             // Symbols and placeholders pair up by order: the n-th placeholder in the text
             // positions the n-th symbol.
             text = text.Replace(str, symbolPlace);
@@ -155,7 +154,7 @@ public class SymbolLabel : MonoBehaviour
 
 	    // Colour tags are added only after positions are read, so the IndexOf results match the
 	    // text that was measured.
-	    text = text.Replace(symbolPlace, symbolPlace2);
+	    text = text.Replace(symbolPlace, hiddenSymbolPlace);
         label.text = text;
        
         return true;
@@ -186,8 +185,7 @@ public class SymbolLabel : MonoBehaviour
 
     private Vector3 GetPositionAtIndex(int ind)
     {
-	    int index = GetIndexFormIndices(ind, mTempIndices);
-		return mTempVerts[index];
+		return mTempVerts[GetIndexFromIndices(ind, mTempIndices)];
     }
 
 
@@ -195,7 +193,7 @@ public class SymbolLabel : MonoBehaviour
 	/// Returns the first vertex whose character index equals index; when none does, vertex 0 is
 	/// used.
 	/// </summary>
-	private int GetIndexFormIndices(int index, List<int> list)
+	private int GetIndexFromIndices(int index, List<int> list)
 	{
 		for (int i = 0; i < list.Count; i++)
 		{
