@@ -36,10 +36,10 @@ public class AndriodSDKParent : SDKParent
     /// </summary>
     public sealed override void OnSignalStrengthsChanged(string s)
     {
-        float strght = -1f;
-        if (float.TryParse(s, out strght))
+        float strength = -1f;
+        if (float.TryParse(s, out strength))
         {
-            _netStrength = (int)strght;
+            _netStrength = (int)strength;
         }
     }
 
@@ -72,22 +72,22 @@ public class AndriodSDKParent : SDKParent
 
     public sealed override float GetSignalStrength()
     {
-        float strght = -1;
+        float strength = -1;
         // Unreachable gives 0; Wi-Fi gives the last value pushed through OnSignalStrengthsChanged;
         // carrier data asks the activity directly.
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            strght = 0;
+            strength = 0;
         }
         else if (Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
         {
-			strght = _netStrength;
+			strength = _netStrength;
         }
         else if (Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
         {
-            strght = javaObject.Call<float>("GetSignalStrength");
+            strength = javaObject.Call<float>("GetSignalStrength");
         }
-        return strght;
+        return strength;
     }
 
     public sealed override string GetCpuInfo()

@@ -20,27 +20,26 @@ public class IOSSDKParent : SDKParent
     {
         // The native call returns a fraction, so 0.42 becomes 42 to match the percent scale of the
         // Android version.
-        float batteryLevel = GetiOSBatteryLevel() * 100;
-        return batteryLevel;
+        return GetiOSBatteryLevel() * 100;
     }
 
     public override float GetSignalStrength()
     {
         // Same scale as Android: 0 when unreachable, -1 when the reachability value matches none
         // of the branches.
-        float colorDots = -1;
+        float strength = -1;
         if (UnityEngine.Application.internetReachability == NetworkReachability.NotReachable)
         {
-            colorDots = 0;
+            strength = 0;
         }
         else if (UnityEngine.Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
         {
-            colorDots = GetStrengthSignal();
+            strength = GetStrengthSignal();
         }
         else if (UnityEngine.Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork)
         {
-            colorDots = GetStrengthSignal2();
+            strength = GetStrengthSignal2();
         }
-        return colorDots;
+        return strength;
     }
 }
