@@ -19,10 +19,10 @@ public class Logger : MonoBehaviour
     /// stored.
     /// </summary>
     private static List<LogType> _enableLogs = new List<LogType>() { LogType.Warning, LogType.Error, LogType.Exception, LogType.Assert };
-	private static bool _initLoged = false;
-    private static int _sendErrror = 0;
+	private static bool _initLogged = false;
+    private static int _sentErrorCount = 0;
 
-    private StringBuilder _ts = new StringBuilder();
+    private StringBuilder _screenLog = new StringBuilder();
 
     public static bool isDebugBuild { get { return Debug.isDebugBuild; } }
 
@@ -101,8 +101,8 @@ public class Logger : MonoBehaviour
 	public static void InitLog()
 	{
         // Runs once per process; later Awake calls return at once.
-        if (_initLoged) return;
-        _initLoged = true;
+        if (_initLogged) return;
+        _initLogged = true;
         foreach (var type in _enableLogs)
         {
             var path = Path.Combine(_logPath, type.ToString());
@@ -152,10 +152,10 @@ public class Logger : MonoBehaviour
 			style.normal.textColor = new Color(0, 0, 0.5f);
 			style.normal.textColor = new Color(1, 1, 0);
 			style.fontSize = 22;
-			GUI.Label(new Rect(0, 0, Screen.width, Screen.height), _ts.ToString(), style);
+			GUI.Label(new Rect(0, 0, Screen.width, Screen.height), _screenLog.ToString(), style);
         }
 
-        bool sendError = _sendErrror < 5;
+        bool sendError = _sentErrorCount < 5;
         int count = _logs.Count;
         // Queued entries are flushed here, once per OnGUI call, each appended to the file named
         // after its log type.
@@ -175,10 +175,10 @@ public class Logger : MonoBehaviour
             if (show)
             {
 
-                _ts.Insert(0, logData.type + ":" + logData.msg);
-                if (_ts.Length > 2000)
+                _screenLog.Insert(0, logData.type + ":" + logData.msg);
+                if (_screenLog.Length > 2000)
                 {
-                    _ts = _ts.Remove(2000, _ts.Length - 2000);
+                    _screenLog = _screenLog.Remove(2000, _screenLog.Length - 2000);
                 }
             }
 
