@@ -112,13 +112,13 @@ public class LogHelp : MonoBehaviour
         content = logIns.GetDeviceInfo();
         if (!string.IsNullOrEmpty(content))
         {
-            JsonData go = JsonData.ToJsonObject(content);
-            udid = go["udid"].ToString();
-            device_model = go["device_model"].ToString();
-            os_ver = go["os_ver"].ToString();
-            group_id = int.Parse(go["group_id"].ToString());
-            mac_addr = go["mac_addr"].ToString();
-            os_name = go["os_name"].ToString();
+            JsonData info = JsonData.ToJsonObject(content);
+            udid = info["udid"].ToString();
+            device_model = info["device_model"].ToString();
+            os_ver = info["os_ver"].ToString();
+            group_id = int.Parse(info["group_id"].ToString());
+            mac_addr = info["mac_addr"].ToString();
+            os_name = info["os_name"].ToString();
 
             logSign = Util.md5(udid + GameConfig.clientSecret).ToLower();
         }
