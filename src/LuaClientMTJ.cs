@@ -44,10 +44,10 @@ public class LuaClientMTJ : LuaClient {
             return null;
         }
 
-        object[] temp;
+        object[] results;
         try
         {
-            temp = luaFunc.Call(p1, p2, p3, p4, p5, p6, p7, p8, p9);
+            results = luaFunc.Call(p1, p2, p3, p4, p5, p6, p7, p8, p9);
         }
         finally
         {
@@ -55,7 +55,7 @@ public class LuaClientMTJ : LuaClient {
             luaFunc.Dispose();
         }
         luaFunc = null;
-        return temp;
+        return results;
     }
     public override void Destroy()
     {
