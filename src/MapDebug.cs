@@ -89,7 +89,7 @@ public class MapDebug : MonoBehaviour
     public void OnDrawGizmos()
     {
         Gizmos.color = new Color(0, 0, 1f, 0.6f);
-        float dth = 0.4f;
+        float depth = 0.4f;
         float size = .4f;
         if (grid != null)
         {
@@ -106,7 +106,7 @@ public class MapDebug : MonoBehaviour
                     }
 
                     Vector2 pt = node.point;
-                    Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, dth));
+                    Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, depth));
                 }
             }
         }
@@ -121,7 +121,7 @@ public class MapDebug : MonoBehaviour
                     foreach (var node in info.obstacles)
                     {
                         Vector2 pt = node.point;
-                        Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, dth));
+                        Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, depth));
                     }
                 }
             }
@@ -136,12 +136,12 @@ public class MapDebug : MonoBehaviour
                 Gizmos.color = Color.yellow;
                 if (node.walkable)
                 {
-                    Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, dth));
+                    Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, depth));
                 }
                 else
                 {
                     Gizmos.color = Color.green;
-                    Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, dth));
+                    Gizmos.DrawCube(MapTerrain.SampleTerrainPosition(new Vector3(pt.y, 0, pt.x)), new Vector3(size, size, depth));
                 }
             }
         }
