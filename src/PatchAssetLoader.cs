@@ -159,7 +159,7 @@ class PatchAssetLoader
                     catch (System.Exception ex)
                     {
                         error = ex.Message;
-                        Logger.LogError("RelaseeUpk: RelaseeUpk " + ex.Message);
+                        Logger.LogError("UnpackFiles: UnpackFiles " + ex.Message);
                         return false;
                     }
                     return true;

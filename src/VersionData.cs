@@ -201,7 +201,7 @@ public class VersionData
         int index = _upVersions.IndexOf(versionNumber);
         if (index != -1)
         {
-            Debug.LogError("versionNumver exist:" + versionNumber);
+            Debug.LogError("versionNumber exist:" + versionNumber);
             return;
         }
         _upVersions.Add(versionNumber);

@@ -691,7 +691,7 @@ namespace Core
 
         private void UnpackFiles()
         {
-            Logger.LogWarning("RelaseeUpk:localUPKURL={0}", AssetConst.localCacheURI);
+            Logger.LogWarning("UnpackFiles:localUPKURL={0}", AssetConst.localCacheURI);
 
             try
             {
@@ -731,7 +731,7 @@ namespace Core
             }
             catch (Exception ex)
             {
-                Logger.LogError("RelaseeUpk: RelaseeUpk " + ex.Message);
+                Logger.LogError("UnpackFiles: UnpackFiles " + ex.Message);
                 this._error = ex.StackTrace;
             }
         }
@@ -752,7 +752,7 @@ namespace Core
 
         private void UnpackObb()
         {
-            Logger.LogWarning("RelaseeObb:localUPKURL={0}", AssetConst.localCacheURI);
+            Logger.LogWarning("UnpackObb:localUPKURL={0}", AssetConst.localCacheURI);
             try
             {
                 var outPath = AssetConst.localCacheURI;
@@ -765,7 +765,7 @@ namespace Core
             }
             catch (Exception ex)
             {
-                Logger.LogWarning("RelaseeObb: RelaseeObb " + ex.Message);
+                Logger.LogWarning("UnpackObb: UnpackObb " + ex.Message);
                 this._error = ex.StackTrace;
                 return;
             }
@@ -783,7 +783,7 @@ namespace Core
             MoveFile("state.txt", "_state.txt");
             MoveFile("version.txt", "_version.txt");
 
-            Logger.LogWarning("RelaseeObb: ZipDecompress diff.Count " + diff.Count);
+            Logger.LogWarning("UnpackObb: ZipDecompress diff.Count " + diff.Count);
             SetProgressPercent(0, 1);    // the unzip's full progress is not the unpack's
             _unZipDone = true;
             UnpackFiles();
