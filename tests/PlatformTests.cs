@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -165,5 +166,22 @@ public class PlatformTests
 		Application.platform = RuntimePlatform.IPhonePlayer;
 		sdk = Main(PlatformDataEnum.Test, null, typeof(SDKHelper)).GetComponent<SDKHelper>();
 		Assert.IsType<IOSSDKParent>(sdk.sdkParent);
+	}
+
+	[Fact]
+	public void PayFaild_ReachesOnlyTheFailureCallbacks_SuccessPathUnchanged()
+	{
+		TestEnv.Fresh();
+		SDKHelper sdk = TestEnv.Main(null, typeof(SDKHelper)).GetComponent<SDKHelper>();
+		List<string> seen = new List<string>();
+		sdk.SetCallBackP(d => seen.Add("platform ok " + d), d => seen.Add("platform fail " + d));
+		sdk.Pay("order", () => seen.Add("ok"), d => seen.Add("fail " + d));
+		Assert.Equal(new[] { "ok" }, seen);
+
+		sdk.PayFaild("declined");
+		Assert.Equal(new[] { "ok", "platform fail declined", "fail declined" }, seen);
+		sdk.PaySuccess("paid");
+		Assert.Equal("ok", seen.Last());
+		Assert.Equal(4, seen.Count);
 	}
 }
